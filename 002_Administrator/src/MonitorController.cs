@@ -1,0 +1,231 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Web.Mvc;
+using Ralbedor.Administrator.WebApp.Filters;
+using Ralbedor.Kernel.Admin.Controller;
+using Ralbedor.Kernel.Admin.Model;
+using Ralbedor.Kernel.Common;
+using Ralbedor.Kernel.Common.Data;
+using Ralbedor.Kernel.Common.Monitor;
+using Ralbedor.Kernel.Common.Monitor.SpeakProvider;
+using Ralbedor.Kernel.Common.Trace;
+using Ralbedor.Administrator.WebApp.Resources;
+using DotNetCasClient.Security;
+using DotNetCasClient;
+using Ralbedor.Kernel.Security;
+using Ralbedor.Kernel.Security.Filters;
+using Ralbedor.Kernel.Security.Implementation;
+
+namespace Ralbedor.Administrator.WebApp.Controllers
+{
+    [ErrorHandling]
+    [RalbedorAuthorize(Permissions = "Settings:Edit")]
+    [CasAuthorize(Permissions = "Settings:Edit")]
+    public class MonitorController : Controller
+    {
+        private readonly Kernel.Admin.Controller.MonitorController _controller;
+        private readonly SectorController _sectorController;
+        private readonly PlaceController _placeController;
+        private readonly WindowGroupController _windowGroupController;
+
+        public MonitorController()
+        {
+            _controller = new Kernel.Admin.Controller.MonitorController();
+            _sectorController = new SectorController();
+            _placeController = new PlaceController();
+            _windowGroupController = new WindowGroupController();
+        }
+
+        private string _userLogin
+        {
+            get
+            {
+                if (Settings.AuthenticationProvider() == AuthenticationProvider.Ralbedor) return RalbedorAuthenticationModule.CurrentPrincipal.Identity.Name;
+
+                var user = Settings.AuthenticationProvider() == AuthenticationProvider.Stub ? (ICasPrincipal)new StubPrincipal() : CasAuthentication.CurrentPrincipal;
+                return (user != null) ? user.Assertion.PrincipalName : null;
+            }
+        }
+
+        public ActionResult MonitorGroup()
+        {
+            var places = _placeController.GetList(new StoreConnectionType());
+            return View(places);
+        }
+
+        public ActionResult Monitors(int id)
+        {
+            ViewBag.PlaceId = id;
+            List<Monitor> monitors = null;
+            try
+            {
+                ViewBag.PlaceName = _placeController.GetList(new StoreConnectionType()).First(n => n.ID == id).Name;
+                monitors = _controller.GetList(new StoreConnectionType(), id);
+            }
+            catch (Exception ex)
+            {
+                ViewBag.ErrorMessage = ex.Message;  
+            }
+
+            string path = ConfigTools.GetAppSetting("ConsumerWebAppServer");
+            if (!path.EndsWith("/")) path += '/';
+            ViewBag.MonitorPath = path + "QueueTable/Index/";
+
+            return View(monitors);
+        }
+
+        public JsonResult GetList(int id)
+        {
+            var monitors = _controller.GetList(new StoreConnectionType(), id);
+            return new JsonResult {Data = monitors, JsonRequestBehavior = JsonRequestBehavior.AllowGet};
+        }
+
+        public JsonResult GetGroupList()
+        {
+            var places = _placeController.GetList(new StoreConnectionType());
+
+            return new JsonResult {Data = places, JsonRequestBehavior = JsonRequestBehavior.AllowGet};
+        }
+
+        public ActionResult EditGroup(int? id)
+        {
+            return RedirectToAction("Edit", "Place", new {id, returnAddress = Url.Action("MonitorGroup")});
+        }
+
+        [HttpPost]
+        public JsonResult Delete(int placeID, int uid)
+        {
+            _controller.Delete(new StoreConnectionType(), uid, _userLogin);
+            return new JsonResult { Data = new { result = "OK" } };
+        }
+        
+        public ActionResult Edit(int? uid, int placeID)
+        {
+            Monitor monitor = null;
+            if(uid.HasValue)
+            {
+                try
+                {
+                    monitor = _controller.Load(new StoreConnectionType(), uid.Value);
+                    monitor.OldState = Kernel.Admin.Controller.MonitorController.GetState(monitor);
+                }
+                catch (Exception ex)
+                {
+                   ViewBag.ErrorMessge = ex.Message;
+                   
+                   Logger.Error("MonitorController.Edit(int uid="+uid+", int placeID ="+placeID+"): "+ex.Message, ex);
+                }
+            }
+            else
+            {
+                monitor = new Monitor();
+            }
+
+            MonitorTypeController monitorTypeController = new MonitorTypeController();
+
+            ViewBag.PlaceID = placeID;
+            ViewBag.MonitorTypes = monitorTypeController.GetViews(new StoreConnectionType());
+            ViewBag.MonitorQueueModes = _controller.GetMonitorQueueModeList(new StoreConnectionType());
+            ViewBag.Sectors = _sectorController.GetPlaceSectors(new StoreConnectionType(), placeID);
+
+            var windowGroups = _windowGroupController.GetList(new StoreConnectionType()).Where(item => item.PlaceID == placeID).ToList();
+            var windows = new List<Window>();
+            foreach (var wg in windowGroups)
+            {
+                windows.AddRange(_windowGroupController.GetWindowList(new StoreConnectionType(), wg.ID));
+            }
+            ViewBag.Windows = windows;
+
+            return View(monitor);
+        }
+
+        public JsonResult GetItem(int uid)
+        {
+            try
+            {
+                var monitor = _controller.Load(new StoreConnectionType(),uid);
+                var xml = Kernel.Admin.Controller.MonitorController.GetState(monitor);
+                return new JsonResult { Data = xml, JsonRequestBehavior = JsonRequestBehavior.AllowGet };
+            }
+            catch (Exception ex)
+            {
+                return new JsonResult { Data = new { message = ex.Message }, JsonRequestBehavior = JsonRequestBehavior.AllowGet };
+            }
+        }
+
+        [HttpPost]
+        public ActionResult Edit(Monitor monitor, int placeID)
+        {
+            if(ModelState.IsValid)
+            {
+                try
+                {
+                    _controller.Save(new StoreConnectionType(), monitor, _userLogin);
+                }
+                catch (Exception ex)
+                {
+                    ViewBag.ErrorMessage = MonitorTexts.SaveErrors;
+                    Logger.Error("MonitorController.Edit(Monitor monitor, int placeID =" + placeID + "): " + ex.Message, ex);
+                    ModelState.AddModelError("", ex.Message);
+                    Trace.TraceError("MonitorController.Edit(placeID =" + placeID + ") error: " + ex);
+                }
+            }
+            else
+            {
+                ViewBag.ErrorMessage = Messages.SaveEntityModelErrorMessage;
+            }
+
+            MonitorTypeController monitorTypeController = new MonitorTypeController();
+
+            ViewBag.PlaceID = placeID;
+            ViewBag.MonitorTypes = monitorTypeController.GetViews(new StoreConnectionType());
+            ViewBag.MonitorQueueModes = _controller.GetMonitorQueueModeList(new StoreConnectionType());
+            ViewBag.Sectors = _sectorController.GetPlaceSectors(new StoreConnectionType(), placeID);
+
+            var windowGroups = _windowGroupController.GetList(new StoreConnectionType()).Where(item => item.PlaceID == placeID).ToList();
+            var windows = new List<Window>();
+            foreach (var wg in windowGroups)
+            {
+                windows.AddRange(_windowGroupController.GetWindowList(new StoreConnectionType(), wg.ID));
+            }
+            ViewBag.Windows = windows;
+
+            return View(monitor);
+        }
+
+        public JsonResult Reload(string ip, int port)
+        {
+            try
+            {
+                AndroidForMinix amProvider = new AndroidForMinix();
+                SpeakingMonitor monitor = new SpeakingMonitor() { IPAdress = ip, Port = port };
+                amProvider.Reload(monitor);
+                return new JsonResult { JsonRequestBehavior = JsonRequestBehavior.AllowGet };
+            }
+            catch (Exception ex)
+            {
+                 return new JsonResult { Data = new { message = ex.Message }, JsonRequestBehavior = JsonRequestBehavior.AllowGet };
+            }
+        }
+
+        [HttpPost]
+        public JsonResult TestVoice(string id,string text, string ip, int port)
+        {
+            try
+            {
+                AndroidForMinix amProvider = new AndroidForMinix();
+                List<SpeakingMonitor> monitors = new List<SpeakingMonitor>();
+                SpeakingMonitor monitor = new SpeakingMonitor() { IPAdress = ip, Port = port };
+                monitors.Add(monitor);
+                amProvider.Speak(monitors, text);
+                return new JsonResult { JsonRequestBehavior = JsonRequestBehavior.AllowGet };
+            }
+            catch (Exception ex)
+            {
+                return new JsonResult { Data = new { message = ex.Message }, JsonRequestBehavior = JsonRequestBehavior.AllowGet };
+            }
+        }
+    } 
+}

@@ -1,0 +1,155 @@
+using System;
+using System.Diagnostics;
+using System.Web.Mvc;
+
+using Ralbedor.Administrator.WebApp.Filters;
+using Ralbedor.Administrator.WebApp.Resources;
+using Ralbedor.Kernel.Admin.Controller;
+using Ralbedor.Kernel.Admin.Model;
+using Ralbedor.Kernel.Common.Data;
+using Ralbedor.Kernel.Common.Trace;
+using Ralbedor.Kernel.Security.Filters;
+using System.Web.Script.Serialization;
+using Ralbedor.Kernel.Common.Mvc;
+
+namespace Ralbedor.Administrator.WebApp.Controllers
+{
+    [CasAuthorize(Permissions = "Settings:Edit")]
+    [RalbedorAuthorize(Permissions = "Settings:Edit")]
+    [ErrorHandling]
+    public class InfomatGroupController : Controller
+    {
+        private Kernel.Admin.Controller.InfomatGroupController _controller;
+        private Kernel.Admin.Controller.PlaceController _placeController;
+
+        private string _userLogin
+        {
+            get
+            {
+                if (Settings.AuthenticationProvider() == Kernel.Security.Implementation.AuthenticationProvider.Ralbedor)
+                {
+                    return Kernel.Security.RalbedorAuthenticationModule.CurrentPrincipal.Identity.Name;
+                }
+                var user = Settings.AuthenticationProvider() == Kernel.Security.Implementation.AuthenticationProvider.Test ? (DotNetCasClient.Security.ICasPrincipal)new StubPrincipal() : DotNetCasClient.CasAuthentication.CurrentPrincipal;
+                return user != null ? user.Assertion.PrincipalName : null;
+            }
+        }
+
+        public InfomatGroupController()
+        {
+            _placeController = new Kernel.Admin.Controller.PlaceController();
+            _controller = new Kernel.Admin.Controller.InfomatGroupController();
+        }
+
+        /// <summary>
+        ///     Список групп инфоматов
+        /// </summary>
+        public ActionResult Index()
+        {
+            return View(_controller.GetList(new StoreConnectionType()));
+        }
+
+        /// <summary>
+        ///     Редактирование группы инфоматов
+        /// </summary>
+        /// <param name="id">Идентификатор группы инфоматов</param>
+        public ActionResult Edit(int? id)
+        {
+            InfomatGroup infomat = null;
+            if (id.HasValue)
+            {
+                try
+                {
+                    infomat = _controller.Load(new StoreConnectionType(), id.Value);
+                    infomat.OldState = new JavaScriptSerializer().Serialize(infomat);
+                }
+                catch (Exception ex)
+                {
+                    ViewBag.ErrorMessage = ex.Message;
+                }
+            }
+            else
+            {
+                infomat = new InfomatGroup();
+            }
+
+            ViewBag.Places = _placeController.GetList(new StoreConnectionType());
+            return View(infomat);
+        }
+
+        /// <summary>
+        ///     Редактирование группы инфоматов
+        /// </summary>
+        /// <param name="infomatGroup">Группа инфоматов</param>
+        [HttpPost]
+        public ActionResult Edit(InfomatGroup infomatGroup)
+        {
+            if (ModelState.IsValid)
+            {
+                try
+                {
+                    _controller.Save(new StoreConnectionType(), infomatGroup, _userLogin);
+                }
+                catch (Exception ex)
+                {
+                    ViewBag.ErrorMessage = ex.Message;
+                    Trace.TraceError(ex.ToString());
+                }
+            }
+            else
+            {
+                ViewBag.ErrorMessage = Messages.SaveEntityModelErrorMessage;
+            }
+            ViewBag.Places = _placeController.GetList(new StoreConnectionType());
+            return View(infomatGroup);
+        }
+        /// <summary>
+        ///     Удаление группы инфоматов
+        /// </summary>
+        /// <param name="id">Идентификатор группы инфоматов</param>
+        [HttpPost]
+        public JsonResult Delete(int id)
+        {
+            try
+            {
+                _controller.Delete(new StoreConnectionType(), id, _userLogin);
+            }
+            catch (Exception exception)
+            {
+                return new JsonResult
+                {
+                    Data = new { Error = exception.Message }
+                };
+            }
+            return new JsonResult
+            {
+                Data = new { Success = true }
+            };
+        }
+
+        /// <summary>
+        ///     Получение группы инфоматов
+        /// </summary>
+        /// <param name="id">Идентификатор группы инфоматов</param>
+        public JsonResult GetItem(int id)
+        {
+            try
+            {
+                var group = _controller.Load(new StoreConnectionType(), id);
+                return new JsonResult
+                {
+                    Data = group,
+                    JsonRequestBehavior = JsonRequestBehavior.AllowGet
+                };
+            }
+            catch (Exception exception)
+            {
+                return new JsonResult
+                {
+                    Data = new { Error = exception.Message },
+                    JsonRequestBehavior = JsonRequestBehavior.AllowGet
+                };
+            }
+        }
+    }
+}

@@ -1,0 +1,241 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Web;
+using System.Web.Mvc;
+using Ralbedor.Consumer.WebApp.Models;
+using Ralbedor.Kernel.BusinessLogic;
+using Ralbedor.Kernel.Common.Ticket;
+using Ralbedor.Kernel.Model;
+using Ralbedor.Kernel.Common.Trace;
+
+namespace Ralbedor.Consumer.WebApp.Controllers
+{
+    [ErrorHandling]
+    public class QueueTableController : Controller
+    {
+        public QueueTableController(QueueManager queueManager)
+        {
+            _queueManager = queueManager;
+        }
+
+        private const string ATTRIBUTE_SectorColor = "SectorColor";
+        private const string DEFAULT_SectorColor = "#000000";
+        private const string CULTURE_Russian = "ru-RU";
+        private const string VIEW_ErrorView = "Error";
+        private const string REPLACE_MARK_SectorColor = "0491ad";
+        private const string REPLACE_MARK_ContentPath = "contentpath";
+        private const string REPLACE_MARK_ClockImagePath = "clockpath";
+        private const string MIME_SVG = "image/svg+xml";
+        private const string REPLACE_MARK_ClockFillColor = "class=\"svgClockImage\"";
+        // новые табло
+        private const string VIEW_IndexNew = "IndexNew";
+        private const string VIEW_DoctorIndexNew = "DoctorIndexNew";
+        private const string VIEW_ClassIndexNew = "ClassIndexNew";
+        private const string VIEW_DoctorNew = "DoctorNew";
+        private const string VIEW_ClassNew = "ClassNew";
+        // старые табло
+        private const string VIEW_OldDoctorIndex = "DoctorIndex";
+        private const string VIEW_OldClass = "Class";
+        private const string VIEW_OldDoctor = "Doctor";
+        private const string VIEW_Index = "Index";
+        private const string VIEW_OldClassIndex = "ClassIndex";
+
+        private const string VIEW_Advert = "Advertising";
+        private const string ATTRIBUTE_MaxZoneTime = "MaxZoneTime";
+
+        private QueueManager _queueManager;
+
+        protected void ApplyStyle(List<QueueAttribute> Attributes)
+        {
+            var cl = Attributes.Where(vx => vx.Name == ATTRIBUTE_SectorColor).Select(vx => vx.Value).SingleOrDefault() ?? DEFAULT_SectorColor;
+
+            cl = cl.TrimStart(new char[] { '#' });
+
+            if (cl.Length != 3 && cl.Length != 6)
+            {
+                throw new ArgumentException("Цвет неправильный, должен быть цвет", "Attributes");
+            }
+            ViewBag.StyleScript = RS.queuetablestyles.Replace(REPLACE_MARK_SectorColor, cl).Replace(REPLACE_MARK_ContentPath, Url.Content("~/Content")).Replace(REPLACE_MARK_ClockImagePath, Url.Action("clock", "QueueTable"));
+        }
+
+        public ActionResult Index(string id)
+        {
+            System.Threading.Thread.CurrentThread.CurrentCulture = System.Globalization.CultureInfo.CreateSpecificCulture(CULTURE_Russian);
+
+            var m = _queueManager.GetMonitorSettings(id);
+
+            ViewBag.DeviceId = id;
+            ViewBag.Title = m.SectorFullName;
+            ViewBag.Zone = m.PlaceName;
+            ViewBag.Window = (m.WindowNumber ?? 0).ToString("00");
+            var maxZoneTime = m.Attributes.Find(item => item.Name == ATTRIBUTE_MaxZoneTime);
+            int mzt;
+            if (maxZoneTime == null || string.IsNullOrEmpty(maxZoneTime.Value) || !int.TryParse(maxZoneTime.Value, out mzt))
+            {
+                mzt = -1;
+            }
+            ViewBag.MaxZoneTime = mzt;
+            var sCh = m.SectorFullName.First();
+            string sectorName = sCh.ToString().ToUpper() + String.Join("", m.SectorFullName.Skip(1));
+            switch (m.Code)
+            {
+                case VIEW_IndexNew:
+                case VIEW_DoctorIndexNew:
+                case VIEW_ClassIndexNew:
+                case VIEW_DoctorNew:
+                case VIEW_Advert:
+                case VIEW_ClassNew:
+                    sectorName = m.SectorLastName.ToUpper();
+                    break;
+                default:
+                    break;
+            }
+
+            ViewBag.Sector = sectorName;
+            ViewBag.QueryUrl = Url.Action("QueueDisplayInfo", new { deviceId = ViewBag.DeviceId, code = m.Code });
+            ViewBag.Attributes = m.Attributes;
+
+            ApplyStyle(m.Attributes);
+
+            return View(m.Code);
+        }
+
+        public FileResult clock(string Color)
+        {
+            if (Color.Length != 6 && Color.Length != 3)
+            {
+                throw new ArgumentOutOfRangeException("Color");
+            }
+
+            // здесь будем менять цвет также и по параметру
+            var s = System.IO.File.ReadAllText(Server.MapPath("~/Content/clock.svg")).Replace(REPLACE_MARK_ClockFillColor, "style=\"fill:#"+Color+";\"");
+            return File(Encoding.UTF8.GetBytes(s), MIME_SVG);
+        }
+
+        [HttpPost]
+        public JsonResult QueueDisplayInfo(string deviceId, string code)
+        {
+            System.Threading.Thread.CurrentThread.CurrentCulture = System.Globalization.CultureInfo.CreateSpecificCulture(CULTURE_Russian);
+
+            var l = _queueManager.GetList(deviceId);
+
+            switch (code)
+            {
+                case VIEW_Advert:
+                    return Json(new
+                    {
+                        column1 = DateTime.Now.ToShortTimeString(),
+                        column2 = DateTime.Now.ToShortDateString()
+                    });
+                case VIEW_DoctorIndexNew:
+                    return Json(new
+                    {
+                        data = l.Where(v => v.Status != TicketStatus.WaitingAfterStartProcessing).Select(v => new { number = v.Number, windowNumber = v.WindowNumber, inProcess = v.Status == TicketStatus.InProcess }).ToArray(),
+                        column1 = DateTime.Now.ToShortTimeString(),
+                        column2 = DateTime.Now.ToShortDateString()
+                    });
+                case VIEW_ClassIndexNew:
+                case VIEW_OldDoctorIndex:
+                    return Json(new
+                    {
+                        data = l.Select(v => new { number = v.Number, windowNumber = v.WindowNumber ?? "", elapsedTime = v.ElapsedTime }).ToArray(),
+                        column1 = DateTime.Now.ToShortTimeString(),
+                        column2 = DateTime.Now.ToShortDateString()
+                    });
+                case VIEW_ClassNew:
+                    return Json(new
+                    {
+                        data = l.Select(v => new { number = v.Number, ws = v.ExtNumber ?? "" }).ToArray(),
+                        column1 = DateTime.Now.ToShortTimeString(),
+                        column2 = DateTime.Now.ToShortDateString()
+                    });
+                case VIEW_OldClassIndex:
+                    var l1 = new List<object>();
+                    foreach (var item in l)
+                    {
+                        if (!string.IsNullOrEmpty(item.WindowNumber))
+                        {
+                            l1.Add(new
+                            {
+                                number = item.Number,
+                                inProcess = new
+                                {
+                                    window = item.WindowNumber,
+                                    text = item.ExtNumber
+                                }
+                            });
+                        } else {
+                            l1.Add(new { number = item.Number });
+                        }
+                    }
+                    return Json(new
+                    {
+                        data = l1.ToArray(),
+                        column1 = DateTime.Now.ToShortTimeString(),
+                        column2 = DateTime.Now.ToShortDateString()
+                    });
+                case VIEW_Index:
+                    var z = new
+                    {
+                        numbers = l.Where(vx => vx.Status == TicketStatus.InProcess || vx.Status == TicketStatus.WaitingAfterStartProcessing)
+                            .Select(v => new { number = v.Number, windowNumber = v.WindowNumber ?? "", inProcess = v.Status == TicketStatus.InProcess }).ToArray(),
+                        others = l.Where(vx => vx.Status == TicketStatus.WaitingBeforeProcessing || vx.Status == TicketStatus.None).Select(v => new { number = v.Number }).ToArray(),
+                        column1 = DateTime.Now.ToShortTimeString(),
+                        column2 = DateTime.Now.ToShortDateString()
+                    };
+                    return Json(z);
+                case VIEW_IndexNew:
+                    var c = new
+                    {
+                        numbers = l.Where(vx => vx.Status == TicketStatus.InProcess).Select(v => new { number = v.Number, windowNumber = v.WindowNumber ?? "", inProcess = true }).ToArray(),
+                        others = l.Where(vx => vx.Status == TicketStatus.WaitingBeforeProcessing || vx.Status == TicketStatus.None).Select(v => new { number = v.Number }).ToArray(),
+                        column1 = DateTime.Now.ToShortTimeString(),
+                        column2 = DateTime.Now.ToShortDateString()
+
+                    };
+                    return Json(c);
+                case VIEW_DoctorNew:
+                    var current = l.Where(xx => xx.Status == TicketStatus.InProcess || xx.Status == TicketStatus.WaitingAfterStartProcessing)
+                            .Select(v => new { ticket = v.Number, blink = v.Status == TicketStatus.InProcess, inProcess = v.Status == TicketStatus.InProcess || v.Status == TicketStatus.WaitingAfterStartProcessing }).SingleOrDefault()
+                            ?? new { ticket = "", blink = false, inProcess = true };
+                    var j = new
+                    {
+                        others = String.Join(", ", l.Where(xx => xx.Status == TicketStatus.WaitingBeforeProcessing || xx.Status == TicketStatus.None).Select(v => v.Number).Take(5)),
+                        ticket = current.ticket,
+                        blink = current.blink,
+                        blankTicket = String.IsNullOrWhiteSpace(current.ticket),
+                        column1 = DateTime.Now.ToShortTimeString(),
+                        column2 = DateTime.Now.ToShortDateString()
+                    };
+                    return Json(j);
+                case VIEW_OldDoctor:
+                    var currentOld = l.Where(xx => xx.Status == TicketStatus.InProcess || xx.Status == TicketStatus.WaitingAfterStartProcessing)
+                            .Select(v => new { ticket = v.Number, blink = v.Status == TicketStatus.InProcess, inProcess = v.Status == TicketStatus.InProcess || v.Status == TicketStatus.WaitingAfterStartProcessing }).SingleOrDefault()
+                            ?? new { ticket = "", blink = false, inProcess = true };
+                    var d = new
+                    {
+                        others = l.Where(xx => xx.Status == TicketStatus.WaitingBeforeProcessing || xx.Status == TicketStatus.None).Select(v => v.Number).Take(20).ToArray(),
+                        ticket = currentOld.ticket,
+                        blink = currentOld.blink,
+                        column1 = DateTime.Now.ToShortTimeString(),
+                        column2 = DateTime.Now.ToShortDateString()
+                    };
+                    return Json(d);
+                case VIEW_OldClass:
+                    return Json(new
+                    {
+                        data = l.Select(v => (object)new { number = v.Number, ws = v.ExtNumber, inProcess = (v.Status == TicketStatus.WaitingBeforeProcessing) }).ToArray(),
+                        column1 = DateTime.Now.ToShortTimeString(),
+                        column2 = DateTime.Now.ToShortDateString()
+                    });
+
+                default:
+                    throw new NotImplementedException(String.Format("Нет данных для табло типа: {0}", code));
+            }
+        }
+
+    }
+}

@@ -1,0 +1,11 @@
+using System.CodeDom.Compiler;
+
+namespace Ralbedor.ExternalSystems.Model
+{
+    public enum DALTELIXEventType
+    {
+        DALTELIX = 1,
+        Test = 2,
+        Medecine = 3,
+    }
+}

@@ -1,0 +1,63 @@
+#region using
+
+using Ralbedor.Kernel.Common.Data;
+using Ralbedor.Kernel.Common.Ticket;
+using Ralbedor.Kernel.Data;
+using Ralbedor.Kernel.Exceptions;
+using Ralbedor.Kernel.Model;
+#endregion // using
+
+namespace Ralbedor.Kernel.Action.Window {
+    public class CallTicket : BaseAction {
+        private WindowData _data;
+        
+        #region Конструктор
+        public CallTicket() {
+            _data = new WindowData();
+        }
+        #endregion // Конструктор
+
+        #region Методы
+
+        public override void Execute(IStoreConnection storeConnection, IWindowExecutionContext executionContext) {
+
+            #region Анализ данных
+
+            if (executionContext.WindowCurrentTicketID != null) {
+                throw new WindowException(
+                    200, executionContext.WindowCurrentTicketID.Value
+                );
+            }
+
+            if (executionContext.TicketStatus == TicketStatus.Canceled) {
+                throw new WindowException(1000, executionContext.TicketNumber);
+            }
+
+            if (executionContext.TicketStatus == TicketStatus.Closed
+                || (executionContext.TicketWindowGroupID == null && !executionContext.IsNewAlg)) {
+                throw new WindowWarningException(100, executionContext.TicketNumber);
+            }
+
+            if (executionContext.TicketStatus != TicketStatus.New && executionContext.TicketStatus != TicketStatus.HoldOver) {
+                throw new WindowWarningException(200, executionContext.TicketNumber);
+            }
+
+            if (executionContext.TicketWindowGroupID != executionContext.CallingWindowGroupID && !executionContext.IsNewAlg) {
+                throw new WindowException(400, executionContext.TicketWindowGroupID.Value, executionContext.CallingWindowGroupID);
+            }
+
+            if (executionContext.CallingWindowSectorID != executionContext.TicketSectorID) {
+                throw new WindowException(
+                    500, executionContext.TicketSectorID, executionContext.CallingWindowSectorID
+                );
+            }
+            #endregion // Анализ данных
+
+            _data.CallTicket(storeConnection, executionContext.TicketID.Value, executionContext.CallingWindowID);
+            executionContext.TicketStatus = TicketStatus.Called;
+            executionContext.IsSuccess = true;
+            executionContext.Message = "Талон успешно приглашен к окну";
+        }
+        #endregion // Методы
+    }
+}

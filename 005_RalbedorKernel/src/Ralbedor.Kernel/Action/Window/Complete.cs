@@ -1,0 +1,139 @@
+#region using
+
+using System;
+
+using Ralbedor.Kernel.Common;
+using Ralbedor.Kernel.Common.Data;
+using Ralbedor.Kernel.Common.Ticket;
+using Ralbedor.Kernel.Controller;
+using Ralbedor.Kernel.Data;
+using Ralbedor.Kernel.Exceptions;
+using Ralbedor.Kernel.Model;
+
+#endregion // using
+
+namespace Ralbedor.Kernel.Action.Window {
+    internal class Complete : BaseAction {
+
+        private static ServiceStageController _serviceStageController;
+
+        private WindowData _data;
+        private WindowQueueController _windowQueueController;
+
+        static Complete() {
+            _serviceStageController = new ServiceStageController();
+        }
+
+        #region Конструктор
+        public Complete() {
+            _data = new WindowData();
+            _windowQueueController = new WindowQueueController();
+        }
+        #endregion // Конструктор
+
+        #region Методы
+
+        public override void Execute(IStoreConnection storeConnection, IWindowExecutionContext executionContext) {
+            #region Анализ данных
+
+            if (executionContext.WindowCurrentTicketID == null) { throw new WindowException(100); }
+            if (executionContext.WindowCurrentTicketID.Value != executionContext.TicketID.Value) { throw new WindowException(200, executionContext.WindowCurrentTicketID.Value); }
+            if (executionContext.TicketStatus != TicketStatus.Processing) { throw new WindowException(700, executionContext.TicketID); }
+
+            #endregion // Анализ данных
+
+            var resultTicketStatus = TicketStatus.New;
+            int? sectorID = null;
+            int? windowNumber = null;
+            int placeID = 0;
+            int? serviceStageID = null;
+
+
+            if (!executionContext.IsNewAlg) {
+                if (executionContext.ToWindowGroupID != null) {
+                    if (executionContext.QueueType == WindowQueueType.SingleServiceByQueue) {
+                        windowNumber = _windowQueueController.GetLessBusyWindow(storeConnection, executionContext.ToWindowGroupID.Value);
+                    }
+                    else {
+                        if (executionContext.ToSectorID != null) {
+                            sectorID = executionContext.ToSectorID;
+                        }
+                        else {
+                            sectorID = _windowQueueController.GetLessBusyWindowGroupSector(storeConnection, executionContext.ToWindowGroupID.Value);
+                        }
+                    }
+                }
+
+                switch (executionContext.ServiceRouteType) {
+                    case ServiceRouteType.SingleService_Print:
+                        resultTicketStatus = TicketStatus.Closed;
+                        break;
+                    case ServiceRouteType.SingleService:
+                    case ServiceRouteType.SingleService_ByOrder:
+                    case ServiceRouteType.Select_Demand:
+                        if (executionContext.ToWindowGroupID == null)
+                            resultTicketStatus = TicketStatus.Closed;
+                        break;
+                }
+
+                _data.Complete(storeConnection, executionContext.TicketID.Value,
+                    (int)resultTicketStatus, executionContext.ToWindowGroupID, windowNumber, sectorID);
+            }
+            else { //new alg
+                executionContext.ToWindowGroupID = null;
+                windowNumber = null;
+                sectorID = null;
+                placeID = executionContext.PlaceID;
+
+                switch (executionContext.CurrentServiceStage.CompletationType) {
+                    case ServiceStageCompletationType.StayInPlace:
+                        resultTicketStatus = TicketStatus.New;
+                        break;
+
+                    case ServiceStageCompletationType.NextStage:
+                        resultTicketStatus = TicketStatus.New;
+
+                        var nextServiceStage = _serviceStageController.GetNextStage(storeConnection,
+                            executionContext.TicketServiceID, executionContext.CurrentServiceStage.ID);
+                        serviceStageID = nextServiceStage.ID;
+                        executionContext.ActionParameter = serviceStageID;
+
+                        if (nextServiceStage.DestinationType == ServiceDestinationType.Sector) {
+                            var sector = _serviceStageController.GetLessBusySectorOrDefault(storeConnection,
+                                executionContext.TicketServiceID, nextServiceStage.ID);
+                            sectorID = sector.ID;
+                            placeID = sector.PlaceID;
+                        }
+                        else {
+                            var window = _serviceStageController.GetLessBusyWindowOrDefault(storeConnection,
+                                executionContext.TicketServiceID, nextServiceStage.ID);
+                            sectorID = window.SectorID;
+                            windowNumber = window.ID;
+                            placeID = window.PlaceID;
+                        }
+                        break;
+
+                    case ServiceStageCompletationType.ToArchive:
+                        resultTicketStatus = TicketStatus.Closed;
+                        break;
+                }
+
+                _data.Complete(storeConnection,
+                    executionContext.TicketID.Value, (int)resultTicketStatus, executionContext.ToWindowGroupID, windowNumber, sectorID, placeID, serviceStageID);
+            }
+
+            executionContext.TicketStatus = resultTicketStatus;
+            executionContext.IsSuccess = true;
+            executionContext.Message = string.Format("Обслуживание талона № {0} завершено", executionContext.TicketNumber);
+        }
+
+        public override void ExecutionCompleted(IStoreConnection connection, IWindowExecutionContext context, int ticketHistoryID) {
+            if (context.IsNewAlg && context.CurrentServiceStage.CompletationType == ServiceStageCompletationType.NextStage) {
+                var ticketHistoryData = new TicketHistoryData();
+                ticketHistoryData.WriteSystemAction(connection, context.TicketServiceID, Convert.ToInt32(context.ActionParameter),
+                    context.TicketID.Value, TicketAction.SetWindowGroupFromRoute, context.TicketWindowGroupID);
+            }
+        }
+        #endregion // Методы
+    }
+}

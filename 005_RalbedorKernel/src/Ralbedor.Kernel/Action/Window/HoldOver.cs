@@ -1,0 +1,41 @@
+#region using
+
+using Ralbedor.Kernel.Common.Data;
+using Ralbedor.Kernel.Common.Ticket;
+using Ralbedor.Kernel.Data;
+using Ralbedor.Kernel.Exceptions;
+using Ralbedor.Kernel.Model;
+#endregion // using
+
+namespace Ralbedor.Kernel.Action.Window {
+    internal class HoldOver : BaseAction {
+        private WindowData _data;
+
+        #region Конструктор
+        public HoldOver() {
+            _data = new WindowData();
+        }
+        #endregion // Конструктор
+
+        #region Методы
+
+        public override void Execute(IStoreConnection storeConnection, IWindowExecutionContext executionContext) {
+            var resultStatus = TicketStatus.HoldOver;
+
+            if (executionContext.WindowCurrentTicketID == null) { throw new WindowException(100); }
+            if (executionContext.WindowCurrentTicketID.Value != executionContext.TicketID.Value) {
+                throw new WindowException(200, executionContext.WindowCurrentTicketID.Value);
+            }
+            if (executionContext.TicketStatus != TicketStatus.Processing) {
+                throw new WindowException(700, executionContext.TicketID);
+            }
+
+            _data.HoldOver(storeConnection, executionContext.TicketID.Value, 
+                resultStatus, executionContext.CallingWindowID, 0, 0, executionContext.ProcessingTime);
+            executionContext.TicketStatus = TicketStatus.HoldOver;
+            executionContext.IsSuccess = true;
+            executionContext.Message = string.Format("Талон № {0} отложен", executionContext.TicketNumber);
+        }
+        #endregion // Методы
+    }
+}

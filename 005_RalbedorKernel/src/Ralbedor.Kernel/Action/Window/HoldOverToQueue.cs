@@ -1,0 +1,67 @@
+#region using
+
+using System;
+using System.Data;
+using Ralbedor.Kernel.Common.Data;
+using Ralbedor.Kernel.Common.Ticket;
+using Ralbedor.Kernel.Data;
+using Ralbedor.Kernel.Exceptions;
+using Ralbedor.Kernel.Model;
+#endregion // using
+
+namespace Ralbedor.Kernel.Action.Window {
+    public class HoldOverToQueue : BaseAction {
+        private WindowData _data;
+        
+        #region Конструктор
+        public HoldOverToQueue() {
+            _data = new WindowData();
+        }
+        #endregion // Конструктор
+
+        #region Методы
+
+        public override void Execute(IStoreConnection storeConnection, IWindowExecutionContext executionContext) {
+            int? queueNumber = null;
+            var resultStatus = TicketStatus.HoldOver;
+
+            if (executionContext.WindowCurrentTicketID == null) { throw new WindowException(100); }
+            if (executionContext.WindowCurrentTicketID.Value != executionContext.TicketID.Value) {
+                throw new WindowException(200, executionContext.WindowCurrentTicketID.Value);
+            }
+            if (executionContext.TicketStatus != TicketStatus.Called) {
+                throw new WindowException(800, executionContext.TicketID); 
+            }
+
+            if (executionContext.QueueType == WindowQueueType.SingleServiceByQueue) {
+                queueNumber = executionContext.CallingWindowID;
+            }
+
+            var holdOverCount = 0;
+            var maxHoldOverCount = 0;
+            var holdOverMinutes = 0;
+
+            using (var holdOverInfo = _data.GetHoldOverInfo(storeConnection, executionContext.TicketID.Value)) {
+                holdOverInfo.Read();
+                holdOverCount = holdOverInfo.GetValue<int>("HoldOverCount");
+                maxHoldOverCount = holdOverInfo.GetValue<int>("MaxHoldOverCount");
+                holdOverMinutes = holdOverInfo.GetValue<int>("HoldOverMinutes");
+            }
+
+            holdOverCount++;
+            if (holdOverCount > maxHoldOverCount) { resultStatus = TicketStatus.Refused; }
+
+            _data.HoldOver(storeConnection, executionContext.TicketID.Value, 
+                resultStatus, queueNumber, holdOverCount, holdOverMinutes, 0);
+            executionContext.TicketStatus = resultStatus;
+            executionContext.IsSuccess = true;
+            if (resultStatus == TicketStatus.HoldOver) {
+                executionContext.Message = string.Format("Талон № {0} отложен в очередь", executionContext.TicketNumber);
+            } 
+            else {
+                executionContext.Message = string.Format("Талону № {0} отказано в обслуживании", executionContext.TicketNumber);
+            }
+        }
+        #endregion // Методы
+    }
+}

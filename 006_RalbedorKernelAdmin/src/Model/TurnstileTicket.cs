@@ -1,0 +1,8 @@
+namespace Ralbedor.Kernel.Admin.Model
+{
+    public class TurnstileTicket
+    {
+        public long ID { get; set; }
+        public string Number { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Ralbedor.Kernel.Common.Data
+{
+    public interface IStoreConnectionType
+    {
+        IStoreConnection CreateConnection();
+    }
+}

@@ -1,0 +1,15 @@
+using System.Data;
+using System.Data.SqlClient;
+
+namespace Ralbedor.Kernel.Common.Data
+{
+    public static class SqlCommandHelper
+    {
+        public static void AddParameter(this IDbCommand command, string parameterName, System.Data.SqlDbType type, object value)
+        {
+            command.Parameters.Add(
+                new SqlParameter(parameterName, value ?? System.DBNull.Value) { SqlDbType = type }
+            );
+        }
+    }
+}

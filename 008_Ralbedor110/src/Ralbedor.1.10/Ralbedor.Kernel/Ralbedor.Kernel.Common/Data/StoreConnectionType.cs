@@ -1,0 +1,32 @@
+using System.Data.SqlClient;
+
+namespace Ralbedor.Kernel.Common.Data
+{
+    public class StoreConnectionType : IStoreConnectionType
+    {
+
+        IStoreConnection _storeConnection;
+        SqlConnection _connection;
+
+        public StoreConnectionType(string connectionString = null)
+        {
+            if (connectionString == null)
+                connectionString = ConnectrionStringUtil.Get("RalbedorConnectionString");
+
+            _connection = new SqlConnection(connectionString);
+        }
+
+        public IStoreConnection CreateConnection()
+        {
+            if (_storeConnection == null)
+            {
+                _storeConnection = new StoreConnection(null, _connection);
+                return _storeConnection;
+            }
+            else
+            {
+                return _storeConnection.CreateConnection();
+            }
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Ralbedor.Kernel.Common.Monitor
+{
+    public class SpeakingMonitor
+    {
+
+        public string IPAdress { get; set; }
+        public int? Port { get; set; }
+
+    }
+}

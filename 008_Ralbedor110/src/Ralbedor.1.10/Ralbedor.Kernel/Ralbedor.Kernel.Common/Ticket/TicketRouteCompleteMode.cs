@@ -1,0 +1,33 @@
+namespace Ralbedor.Kernel.Common.Ticket
+{
+    /// <summary>
+    ///Варианты окончания отработки талона на текущем этапе в рамках группы решеров 
+    /// </summary>
+    public enum TicketRouteCompleteMode
+    {
+        /// <summary>
+        ///Завершить в архив 
+        /// </summary>
+        Archive = 1,
+
+        /// <summary>
+        ///Перепрыгнуть к следующей группе решеров 
+        /// </summary>
+        Next = 2,
+
+        /// <summary>
+        ///Перепрыгнуть на заданную группу решеров 
+        /// </summary>
+        Custom = 3,
+
+        /// <summary>
+        ///Ждать события
+        /// </summary>
+        WaitEvent = 4,
+
+        /// <summary>
+        /// Исключить из дальнейшей маршрутизации
+        /// </summary>
+        Exclude = 5
+    }
+}

@@ -1,0 +1,8 @@
+namespace Ralbedor.Kernel.Statistics.Controller
+{
+    public class SessionPresentTickets
+    {
+        public int WindowGroupID { get; set; }
+        public int Count { get; set; }
+    }
+}
