@@ -46,12 +46,12 @@ namespace Ralbedor.Kernel.Common.Monitor.SpeakProvider
             {
                 using (UdpClient client = new UdpClient())
                 {
-                    client.SendAsync(packet, packet.Length, hostName, port);
+                    client.Send(packet, packet.Length, hostName, port);
                 }
             }
             catch (Exception ex)
             {
-                Trace.TraceError(ex.Message);
+                System.Diagnostics.Trace.TraceError(ex.Message);
             }
         }
     }
