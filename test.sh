@@ -1,7 +1,8 @@
 #!/usr/bin/env bash
-# Собирает решение и выполняет тесты; итог печатается отдельной строкой "N passed, N failed".
+# Загружает базу (Database/load.sh), собирает решение и выполняет тесты; итог печатается отдельной строкой "N passed, N failed".
 set -o pipefail
 cd "$(dirname "$0")"
+Database/load.sh || exit 1
 log=$(mktemp)
 dotnet test Ralbedor.slnx 2>&1 | tee "$log"
 rc=$?

@@ -1,17 +1,16 @@
 using System.Data;
-using System.Data.SqlClient;
+using MySqlConnector;
 
 namespace System
 {
     public static class Sql
     {
-        public static void AddParameter(this SqlCommand command, string parameterName, SqlDbType type, object value)
+        public static void AddParameter(this MySqlCommand command, string parameterName, SqlDbType type, object value)
         {
             command.Parameters.Add(
-                new SqlParameter
+                new MySqlParameter
                 {
                     ParameterName = parameterName,
-                    SqlDbType = type,
                     Value = value
                 }
             );
@@ -27,9 +26,9 @@ namespace System
             return (T)value;
         }
 
-        public static SqlCommand CreateCommand(this SqlConnection connection, string procedureName)
+        public static MySqlCommand CreateCommand(this MySqlConnection connection, string procedureName)
         {
-            return new SqlCommand(procedureName, connection) { CommandType = CommandType.StoredProcedure };
+            return new MySqlCommand(procedureName, connection) { CommandType = CommandType.StoredProcedure };
         }
     }
 }

@@ -1,5 +1,5 @@
 using System.Data;
-using System.Data.SqlClient;
+using MySqlConnector;
 
 namespace Ralbedor.Kernel.Common.Data
 {
@@ -8,7 +8,7 @@ namespace Ralbedor.Kernel.Common.Data
         public static void AddParameter(this IDbCommand command, string parameterName, System.Data.SqlDbType type, object value)
         {
             command.Parameters.Add(
-                new SqlParameter(parameterName, value ?? System.DBNull.Value) { SqlDbType = type }
+                new MySqlParameter(parameterName, value ?? System.DBNull.Value)
             );
         }
     }

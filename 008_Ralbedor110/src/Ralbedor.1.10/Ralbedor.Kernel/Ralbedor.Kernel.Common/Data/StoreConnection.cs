@@ -1,5 +1,5 @@
 using System.Data;
-using System.Data.SqlClient;
+using MySqlConnector;
 
 namespace Ralbedor.Kernel.Common.Data
 {
@@ -8,8 +8,8 @@ namespace Ralbedor.Kernel.Common.Data
   
         object _transactionOwner;
         object _rootOwner;
-        SqlTransaction _transaction;
-        SqlConnection _connection;
+        MySqlTransaction _transaction;
+        MySqlConnection _connection;
 
         public object RootOwner
         {
@@ -27,7 +27,7 @@ namespace Ralbedor.Kernel.Common.Data
             return connect;
         }
 
-        public StoreConnection(object rootOwner, SqlConnection connection)
+        public StoreConnection(object rootOwner, MySqlConnection connection)
         {
             if (rootOwner != null)
             {
@@ -42,7 +42,7 @@ namespace Ralbedor.Kernel.Common.Data
 
         public IDbCommand NextCommand(string commandName)
         {
-            var command = new SqlCommand(commandName, _connection);
+            var command = new MySqlCommand(commandName, _connection);
             command.Transaction = _transaction;
             command.CommandType = CommandType.StoredProcedure;
 

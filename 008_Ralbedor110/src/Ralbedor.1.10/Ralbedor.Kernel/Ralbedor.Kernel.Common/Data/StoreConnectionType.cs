@@ -1,4 +1,4 @@
-using System.Data.SqlClient;
+using MySqlConnector;
 
 namespace Ralbedor.Kernel.Common.Data
 {
@@ -6,14 +6,14 @@ namespace Ralbedor.Kernel.Common.Data
     {
 
         IStoreConnection _storeConnection;
-        SqlConnection _connection;
+        MySqlConnection _connection;
 
         public StoreConnectionType(string connectionString = null)
         {
             if (connectionString == null)
                 connectionString = ConnectrionStringUtil.Get("RalbedorConnectionString");
 
-            _connection = new SqlConnection(connectionString);
+            _connection = new MySqlConnection(connectionString);
         }
 
         public IStoreConnection CreateConnection()

@@ -1,18 +1,18 @@
-using System.Data.SqlClient;
+using MySqlConnector;
 
 namespace Ralbedor.Kernel.Common.Data
 {
     public class StoreLogConnectionType : IStoreConnectionType
     {
         IStoreConnection _storeConnection;
-        SqlConnection _connection;
+        MySqlConnection _connection;
 
         public StoreLogConnectionType(string connectionString = null)
         {
             if (connectionString == null)
                 connectionString = ConnectrionStringUtil.Get("RalbedorLogConnectionString");
 
-            _connection = new SqlConnection(connectionString);
+            _connection = new MySqlConnection(connectionString);
         }
 
         public IStoreConnection CreateConnection()

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.Data.SqlClient;
+using MySqlConnector;
 using System.Diagnostics;
 using System.Threading;
 
@@ -54,9 +54,9 @@ namespace Ralbedor.Kernel.Common.Trace
 
             _sourceID = _getSourceID(hostName);
 
-            using (var connection = new SqlConnection(_connectionString))
+            using (var connection = new MySqlConnection(_connectionString))
             {
-                using (var command = new SqlCommand("trace.Load", connection))
+                using (var command = new MySqlCommand("trace.Load", connection))
                 {
                     command.CommandType = System.Data.CommandType.StoredProcedure;
                     connection.Open();
@@ -117,10 +117,11 @@ namespace Ralbedor.Kernel.Common.Trace
         {
             var methodName = string.Empty;
             var stackTrace = new StackTrace();
-            var currentMethod = stackTrace.GetFrame(_stackFrameNumber).GetMethod();
+            var frameNumber = _stackFrameNumber;
+            var currentMethod = stackTrace.GetFrame(frameNumber).GetMethod();
 
-            if (currentMethod.ReflectedType != null && currentMethod.ReflectedType.Namespace == "System.Diagnostics")
-                currentMethod = stackTrace.GetFrame(_stackFrameNumber + 1).GetMethod();
+            while (currentMethod.ReflectedType != null && currentMethod.ReflectedType.Namespace == "System.Diagnostics")
+                currentMethod = stackTrace.GetFrame(++frameNumber).GetMethod();
 
             var currentClass = currentMethod.ReflectedType;
 
@@ -139,9 +140,9 @@ namespace Ralbedor.Kernel.Common.Trace
                 var methodID = _getMethodID(methodName);
                 if (methodID > 0)
                 {
-                    using (var connection = new SqlConnection(_connectionString))
+                    using (var connection = new MySqlConnection(_connectionString))
                     {
-                        using (var command = new SqlCommand("trace.Write", connection))
+                        using (var command = new MySqlCommand("trace.Write", connection))
                         {
                             command.CommandType = System.Data.CommandType.StoredProcedure;
                             connection.Open();
@@ -167,10 +168,10 @@ namespace Ralbedor.Kernel.Common.Trace
                 {
                     if (!_methods.TryGetValue(methodName, out id))
                     {
-                        using (var connection = new SqlConnection(_connectionString))
+                        using (var connection = new MySqlConnection(_connectionString))
                         {
                             connection.Open();
-                            using (var command = new SqlCommand("trace.AddMethod", connection))
+                            using (var command = new MySqlCommand("trace.AddMethod", connection))
                             {
                                 command.CommandType = System.Data.CommandType.StoredProcedure;
                                 command.AddParameter("@MethodName", System.Data.SqlDbType.VarChar, methodName);
@@ -187,10 +188,10 @@ namespace Ralbedor.Kernel.Common.Trace
 
         private int _getSourceID(string source)
         {
-            using (var connection = new SqlConnection(_connectionString))
+            using (var connection = new MySqlConnection(_connectionString))
             {
                 connection.Open();
-                using (var command = new SqlCommand("trace.AddSource", connection))
+                using (var command = new MySqlCommand("trace.AddSource", connection))
                 {
                     command.CommandType = System.Data.CommandType.StoredProcedure;
                     command.AddParameter("@SourceName", System.Data.SqlDbType.VarChar, source);
@@ -209,10 +210,10 @@ namespace Ralbedor.Kernel.Common.Trace
                     if (!_categories.TryGetValue(category, out id))
                     {
 
-                        using (var connection = new SqlConnection(_connectionString))
+                        using (var connection = new MySqlConnection(_connectionString))
                         {
                             connection.Open();
-                            using (var command = new SqlCommand("trace.AddCategory", connection))
+                            using (var command = new MySqlCommand("trace.AddCategory", connection))
                             {
                                 command.CommandType = System.Data.CommandType.StoredProcedure;
                                 command.AddParameter("@CategoryName", System.Data.SqlDbType.VarChar, category);
