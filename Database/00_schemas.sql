@@ -12,3 +12,9 @@ CREATE USER IF NOT EXISTS 'ralbedor'@'%' IDENTIFIED BY 'ralbedor';
 CREATE USER IF NOT EXISTS 'ralbedor'@'localhost' IDENTIFIED BY 'ralbedor';
 GRANT ALL PRIVILEGES ON *.* TO 'ralbedor'@'%';
 GRANT ALL PRIVILEGES ON *.* TO 'ralbedor'@'localhost';
+
+-- Вычисленные столбцы (COUNT, SUM, сравнения) MariaDB отдаёт как BIGINT/INT; читатели ждут INT и BIT точно.
+DELIMITER //
+CREATE OR REPLACE FUNCTION tic.AsInt(v BIGINT) RETURNS INT DETERMINISTIC RETURN v//
+CREATE OR REPLACE FUNCTION tic.AsBit(v BIGINT) RETURNS TINYINT(1) DETERMINISTIC RETURN v <> 0//
+DELIMITER ;
