@@ -6,19 +6,27 @@ namespace Ralbedor.Kernel.Admin.Model
         Logoff,
         Create,
         Update,
-        Delete
+        Delete,
+        Logout = Logoff,
+        Add = Create,
+        Edit = Update,
+        Modify = Update
     };
 
     public enum InfomatStatus : int
     {
 		NotWorking=1,
-		Working=2
+		Working=2,
+		Ok = Working,
+		Failure = NotWorking
     };
 
 	public enum MonitorStatus : int
 	{
 		Working = 0,
-		NotWorking
+		NotWorking,
+		Ok = Working,
+		Fail = NotWorking
 	};
 
     public enum MonitorTypeAttributeType : int
@@ -36,6 +44,8 @@ namespace Ralbedor.Kernel.Admin.Model
 	public enum TicketStallStatus : int
 	{
 		Working = 1,
-		NotWorking
+		NotWorking,
+		Available = Working,
+		Inactive = NotWorking
 	}
 }

@@ -80,6 +80,8 @@ namespace Ralbedor.Kernel.Admin.Model
     public enum TunrstileMonitorStatus : int
     {
         Work = 1,
-        DontWork
+        DontWork,
+        Available = Work,
+        Inactive = DontWork
     }
 }

@@ -4,7 +4,7 @@ using Ralbedor.Kernel.Common.Data;
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Data.SqlClient;
+using MySqlConnector;
 
 namespace Ralbedor.Kernel.Admin.Controller
 {
@@ -112,9 +112,10 @@ namespace Ralbedor.Kernel.Admin.Controller
             {
                 connection.BeginTransaction();
                 String json = null;
+                Queue old = null;
                 if (queue.ID != null)
                 {
-                    Queue old = Load(connection, (int)queue.ID);
+                    old = Load(connection, (int)queue.ID);
                     System.Web.Script.Serialization.JavaScriptSerializer s = new System.Web.Script.Serialization.JavaScriptSerializer();
                     json = s.Serialize(old);
                 }
@@ -125,6 +126,8 @@ namespace Ralbedor.Kernel.Admin.Controller
                         _data.CreateSequence(connection, queue.QueueName, queue.StartValue, queue.EndValue);
                         break;
                     case ActionType.Update:
+                        if (old.QueueName != queue.QueueName)
+                            _data.RenameSequence(connection, old.QueueName, queue.QueueName);
                         _data.AlterSequence(connection, queue.QueueName, queue.StartValue, queue.EndValue);
                         break;
                 }

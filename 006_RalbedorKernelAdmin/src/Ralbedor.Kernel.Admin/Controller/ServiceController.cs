@@ -125,7 +125,7 @@ namespace Ralbedor.Kernel.Admin.Controller
         /// </summary>
         /// <param name="id">Идентификатор услуги</param>
         /// <returns>Список типов маршрутов</returns>
-        public List<ServiceRouteType> GetRouteTypes(IStoreConnectionType connectionType, int? id)
+        public List<ServiceRouteType> GetRouteTypes(IStoreConnectionType connectionType, int? id = null)
         {
             using (IStoreConnection connection = connectionType.CreateConnection())
             {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using Ralbedor.Kernel.Common.Data;
 using Ralbedor.Kernel.Admin.Data;
-using System.Sql;
 using System.Data;
 
 using Ralbedor.Kernel.Common;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using Ralbedor.Kernel.Admin.Data;
-using System.Sql;
 using Ralbedor.Kernel.Admin.Model;
 using Ralbedor.Kernel.Common.Data;
 using System.Data;

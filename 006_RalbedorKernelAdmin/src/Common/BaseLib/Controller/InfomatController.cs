@@ -7,7 +7,6 @@ using Ralbedor.Kernel.Common;
 using Ralbedor.Kernel.Common.Data;
 using Ralbedor.Kernel.Admin.Data;
 using Ralbedor.Kernel.Admin.Model;
-using System.Sql;
 using System.Data;
 using System.ComponentModel.DataAnnotations;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Ralbedor.Kernel.Admin.Data;
-using System.Sql;
 using Ralbedor.Kernel.Admin.Model;
 using Ralbedor.Kernel.Common.Data;
 using System.Data;

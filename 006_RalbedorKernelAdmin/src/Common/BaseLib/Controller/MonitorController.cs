@@ -5,7 +5,6 @@ using System.Web.Script.Serialization;
 
 using Ralbedor.Kernel.Common.Data;
 using Ralbedor.Kernel.Admin.Data;
-using System.Sql;
 using System.Data;
 using System.ComponentModel.DataAnnotations;
 

@@ -51,9 +51,19 @@ namespace Ralbedor.Kernel.Admin.Data
             }
         }
 
+        internal void RenameSequence(IStoreConnection connection, String oldName, String newName)
+        {
+            using (IDbCommand command = connection.NextCommand(String.Format("RENAME TABLE [tic].[{0}] TO [tic].[{1}]", EscapeIdentifier(oldName), EscapeIdentifier(newName))))
+            {
+                command.CommandType = CommandType.Text;
+
+                command.ExecuteNonQuery();
+            }
+        }
+
         internal void CreateSequence(IStoreConnection connection, String queueName, Int32 startValue, Int32 endValue)
         {
-            using (IDbCommand command = connection.NextCommand(String.Format("CREATE SEQUENCE [tic].[{0}] AS INT START WITH {1} INCREMENT BY 1 MINVALUE {1} MAXVALUE {2} CYCLE CACHE  10 ", EscapeIdentifier(queueName), startValue, endValue)))
+            using (IDbCommand command = connection.NextCommand(String.Format("CREATE SEQUENCE [tic].[{0}] START WITH {1} INCREMENT BY 1 MINVALUE {1} MAXVALUE {2} CYCLE CACHE  10 ", EscapeIdentifier(queueName), startValue, endValue)))
             {
                 command.CommandType = CommandType.Text;
 
@@ -63,7 +73,7 @@ namespace Ralbedor.Kernel.Admin.Data
 
         internal void AlterSequence(IStoreConnection connection, String queueName, Int32 startValue, Int32 endValue)
         {
-            using (IDbCommand command = connection.NextCommand(String.Format("ALTER SEQUENCE [tic].[{0}] RESTART WITH {1} INCREMENT BY 1 MINVALUE {1} MAXVALUE {2} CYCLE CACHE  10 ", EscapeIdentifier(queueName), startValue, endValue)))
+            using (IDbCommand command = connection.NextCommand(String.Format("ALTER SEQUENCE [tic].[{0}] START WITH {1} RESTART WITH {1} INCREMENT BY 1 MINVALUE {1} MAXVALUE {2} CYCLE CACHE  10 ", EscapeIdentifier(queueName), startValue, endValue)))
             {
                 command.CommandType = CommandType.Text;
 

@@ -4,7 +4,6 @@ using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using System.Web.Script.Serialization;
 using Ralbedor.Kernel.Admin.Data;
-using Ralbedor.Kernel.Admin.Exceptions;
 using Ralbedor.Kernel.Admin.Model;
 using Ralbedor.Kernel.Common.Data;
 

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using Ralbedor.Kernel.Admin.Data;
 using Ralbedor.Kernel.Admin.Model;

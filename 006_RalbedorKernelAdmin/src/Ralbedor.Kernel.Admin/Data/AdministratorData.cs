@@ -1,0 +1,27 @@
+using System.Data;
+using Ralbedor.Kernel.Common.Data;
+
+namespace Ralbedor.Kernel.Admin.Data
+{
+    class AdministratorData
+    {
+        internal IDataReader GetSettings(IStoreConnection connection)
+        {
+            using (IDbCommand cmd = connection.NextCommand("adm.AdministratorData_GetSettings"))
+            {
+                return cmd.ExecuteReader();
+            }
+        }
+
+        internal void SaveSetting(IStoreConnection connection, string settingName, string settingValue)
+        {
+            using (IDbCommand cmd = connection.NextCommand("adm.AdministratorData_SaveSetting"))
+            {
+                cmd.AddParameter("@Key", SqlDbType.VarChar, settingName);
+                cmd.AddParameter("@Value", SqlDbType.VarChar, settingValue);
+
+                cmd.ExecuteNonQuery();
+            }
+        }
+    }
+}
