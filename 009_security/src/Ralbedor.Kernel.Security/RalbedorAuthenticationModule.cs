@@ -7,10 +7,8 @@ using System.Web.Security;
 using System.Threading;
 using Ralbedor.Kernel.Common.Data;
 using Ralbedor.Kernel.Security.Controller;
-using Ralbedor.Kernel.Security.Helpers;
 using Ralbedor.Kernel.Security.Implementation;
 using Ralbedor.Kernel.Security.Model;
-using Ralbedor.Kernel.Security.Providers.Authentication;
 
 namespace Ralbedor.Kernel.Security
 {

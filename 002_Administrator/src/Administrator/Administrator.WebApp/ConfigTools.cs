@@ -2,7 +2,7 @@ using System;
 using System.Configuration;
 using System.IO;
 
-namespace Ralbedor.Administrator.WebApp
+namespace Ralbedor.Kernel.Security.Implementation
 {
     public static class ConfigTools
     {

@@ -1,0 +1,17 @@
+using System.Collections.Generic;
+
+namespace Ralbedor.Kernel.Security.Model
+{
+    /// <summary>
+    /// Модуль системы со своими ролями, объектами безопасности и действиями
+    /// </summary>
+    public class Module
+    {
+        public int Id { get; set; }
+        public string Name { get; set; }
+        public string Code { get; set; }
+        public List<Role> Roles { get; set; }
+        public List<Action> Actions { get; set; }
+        public List<SecurityItem> SecurityItems { get; set; }
+    }
+}
