@@ -34,7 +34,7 @@ CREATE TABLE IF NOT EXISTS WindowGroup (
   Name VARCHAR(200) NOT NULL,
   PlaceID INT NOT NULL,
   Type VARCHAR(100) NULL,
-  QueueType INT NOT NULL DEFAULT 1,
+  QueueType INT NOT NULL,
   SecurityRole VARCHAR(200) NULL,
   MaxIdleTime INT NOT NULL DEFAULT 0,
   MaxWaitingTime INT NOT NULL DEFAULT 0,
@@ -51,7 +51,7 @@ CREATE TABLE IF NOT EXISTS WindowMonitorSystem (
   ID CHAR(36) NOT NULL PRIMARY KEY,
   Name VARCHAR(200) NOT NULL);
 
--- Окна операторов; WindowShowModeID — WindowShowMode; рабочее состояние: StateID — WindowState, текущий оператор и талон
+-- Окна операторов; WindowShowModeID — WindowShowMode; рабочее состояние: StateID — WindowState (1 закрыто), текущий оператор и талон
 CREATE TABLE IF NOT EXISTS Window (
   ID INT AUTO_INCREMENT PRIMARY KEY,
   WindowGroupID INT NOT NULL,
@@ -60,7 +60,7 @@ CREATE TABLE IF NOT EXISTS Window (
   IP VARCHAR(50) NULL,
   Port INT NULL,
   WindowMonitorSystemID CHAR(36) NULL,
-  WindowShowModeID INT NOT NULL DEFAULT 1,
+  WindowShowModeID INT NOT NULL,
   ServiceGroupID INT NULL,
   StateID INT NOT NULL DEFAULT 1,
   UserID INT NULL,
@@ -105,7 +105,7 @@ CREATE TABLE IF NOT EXISTS Service (
   IsActive TINYINT(1) NOT NULL DEFAULT 1,
   IsExtended TINYINT(1) NOT NULL DEFAULT 0,
   TravelTime INT NOT NULL DEFAULT 0,
-  ServiceRouteTypeID INT NOT NULL DEFAULT 1,
+  ServiceRouteTypeID INT NOT NULL,
   ServiceGroupID INT NULL,
   KEY IX_Service_WindowGroup (WindowGroupID));
 
@@ -124,8 +124,8 @@ CREATE TABLE IF NOT EXISTS ServiceStage (
   Name VARCHAR(200) NOT NULL,
   "Order" INT NOT NULL DEFAULT 0,
   TimeOfHistory INT NOT NULL DEFAULT 0,
-  CompletationTypeID INT NOT NULL DEFAULT 3,
-  DestinationTypeID INT NOT NULL DEFAULT 1,
+  CompletationTypeID INT NOT NULL,
+  DestinationTypeID INT NOT NULL,
   MaxWaitingTime INT NOT NULL DEFAULT 0,
   MaxExecutingTime INT NOT NULL DEFAULT 0,
   KEY IX_ServiceStage_Service (ServiceID, "Order"));
@@ -175,7 +175,7 @@ CREATE TABLE IF NOT EXISTS MonitorTypeAttribute (
   ID INT AUTO_INCREMENT PRIMARY KEY,
   MonitorTypeID INT NOT NULL,
   Name VARCHAR(100) NOT NULL,
-  Type INT NOT NULL DEFAULT 1,
+  Type INT NOT NULL,
   UNIQUE KEY UX_MonitorTypeAttribute (MonitorTypeID, Name));
 
 -- Значения атрибутов типа табло по месту
@@ -209,7 +209,7 @@ CREATE TABLE IF NOT EXISTS TurnstileGroup (
   ToPlaceID INT NOT NULL,
   WindowGroupID INT NULL);
 
--- Турникеты; ID — идентификатор устройства; TurnstileStatusID — TurnstileStatus
+-- Турникеты; ID — идентификатор устройства; TurnstileStatusID — TurnstileStatus (3 обычный)
 CREATE TABLE IF NOT EXISTS Turnstile (
   UID INT AUTO_INCREMENT PRIMARY KEY,
   ID VARCHAR(100) NOT NULL UNIQUE,
@@ -244,7 +244,7 @@ CREATE TABLE IF NOT EXISTS Infomat (
 -- Общие настройки; Type — SettingType (1 число, 2 строка)
 CREATE TABLE IF NOT EXISTS Setting (
   "Key" VARCHAR(100) NOT NULL PRIMARY KEY,
-  Type INT NOT NULL DEFAULT 2,
+  Type INT NOT NULL,
   Value VARCHAR(2000) NULL,
   Description VARCHAR(500) NULL);
 
@@ -286,7 +286,6 @@ CREATE TABLE IF NOT EXISTS Ticket (
   ID BIGINT AUTO_INCREMENT PRIMARY KEY,
   Number VARCHAR(20) NOT NULL,
   CreateDate DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
-  TicketStallID INT NULL,
   OriginalServiceID INT NOT NULL,
   ServiceID INT NOT NULL,
   ServiceStageID INT NULL,
@@ -397,7 +396,6 @@ CREATE TABLE IF NOT EXISTS TicketAttribute (
   Medicine_pass INT NOT NULL DEFAULT 0,
   AnalysisOfrine TINYINT(1) NOT NULL DEFAULT 0,
   TestInterrupted TINYINT(1) NOT NULL DEFAULT 0,
-  ClassWindowID INT NULL,
   ClassPlace INT NULL,
   SentDate DATETIME NULL,
   SentCode VARCHAR(100) NULL);
