@@ -30,7 +30,7 @@ namespace Ralbedor.Kernel.Statistics.Controller
                 Name = "День",
                 StartDate = sessionDate,
                 EndDate = sessionDate.AddSeconds(43199),
-                StartPeriod = new TimeSpan(0, 8, 0),
+                StartPeriod = new TimeSpan(8, 0, 0),
                 EndPeriod = new TimeSpan(0, 19, 59, 59)
             });
             report.Sessions.Add(new ServiceSession()
@@ -39,7 +39,7 @@ namespace Ralbedor.Kernel.Statistics.Controller
                 Name = "Ночь",
                 StartDate = sessionDate.AddHours(12),
                 EndDate = sessionDate.AddSeconds(86399),
-                StartPeriod = new TimeSpan(0, 20, 0),
+                StartPeriod = new TimeSpan(20, 0, 0),
                 EndPeriod = new TimeSpan(0, 7, 59, 59)
             });
 
@@ -89,7 +89,7 @@ namespace Ralbedor.Kernel.Statistics.Controller
                 Name = "День",
                 StartDate = startPeriod,
                 EndDate = startPeriod.AddHours(11),
-                StartPeriod = new TimeSpan(0, 8, 0),
+                StartPeriod = new TimeSpan(8, 0, 0),
                 EndPeriod = new TimeSpan(0, 19, 59, 59)
             });
             report.Sessions.Add(new ServiceSession()
@@ -97,7 +97,7 @@ namespace Ralbedor.Kernel.Statistics.Controller
                 Name = "Ночь",
                 StartDate = startPeriod.AddHours(12),
                 EndDate = startPeriod.AddHours(23),
-                StartPeriod = new TimeSpan(0, 20, 0),
+                StartPeriod = new TimeSpan(20, 0, 0),
                 EndPeriod = new TimeSpan(0, 7, 59, 59)
             });
             //Получить данные из БД

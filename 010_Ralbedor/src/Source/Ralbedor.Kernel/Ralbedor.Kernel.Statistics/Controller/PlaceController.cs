@@ -11,7 +11,6 @@ namespace Ralbedor.Kernel.Statistics.Controller
     using Ralbedor.Kernel.Common.Data;
     using Ralbedor.Kernel.Common.Ticket;
     using Ralbedor.Kernel.Common.Window;
-    using Ralbedor.Kernel.Common.Converter;
     using Ralbedor.Kernel.Statistics.Data;
     using Ralbedor.Kernel.Statistics.Model;
     #endregion
@@ -241,7 +240,7 @@ namespace Ralbedor.Kernel.Statistics.Controller
                 while (reader.Read())
                 {
                     int sectorID = reader.GetValue<int>("SectorID");
-                    sectorHashTable[sectorID].ActiveWindowCount = reader.GetValue<int>("WindowCount");
+                    sectorHashTable[sectorID].WindowOnPaused = reader.GetValue<int>("WindowCount");
                 }
 
 
