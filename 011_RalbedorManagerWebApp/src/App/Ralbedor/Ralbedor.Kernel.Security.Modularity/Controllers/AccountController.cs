@@ -4,14 +4,45 @@ using System;
 using System.Web;
 using System.Web.Mvc;
 using System.Web.Security;
+using Ralbedor.Kernel.Common.Data;
 using Ralbedor.Kernel.Common.Trace;
+using Ralbedor.Kernel.Security.Controller;
 using Ralbedor.Kernel.Security.Implementation;
+using Ralbedor.Kernel.Security.Model;
 
 namespace Ralbedor.Manager.WebApp.Controllers
 {
     [ErrorHandling]
     public class AccountController : Controller
     {
+        /// <summary>
+        /// Форма входа (подсистема аутентификации Ralbedor)
+        /// </summary>
+        [AllowAnonymous]
+        public ActionResult Login(string returnUrl)
+        {
+            ViewBag.ReturnUrl = returnUrl;
+            return View();
+        }
+
+        /// <summary>
+        /// Вход: проверка учётной записи и пароля, выдача куки аутентификации
+        /// </summary>
+        [AllowAnonymous]
+        [HttpPost]
+        public ActionResult Login(User user, string returnUrl)
+        {
+            CheckUserResult result = new UserController().CheckUser(new StoreConnectionType((string)null), user);
+            if (result == CheckUserResult.Fail || result == CheckUserResult.UserDeactivated)
+            {
+                ViewBag.ReturnUrl = returnUrl;
+                ViewBag.ErrorMessage = R.LoginError;
+                return View();
+            }
+            FormsAuthentication.SetAuthCookie(user.Login, false);
+            return Redirect(string.IsNullOrEmpty(returnUrl) ? Url.Content("~/") : returnUrl);
+        }
+
         public ActionResult StubLogout()
         {
             FormsAuthentication.SignOut();
@@ -33,7 +64,7 @@ namespace Ralbedor.Manager.WebApp.Controllers
             Session.Clear();
 
             if (Settings.AuthenticationProvider() == AuthenticationProvider.Suppkernel)
-                return RedirectToAction("Index", "Zone");
+                return Redirect(Url.Content("~/"));
 
             return new EmptyResult();
         }
