@@ -17,6 +17,7 @@ using DotNetCasClient;
 using Ralbedor.Kernel.Security;
 using Ralbedor.Kernel.Security.Filters;
 using Ralbedor.Kernel.Security.Implementation;
+using Ralbedor.Manager.WebApp;
 
 namespace Ralbedor.Administrator.WebApp.Controllers
 {
@@ -26,15 +27,15 @@ namespace Ralbedor.Administrator.WebApp.Controllers
     public class MonitorController : Controller
     {
         private readonly Kernel.Admin.Controller.MonitorController _controller;
-        private readonly SectorController _sectorController;
-        private readonly PlaceController _placeController;
+        private readonly Kernel.Admin.Controller.SectorController _sectorController;
+        private readonly Kernel.Admin.Controller.PlaceController _placeController;
         private readonly WindowGroupController _windowGroupController;
 
         public MonitorController()
         {
             _controller = new Kernel.Admin.Controller.MonitorController();
-            _sectorController = new SectorController();
-            _placeController = new PlaceController();
+            _sectorController = new Kernel.Admin.Controller.SectorController();
+            _placeController = new Kernel.Admin.Controller.PlaceController();
             _windowGroupController = new WindowGroupController();
         }
 
@@ -113,7 +114,7 @@ namespace Ralbedor.Administrator.WebApp.Controllers
                 }
                 catch (Exception ex)
                 {
-                   ViewBag.ErrorMessge = ex.Message;
+                   ViewBag.ErrorMessage = ex.Message;
                    
                    Logger.Error("MonitorController.Edit(int uid="+uid+", int placeID ="+placeID+"): "+ex.Message, ex);
                 }
@@ -123,7 +124,7 @@ namespace Ralbedor.Administrator.WebApp.Controllers
                 monitor = new Monitor();
             }
 
-            MonitorTypeController monitorTypeController = new MonitorTypeController();
+            Kernel.Admin.Controller.MonitorTypeController monitorTypeController = new Kernel.Admin.Controller.MonitorTypeController();
 
             ViewBag.PlaceID = placeID;
             ViewBag.MonitorTypes = monitorTypeController.GetViews(new StoreConnectionType());
@@ -177,7 +178,7 @@ namespace Ralbedor.Administrator.WebApp.Controllers
                 ViewBag.ErrorMessage = Messages.SaveEntityModelErrorMessage;
             }
 
-            MonitorTypeController monitorTypeController = new MonitorTypeController();
+            Kernel.Admin.Controller.MonitorTypeController monitorTypeController = new Kernel.Admin.Controller.MonitorTypeController();
 
             ViewBag.PlaceID = placeID;
             ViewBag.MonitorTypes = monitorTypeController.GetViews(new StoreConnectionType());

@@ -10,12 +10,12 @@ using Ralbedor.Kernel.Admin.Model;
 using Ralbedor.Kernel.Common.Data;
 using Ralbedor.Kernel.Common.Trace;
 using Ralbedor.Kernel.Security;
-using Ralbedor.Kernel.Security.Attributes;
 using Ralbedor.Kernel.Security.Controller;
 using Ralbedor.Kernel.Security.Filters;
 using Ralbedor.Kernel.Security.Implementation;
 using Ralbedor.Kernel.Security.Model;
 using Action = Ralbedor.Kernel.Security.Model.Action;
+using Ralbedor.Manager.WebApp;
 
 namespace Ralbedor.Administrator.WebApp.Controllers
 {
@@ -47,9 +47,9 @@ namespace Ralbedor.Administrator.WebApp.Controllers
         protected override void OnActionExecuted(ActionExecutedContext filterContext)
         {
             if (Settings.AuthenticationProvider() == AuthenticationProvider.Stub)
-                ViewBag.LogoffUrl = Url.Action("StubLogoff", "Account");
+                ViewBag.LogoffUrl = Url.Action("StubLogout", "Account");
             else
-                ViewBag.LogoffUrl = Url.Action("LogOff", "Account");
+                ViewBag.LogoffUrl = Url.Action("Logout", "Account");
         }
 
         /// <summary>
@@ -188,15 +188,15 @@ namespace Ralbedor.Administrator.WebApp.Controllers
         public ActionResult FailureDevices()
         {
             var model = new FailureDevicesModel();
-            model.TicketStalls = new TicketStallController().GetFailureList(new StoreConnectionType());
-            model.Monitors = new MonitorController().GetFailureList(new StoreConnectionType());
+            model.TicketStalls = new Kernel.Admin.Controller.TicketStallController().GetFailureList(new StoreConnectionType());
+            model.Monitors = new Kernel.Admin.Controller.MonitorController().GetFailureList(new StoreConnectionType());
             CheckEntitiesPresenceResult result = new CommonController().CheckEntitiesPresence(new StoreConnectionType());
             model.ShowTurnistles = result.TurnstileExist;
             model.ShowInfomats = result.InfomatExist;
             if (result.TurnstileExist)
-                model.Turnstiles = new TurnstileController().GetFailureList(new StoreConnectionType());
+                model.Turnstiles = new Kernel.Admin.Controller.TurnstileController().GetFailureList(new StoreConnectionType());
             if (result.InfomatExist)
-                model.Infomats = new InfomatController().GetFailureList(new StoreConnectionType());
+                model.Infomats = new Kernel.Admin.Controller.InfomatController().GetFailureList(new StoreConnectionType());
             return View(model);
         }
 
@@ -207,15 +207,15 @@ namespace Ralbedor.Administrator.WebApp.Controllers
         public JsonResult GetFailureDevices()
         {
             var model = new FailureDevicesModel();
-            model.TicketStalls = new TicketStallController().GetFailureList(new StoreConnectionType());
-            model.Monitors = new MonitorController().GetFailureList(new StoreConnectionType());
+            model.TicketStalls = new Kernel.Admin.Controller.TicketStallController().GetFailureList(new StoreConnectionType());
+            model.Monitors = new Kernel.Admin.Controller.MonitorController().GetFailureList(new StoreConnectionType());
             CheckEntitiesPresenceResult result = new CommonController().CheckEntitiesPresence(new StoreConnectionType());
             model.ShowTurnistles = result.TurnstileExist;
             model.ShowInfomats = result.InfomatExist;
             if (result.TurnstileExist)
-                model.Turnstiles = new TurnstileController().GetFailureList(new StoreConnectionType());
+                model.Turnstiles = new Kernel.Admin.Controller.TurnstileController().GetFailureList(new StoreConnectionType());
             if (result.InfomatExist)
-                model.Infomats = new InfomatController().GetFailureList(new StoreConnectionType());
+                model.Infomats = new Kernel.Admin.Controller.InfomatController().GetFailureList(new StoreConnectionType());
 
             return new JsonResult { Data = model, JsonRequestBehavior = JsonRequestBehavior.AllowGet };
         }

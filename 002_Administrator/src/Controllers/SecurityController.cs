@@ -16,6 +16,7 @@ using DotNetCasClient.Security;
 
 using Ralbedor.Kernel.Security;
 using Ralbedor.Kernel.Security.Implementation;
+using Ralbedor.Manager.WebApp;
 
 namespace Ralbedor.Administrator.WebApp.Controllers
 {

@@ -6,12 +6,12 @@ using System.Web.Security;
 using DotNetCasClient.Security;
 using Ralbedor.Administrator.WebApp.Resources;
 using Ralbedor.Kernel.Admin.Controller;
-using Ralbedor.Administrator.WebApp.Configuration;
 using Ralbedor.Kernel.Common.Data;
 using Ralbedor.Kernel.Common.Trace;
 using Ralbedor.Kernel.Security.Implementation;
 
 using DotNetCasClient;
+using Ralbedor.Manager.WebApp;
 
 namespace Ralbedor.Administrator.WebApp.Filters
 {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Web;
-using Ralbedor.Administrator.WebApp.EKitDb;
 using Ralbedor.Kernel.Admin.Model;
 
 namespace Ralbedor.Administrator.WebApp.Models

@@ -1,6 +1,5 @@
 using System;
 using System.Web;
-using Ralbedor.Administrator.WebApp.EKitDb;
 
 namespace Ralbedor.Administrator.WebApp.Models
 {

@@ -10,7 +10,7 @@ using Ralbedor.Kernel.Common.Data;
 using Ralbedor.Kernel.Common.Trace;
 using Ralbedor.Kernel.Security.Filters;
 using System.Web.Script.Serialization;
-using Ralbedor.Kernel.Common.Mvc;
+using Ralbedor.Manager.WebApp;
 
 namespace Ralbedor.Administrator.WebApp.Controllers
 {

@@ -14,6 +14,7 @@ using Ralbedor.Kernel.Common.Trace;
 using Ralbedor.Kernel.Security;
 using Ralbedor.Kernel.Security.Filters;
 using Ralbedor.Kernel.Security.Implementation;
+using Ralbedor.Manager.WebApp;
 
 namespace Ralbedor.Administrator.WebApp.Controllers
 {
@@ -60,7 +61,7 @@ namespace Ralbedor.Administrator.WebApp.Controllers
           {
             Data = new { Error = PlaceTexts.CantDeleteUsedInWindowGroups }
           };
-        if (new SectorController().GetPlaceSectors(new StoreConnectionType(), id).Count > 0)
+        if (new Kernel.Admin.Controller.SectorController().GetPlaceSectors(new StoreConnectionType(), id).Count > 0)
           return new JsonResult
           {
             Data = new { Error = PlaceTexts.CantDeleteUsedInSectors }

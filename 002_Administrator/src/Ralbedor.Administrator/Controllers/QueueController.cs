@@ -13,6 +13,7 @@ using Ralbedor.Kernel.Common.Trace;
 using Ralbedor.Kernel.Security;
 using Ralbedor.Kernel.Security.Filters;
 using Ralbedor.Kernel.Security.Implementation;
+using Ralbedor.Manager.WebApp;
 
 namespace Ralbedor.Administrator.WebApp.Controllers
 {

@@ -13,6 +13,7 @@ using Ralbedor.Kernel.Security;
 using Ralbedor.Kernel.Security.Filters;
 using System.Diagnostics;
 using System.Web.Script.Serialization;
+using Ralbedor.Manager.WebApp;
 
 namespace Ralbedor.Administrator.WebApp.Controllers
 {
@@ -22,12 +23,12 @@ namespace Ralbedor.Administrator.WebApp.Controllers
     public class TurnstileGroupController : Controller
     {
         private Kernel.Admin.Controller.TurnstileGroupController _controller;
-        private PlaceController _placeController;
+        private Kernel.Admin.Controller.PlaceController _placeController;
         private WindowGroupController _windowGroupController;
         public TurnstileGroupController()
         {
             _controller = new Kernel.Admin.Controller.TurnstileGroupController();
-            _placeController = new PlaceController();
+            _placeController = new Kernel.Admin.Controller.PlaceController();
             _windowGroupController = new WindowGroupController();
         }
 

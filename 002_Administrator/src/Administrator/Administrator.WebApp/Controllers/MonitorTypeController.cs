@@ -11,6 +11,7 @@ using Ralbedor.Kernel.Security.Implementation;
 using DotNetCasClient;
 using DotNetCasClient.Security;
 using Ralbedor.Kernel.Security;
+using Ralbedor.Manager.WebApp;
 
 namespace Ralbedor.Administrator.WebApp.Controllers
 {

@@ -1,20 +1,13 @@
 using DotNetCasClient;
 using DotNetCasClient.Security;
-using DotNetCasClient.Validation.TicketValidator;
-using Ralbedor.Administrator.WebApp.Common;
 using Ralbedor.Administrator.WebApp.Filters;
 using Ralbedor.Kernel.Admin.Controller;
 using Ralbedor.Kernel.Admin.Model;
-using Ralbedor.Kernel.Common.Caching.AdministratorService;
 using Ralbedor.Kernel.Common.Data;
-using Ralbedor.Kernel.Common.Resources;
 using Ralbedor.Kernel.Common.Trace;
 using Ralbedor.Kernel.Security;
-using Ralbedor.Kernel.Security.Enum;
 using Ralbedor.Kernel.Security.Filters;
-using Ralbedor.Kernel.Security.Identity;
 using Ralbedor.Kernel.Security.Implementation;
-using Ralbedor.Kernel.Security.XmlConfigurationWorkers;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -22,8 +15,8 @@ using System.Runtime.CompilerServices;
 using System.Web;
 using System.Web.Mvc;
 using System.Web.Optimization;
-using WebApp;
 using Ralbedor.Administrator.WebApp.Resources;
+using Ralbedor.Manager.WebApp;
 
 namespace Ralbedor.Administrator.WebApp.Controllers
 {

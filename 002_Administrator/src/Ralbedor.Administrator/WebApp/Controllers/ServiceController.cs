@@ -6,10 +6,10 @@ using Ralbedor.Administrator.WebApp.Filters;
 using Ralbedor.Kernel.Admin.Controller;
 using Ralbedor.Kernel.Admin.Model;
 using Ralbedor.Kernel.Common.Data;
-using Ralbedor.Kernel.Common.Mvc.Controllers;
 using Ralbedor.Kernel.Common.Trace;
 using Ralbedor.Kernel.Security.Filters;
 using Ralbedor.Kernel.Security.Implementation;
+using Ralbedor.Manager.WebApp;
 
 namespace Ralbedor.Administrator.WebApp.Controllers
 {

@@ -11,6 +11,7 @@ using Ralbedor.Kernel.Common.Monitor.SpeakProvider;
 using Ralbedor.Kernel.Common.Trace;
 using Ralbedor.Kernel.Security.Filters;
 using System.Configuration;
+using Ralbedor.Manager.WebApp;
 
 namespace Ralbedor.Administrator.WebApp.Controllers
 {
