@@ -190,5 +190,22 @@ namespace Ralbedor.Administrator.WebApp.Controllers
 
             return new JsonResult { Data = new SuccessResult<bool>(true) };
         }
+
+        [HttpPost]
+        public JsonResult DeleteUser(int id)
+        {
+            try
+            {
+                _userController.Delete(new StoreConnectionType(null), id);
+            }
+            catch (Exception ex)
+            {
+                System.Diagnostics.Trace.TraceError("SecurityController.DeleteUser error: " + ex);
+
+                return new JsonResult { Data = new FailureResult<string>(ex.Message) };
+            }
+
+            return new JsonResult { Data = new SuccessResult<bool>(true) };
+        }
     }
 }

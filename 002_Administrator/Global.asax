@@ -1,0 +1,1 @@
+<%@ Application Inherits="Ralbedor.Administrator.WebApp.MvcApplication" Language="C#" %>

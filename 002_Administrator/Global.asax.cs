@@ -1,0 +1,34 @@
+using System.Web;
+using System.Web.Mvc;
+using System.Web.Routing;
+using Ralbedor.Kernel.Security;
+using Ralbedor.Kernel.Security.Implementation;
+using Ralbedor.Manager.WebApp;
+
+namespace Ralbedor.Administrator.WebApp
+{
+    /// <summary>
+    /// Приложение администрирования: маршруты и вход через модуль аутентификации Ralbedor
+    /// </summary>
+    public class MvcApplication : HttpApplication
+    {
+        protected void Application_Start()
+        {
+            RouteTable.Routes.IgnoreRoute("{resource}.axd/{*pathInfo}");
+            RouteTable.Routes.MapRoute("Default", "{controller}/{action}/{id}",
+                new { controller = "Admin", action = "Index", id = UrlParameter.Optional });
+        }
+
+        protected void Application_AuthenticateRequest()
+        {
+            if (Settings.AuthenticationProvider() == AuthenticationProvider.Ralbedor)
+                RalbedorAuthenticationModule.OnAuthenticateRequest();
+        }
+
+        protected void Application_EndRequest()
+        {
+            if (Settings.AuthenticationProvider() == AuthenticationProvider.Ralbedor)
+                RalbedorAuthenticationModule.OnEndRequest();
+        }
+    }
+}
