@@ -134,7 +134,7 @@ namespace Ralbedor.Kernel.Security
                 if (isRalbedorAuthenticationUrl)
                 {
                     string requestUrl = (request.HttpMethod == "GET" ? request.Url.AbsoluteUri : request.Headers["Referer"]);
-                    var redirUrl = AddReturnUrlAndCookieName(response.RedirectLocation, requestUrl);
+                    var redirUrl = AddReturnUrlAndCookieName(new Uri(request.Url, response.RedirectLocation).AbsoluteUri, requestUrl);
                     response.RedirectLocation = redirUrl;
                 }
             }
