@@ -33,6 +33,7 @@ namespace Ralbedor.Kernel.Security
             if (!u.IsActive)
             {
                 ClearAuthCookie();
+                Context.User = new GenericPrincipal(new GenericIdentity(string.Empty), new string[0]);
                 return;
             }
 

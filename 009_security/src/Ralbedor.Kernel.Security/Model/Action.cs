@@ -12,6 +12,6 @@ namespace Ralbedor.Kernel.Security.Model
         public string Name { get; set; }
         public string Code { get; set; }
         public string SecurityItemName { get; set; }
-        public List<Role> Roles { get; set; }
+        public List<Role> Roles { get; set; } = new List<Role>();
     }
 }

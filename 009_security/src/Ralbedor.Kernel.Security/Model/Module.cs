@@ -10,8 +10,8 @@ namespace Ralbedor.Kernel.Security.Model
         public int Id { get; set; }
         public string Name { get; set; }
         public string Code { get; set; }
-        public List<Role> Roles { get; set; }
-        public List<Action> Actions { get; set; }
-        public List<SecurityItem> SecurityItems { get; set; }
+        public List<Role> Roles { get; set; } = new List<Role>();
+        public List<Action> Actions { get; set; } = new List<Action>();
+        public List<SecurityItem> SecurityItems { get; set; } = new List<SecurityItem>();
     }
 }

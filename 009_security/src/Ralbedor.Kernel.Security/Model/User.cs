@@ -19,6 +19,6 @@ namespace Ralbedor.Kernel.Security.Model
         public int? PasswordPeriod { get; set; }
         public bool PasswordNeedReset { get; set; }
         public bool IsActive { get; set; }
-        public List<Role> Roles { get; set; }
+        public List<Role> Roles { get; set; } = new List<Role>();
     }
 }
