@@ -1,0 +1,69 @@
+using System;
+using System.Configuration;
+using System.IO;
+using System.Reflection;
+using System.Web;
+using System.Web.Mvc;
+using System.Web.Routing;
+using System.Web.Security;
+using Ralbedor.Kernel.Common.Data;
+using Ralbedor.Kernel.Security;
+using Ralbedor.Kernel.Security.Model;
+using Ralbedor.Manager.WebApp.Controllers;
+
+namespace Ralbedor.Tests.AdminWeb
+{
+    /// <summary>Запросы к приложению администрирования так, как их проводит Global.asax: вход по куке модулем аутентификации Ralbedor.</summary>
+    static class Web
+    {
+        static Web()
+        {
+            // Домен тестов получает виртуальный путь приложения (его читают FormsAuthentication и меню);
+            // System.Web при этом подменяет настройки домена веб-настройками — настройки тестов возвращаются на место
+            var configSystem = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static);
+            ConnectrionStringUtil.Get("RalbedorConnectionString");
+            var own = configSystem.GetValue(null);
+            AppDomain.CurrentDomain.SetData(".appVPath", "/");
+            FormsAuthentication.Initialize();
+            configSystem.SetValue(null, own);
+        }
+
+        public static void NewRequest(HttpCookie cookie)
+        {
+            var request = new HttpRequest("", "http://127.0.0.1/", "");
+            if (cookie != null)
+                request.Cookies.Add(cookie);
+            HttpContext.Current = new HttpContext(request, new HttpResponse(new StringWriter()));
+            RalbedorAuthenticationModule.OnAuthenticateRequest();
+        }
+
+        /// <summary>Вход через AccountController.Login; следующий запрос несёт выданную куку.</summary>
+        public static ActionResult SignIn(string login, string password)
+        {
+            NewRequest(null);
+            var result = new AccountController().Login(new User { Login = login, Password = password }, "/");
+            NewRequest(HttpContext.Current.Response.Cookies.Get(FormsAuthentication.FormsCookieName));
+            return result;
+        }
+
+        /// <summary>Контроллер в текущем запросе приложения с корнем "/"</summary>
+        public static T Controller<T>(T controller) where T : Controller
+        {
+            controller.ControllerContext = new ControllerContext(new Context(HttpContext.Current), new RouteData(), controller);
+            controller.Url = new UrlHelper(controller.ControllerContext.RequestContext);
+            return controller;
+        }
+
+        class Context : HttpContextWrapper
+        {
+            public Context(HttpContext context) : base(context) { }
+            public override HttpRequestBase Request { get { return new Request(HttpContext.Current.Request); } }
+        }
+
+        class Request : HttpRequestWrapper
+        {
+            public Request(HttpRequest request) : base(request) { }
+            public override string ApplicationPath { get { return "/"; } }
+        }
+    }
+}
