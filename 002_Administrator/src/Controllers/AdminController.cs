@@ -29,7 +29,7 @@ namespace Ralbedor.Administrator.WebApp.Controllers
         {
             get 
             {
-                if (Settings.AuthenticationProvider() == AuthenticationProvider.Kernel)
+                if (Settings.AuthenticationProvider() == AuthenticationProvider.Ralbedor)
                     return RalbedorAuthenticationModule.CurrentPrincipal.Identity.Name;
 
                 DotNetCasClient.Security.ICasPrincipal principal = Settings.AuthenticationProvider() == AuthenticationProvider.Stub ? new StubPrincipal() : DotNetCasClient.CasAuthentication.CurrentPrincipal;
@@ -75,7 +75,7 @@ namespace Ralbedor.Administrator.WebApp.Controllers
             };
             if (!model.MenuItemsPrefix.EndsWith("/"))
                 model.MenuItemsPrefix += "/";
-            if (Settings.AuthenticationProvider() == AuthenticationProvider.Stub || Settings.AuthenticationProvider() == AuthenticationProvider.Cas)
+            if (Settings.AuthenticationProvider() == AuthenticationProvider.Stub || Settings.AuthenticationProvider() == AuthenticationProvider.Oib)
             {
                 DotNetCasClient.Security.ICasPrincipal principal = Settings.AuthenticationProvider() == AuthenticationProvider.Stub ? new StubPrincipal() : DotNetCasClient.CasAuthentication.CurrentPrincipal;
                 IList<string> userPermissions = principal.Assertion.Attributes["Permissions"];

@@ -37,7 +37,7 @@ namespace Ralbedor.Administrator.WebApp.Controllers
         {
             get
             {
-                if (Settings.AuthenticationProvider() == AuthenticationProvider.OpenRealm)
+                if (Settings.AuthenticationProvider() == AuthenticationProvider.Ralbedor)
                 {
                     return Ralbedor.Kernel.Security.RalbedorAuthenticationModule.CurrentPrincipal.Identity.Name;
                 }
@@ -90,7 +90,7 @@ namespace Ralbedor.Administrator.WebApp.Controllers
         {
             List<User> list = _userController.GetList(new StoreConnectionType(null));
 
-            ViewBag.RalbedorUser = Settings.AuthenticationProvider() == AuthenticationProvider.OpenRealm ? _userLogin : string.Empty;
+            ViewBag.RalbedorUser = Settings.AuthenticationProvider() == AuthenticationProvider.Ralbedor ? _userLogin : string.Empty;
             
             return View(list);
         }

@@ -49,7 +49,7 @@ namespace Ralbedor.Administrator.WebApp.Filters
 
             ICasPrincipal principal = authProvider == AuthenticationProvider.Stub ? new StubPrincipal() : CasAuthentication.CurrentPrincipal;
 
-            if ((authProvider == AuthenticationProvider.Cas || authProvider == AuthenticationProvider.Stub)
+            if ((authProvider == AuthenticationProvider.Oib || authProvider == AuthenticationProvider.Stub)
                 &&
                 _splittedPermissions.Length > 0)
             {

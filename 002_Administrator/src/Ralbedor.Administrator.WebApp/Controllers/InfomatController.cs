@@ -28,7 +28,7 @@ namespace Ralbedor.Administrator.WebApp.Controllers
                 {
                     return Kernel.Security.RalbedorAuthenticationModule.CurrentPrincipal.Identity.Name;
                 }
-                var user = Settings.AuthenticationProvider() == Kernel.Security.Implementation.AuthenticationProvider.Test ? (DotNetCasClient.Security.ICasPrincipal)new StubPrincipal() : DotNetCasClient.CasAuthentication.CurrentPrincipal;
+                var user = Settings.AuthenticationProvider() == Kernel.Security.Implementation.AuthenticationProvider.Stub ? (DotNetCasClient.Security.ICasPrincipal)new StubPrincipal() : DotNetCasClient.CasAuthentication.CurrentPrincipal;
                 return user != null ? user.Assertion.PrincipalName : null;
             }
         }

@@ -35,7 +35,7 @@ namespace Ralbedor.Administrator.WebApp.Controllers
         {
             get
             {
-                if (Settings.AuthenticationProvider() == Kernel.Security.Implementation.AuthenticationProvider.Kernel)
+                if (Settings.AuthenticationProvider() == Kernel.Security.Implementation.AuthenticationProvider.Ralbedor)
                 {
                     return RalbedorAuthenticationModule.CurrentPrincipal.Identity.Name;
                 }

@@ -237,13 +237,13 @@ namespace Ralbedor.ExternalSystems.Controller
             }
 
             // 1. Определить нужен ли банк после дактокарты
-            bool bankRequired = medRoute.CompleteMode == TicketRouteCompleteMode.WaitEvents ||
-                                testRoute.CompleteMode == TicketRouteCompleteMode.WaitEvents;
+            bool bankRequired = medRoute.CompleteMode == TicketRouteCompleteMode.WaitEvent ||
+                                testRoute.CompleteMode == TicketRouteCompleteMode.WaitEvent;
 
             // Если ждем оплаты ФМЗ и ни одного анализа не надо
-            if (dactRoute.CompleteMode == TicketRouteCompleteMode.NoCompleted &&
-                medRoute.CompleteMode == TicketRouteCompleteMode.Completed &&
-                testRoute.CompleteMode == TicketRouteCompleteMode.Completed)
+            if (dactRoute.CompleteMode == TicketRouteCompleteMode.Next &&
+                medRoute.CompleteMode == TicketRouteCompleteMode.Archive &&
+                testRoute.CompleteMode == TicketRouteCompleteMode.Archive)
             {
                 if (startPlace == Place.SingleWindow
                     || startPlace == Place.CommonBuffer) // Система разрешает неопознанным талонам оплачивать ФМЗ сразу без терминала, так что надо пускать в буфер банка
@@ -268,12 +268,12 @@ namespace Ralbedor.ExternalSystems.Controller
                         res.Add(Place.Bank);
                     break;
             }
-            if (dactRoute.CompleteMode == TicketRouteCompleteMode.NoCompleted)
+            if (dactRoute.CompleteMode == TicketRouteCompleteMode.Next)
                 res.Add(Place.Dactyloscopy);
 
             // Если оба анализа нужны, надо разделить на testBuffer и narkoBuffer
-            if (medRoute.CompleteMode == TicketRouteCompleteMode.NoCompleted &&
-                testRoute.CompleteMode == TicketRouteCompleteMode.NoCompleted)
+            if (medRoute.CompleteMode == TicketRouteCompleteMode.Next &&
+                testRoute.CompleteMode == TicketRouteCompleteMode.Next)
             {
                 var testLoaded = placeLoaded.Single(n => n.Place == Place.TestBuffer);
                 var medLoaded = placeLoaded.Single(n => n.Place == Place.MedicalDermatovenerology);
@@ -294,10 +294,10 @@ namespace Ralbedor.ExternalSystems.Controller
             }
             else
             {
-                if (medRoute.CompleteMode == TicketRouteCompleteMode.NoCompleted)
+                if (medRoute.CompleteMode == TicketRouteCompleteMode.Next)
                     res.Add(Place.MedicalNarcology);
 
-                if (testRoute.CompleteMode == TicketRouteCompleteMode.NoCompleted)
+                if (testRoute.CompleteMode == TicketRouteCompleteMode.Next)
                     res.Add(Place.Test);
             }
             return res;
@@ -391,25 +391,25 @@ namespace Ralbedor.ExternalSystems.Controller
                 {
                     FromWindowGroupID = 1,
                     ToWindowGroupID = 3,
-                    CompleteMode = TicketRouteCompleteMode.NoCompleted
+                    CompleteMode = TicketRouteCompleteMode.Next
                 });
                 routes.Add(new TicketRoute
                 {
                     FromWindowGroupID = 3, // Дактокарта -> Врач
                     ToWindowGroupID = 2,
-                    CompleteMode = TicketRouteCompleteMode.Completed
+                    CompleteMode = TicketRouteCompleteMode.Archive
                 });
                 routes.Add(new TicketRoute
                 {
                     FromWindowGroupID = 2, // Врач -> Нарколог
                     ToWindowGroupID = 32,
-                    CompleteMode = TicketRouteCompleteMode.Completed
+                    CompleteMode = TicketRouteCompleteMode.Archive
                 });
                 routes.Add(new TicketRoute
                 {
                     FromWindowGroupID = 2, // Врач -> ПТ
                     ToWindowGroupID = 4,
-                    CompleteMode = TicketRouteCompleteMode.Completed
+                    CompleteMode = TicketRouteCompleteMode.Archive
                 });
                 controller.CreateRoutes(connection, ticketID, routes);
             }
@@ -431,13 +431,13 @@ namespace Ralbedor.ExternalSystems.Controller
                 if (val == "passed")
                 {
                     ticketInfo.DactylographyPass = DaltelixPass.Passed;
-                    controller.UpdateRouteCompleteMode(connection, ticketID, (int)WindowGroupType.Dact, TicketRouteCompleteMode.Completed);
+                    controller.UpdateRouteCompleteMode(connection, ticketID, (int)WindowGroupType.Dact, TicketRouteCompleteMode.Archive);
                 }
                 else
                 {
                     ticketInfo.DactylographyPmnt = DaltelixPmnt.Paid;
                     ticketInfo.DactylographyPass = DaltelixPass.Waiting;
-                    controller.UpdateRouteCompleteMode(connection, ticketID, (int)WindowGroupType.Dact, TicketRouteCompleteMode.NoCompleted);
+                    controller.UpdateRouteCompleteMode(connection, ticketID, (int)WindowGroupType.Dact, TicketRouteCompleteMode.Next);
                 }
             }
             var testRouteFlag = TicketRouteCompleteMode.NotExists;
@@ -451,15 +451,15 @@ namespace Ralbedor.ExternalSystems.Controller
                 {
                     case "noneed":
                         ticketInfo.TestPmnt = DaltelixPmnt.Noneed;
-                        testRouteFlag = TicketRouteCompleteMode.Completed;
+                        testRouteFlag = TicketRouteCompleteMode.Archive;
                         break;
                     case "waiting":
                         ticketInfo.TestPmnt = DaltelixPmnt.Waiting;
-                        testRouteFlag = TicketRouteCompleteMode.WaitEvents;
+                        testRouteFlag = TicketRouteCompleteMode.WaitEvent;
                         break;
                     case "paid":
                         ticketInfo.TestPmnt = DaltelixPmnt.Paid;
-                        testRouteFlag = TicketRouteCompleteMode.NoCompleted;
+                        testRouteFlag = TicketRouteCompleteMode.Next;
                         break;
                     default:
                         var msg = string.Format("Неизвестное значение атрибута Test_pmnt - {0}", val);
@@ -480,19 +480,19 @@ namespace Ralbedor.ExternalSystems.Controller
                     case "interrupted":
                         ticketInfo.TestPass = DaltelixPass.Interrupted;
                         _data.SetInterruptedFlag(connection, ticketID);
-                        testRouteFlag = TicketRouteCompleteMode.NoCompleted;
+                        testRouteFlag = TicketRouteCompleteMode.Next;
                         break;
                     case "waiting":
                         ticketInfo.TestPass = DaltelixPass.Waiting;
                         break;
                     case "success":
                         ticketInfo.TestPass = DaltelixPass.Passed;
-                        testRouteFlag = TicketRouteCompleteMode.Completed;
+                        testRouteFlag = TicketRouteCompleteMode.Archive;
                         break;
                     case "failed":
                         ticketInfo.TestPass = DaltelixPass.Failed;
-                        if (testRouteFlag != TicketRouteCompleteMode.NoCompleted)
-                            testRouteFlag = TicketRouteCompleteMode.WaitEvents;
+                        if (testRouteFlag != TicketRouteCompleteMode.Next)
+                            testRouteFlag = TicketRouteCompleteMode.WaitEvent;
                         break;
                 }
 
@@ -513,7 +513,7 @@ namespace Ralbedor.ExternalSystems.Controller
             if (testRouteFlag != TicketRouteCompleteMode.NotExists)
             {
                 controller.UpdateRouteCompleteMode(connection, ticketID, (int)WindowGroupType.Test, testRouteFlag);
-                if (testRouteFlag == TicketRouteCompleteMode.WaitEvents && ticketInfo.Status == TicketStatus.Completed)
+                if (testRouteFlag == TicketRouteCompleteMode.WaitEvent && ticketInfo.Status == TicketStatus.Archive)
                 {
                     Trace.TraceInformation("Возвращаем талон из архива TicketID={0}", ticketID);
                     _data.SetWalkingIfArchiveStatus(connection, ticketID);
@@ -530,15 +530,15 @@ namespace Ralbedor.ExternalSystems.Controller
                 {
                     case "noneed":
                         ticketInfo.MedicinePmnt = DaltelixPmnt.Noneed;
-                        medRouteFlag = TicketRouteCompleteMode.Completed;
+                        medRouteFlag = TicketRouteCompleteMode.Archive;
                         break;
                     case "waiting":
                         ticketInfo.MedicinePmnt = DaltelixPmnt.Waiting;
-                        medRouteFlag = TicketRouteCompleteMode.WaitEvents;
+                        medRouteFlag = TicketRouteCompleteMode.WaitEvent;
                         break;
                     case "paid":
                         ticketInfo.MedicinePmnt = DaltelixPmnt.Paid;
-                        medRouteFlag = TicketRouteCompleteMode.NoCompleted;
+                        medRouteFlag = TicketRouteCompleteMode.Next;
                         break;
                     default:
                         var msg = string.Format("Не известное значение атрибута Med_pmnt - {0}", val);
@@ -561,12 +561,12 @@ namespace Ralbedor.ExternalSystems.Controller
                         if (medRouteFlag == TicketRouteCompleteMode.NotExists)
                             break;
                         ticketInfo.MedicinePass = DaltelixPass.Passed;
-                        medRouteFlag = TicketRouteCompleteMode.Completed;
+                        medRouteFlag = TicketRouteCompleteMode.Archive;
                         break;
                     case "interrupted":
                         ticketInfo.MedicinePass = DaltelixPass.Interrupted;
-                        if (medRouteFlag != TicketRouteCompleteMode.NoCompleted)
-                            medRouteFlag = TicketRouteCompleteMode.Completed;
+                        if (medRouteFlag != TicketRouteCompleteMode.Next)
+                            medRouteFlag = TicketRouteCompleteMode.Archive;
                         break;
                 }
             }

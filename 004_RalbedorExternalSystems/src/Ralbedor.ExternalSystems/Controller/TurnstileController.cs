@@ -558,7 +558,7 @@ namespace Ralbedor.ExternalSystems.Controller
                 {
                     case Place.BankBuffer:
                         {
-                            this.setPlace(TicketStatus.InQueue);
+                            this.setPlace(TicketStatus.Walking);
                         }
                         break;
                     case Place.Bank:
@@ -576,7 +576,7 @@ namespace Ralbedor.ExternalSystems.Controller
                             }
                             else
                             {
-                                this.setPlace(TicketStatus.InQueue);
+                                this.setPlace(TicketStatus.Walking);
                             }
                         }
                         break;
@@ -592,7 +592,7 @@ namespace Ralbedor.ExternalSystems.Controller
                                         ticketID,
                                         WindowGroupType.Bank,
                                         WindowGroupType.Dact,
-                                        TicketRouteCompleteMode.Completed,
+                                        TicketRouteCompleteMode.Archive,
                                         false);
 
                                     currentRoute = context.TicketRoutes.Single(n => n.ToWindowGroupID == 2);
@@ -605,14 +605,14 @@ namespace Ralbedor.ExternalSystems.Controller
                                         ticketID,
                                         WindowGroupType.Dact,
                                         WindowGroupType.MedicalDermatovenerology,
-                                        TicketRouteCompleteMode.Completed,
+                                        TicketRouteCompleteMode.Archive,
                                         true);
 
                                     break;
                                 case Place.Test:
                                     currentRoute = context.TicketRoutes.Single(n => n.ToWindowGroupID == 4);
 
-                                    if (currentRoute.CompleteMode == TicketRouteCompleteMode.EndDate &&
+                                    if (currentRoute.CompleteMode == TicketRouteCompleteMode.Next &&
                                         !context.TestInterrupted)
                                     {
                                         this.data.UpdateRouteCompleteMode(
@@ -620,7 +620,7 @@ namespace Ralbedor.ExternalSystems.Controller
                                             ticketID,
                                             WindowGroupType.Dact,
                                             WindowGroupType.Test,
-                                            TicketRouteCompleteMode.Completed,
+                                            TicketRouteCompleteMode.Archive,
                                             true);
                                     }
                                     else
@@ -636,15 +636,15 @@ namespace Ralbedor.ExternalSystems.Controller
                                     break;
                             }
 
-                            TicketStatus ticketStatus = TicketStatus.InQueue;
+                            TicketStatus ticketStatus = TicketStatus.Walking;
 
-                            if (currentRoute != null && currentRoute.CompleteMode == TicketRouteCompleteMode.EndDate)
-                                currentRoute.CompleteMode = TicketRouteCompleteMode.Completed;
+                            if (currentRoute != null && currentRoute.CompleteMode == TicketRouteCompleteMode.Next)
+                                currentRoute.CompleteMode = TicketRouteCompleteMode.Archive;
 
-                            if (context.TicketRoutes.Count(n => n.CompleteMode == TicketRouteCompleteMode.Completed) == 3)
+                            if (context.TicketRoutes.Count(n => n.CompleteMode == TicketRouteCompleteMode.Archive) == 3)
                             {
                                 Trace.TraceInformation("Снос талона в архив TicketID={0}", ticketID);
-                                ticketStatus = TicketStatus.Appended;
+                                ticketStatus = TicketStatus.Archive;
                             }
                             this.setPlace(ticketStatus);
                         }
@@ -757,24 +757,24 @@ namespace Ralbedor.ExternalSystems.Controller
                 return Place.Bank;
 
             if (context.TurnstileFromPlace != Place.Dactyloscopy &&
-                context.DactRoute.CompleteMode == TicketRouteCompleteMode.EndDate)
+                context.DactRoute.CompleteMode == TicketRouteCompleteMode.Next)
                 return Place.Dactyloscopy;
 
             if (context.TurnstileFromPlace == Place.Test)
             {
                 if (context.TestInterrupted)
                     return Place.Test;
-                else if (context.MedRoute.CompleteMode == TicketRouteCompleteMode.EndDate)
+                else if (context.MedRoute.CompleteMode == TicketRouteCompleteMode.Next)
                     return Place.MedicalDermatovenerology;
             }
 
             if (context.TurnstileFromPlace == Place.MedicalBiomaterial &&
-                context.TestRoute.CompleteMode == TicketRouteCompleteMode.EndDate)
+                context.TestRoute.CompleteMode == TicketRouteCompleteMode.Next)
                 return Place.Test;
 
-            if (context.TestRoute.CompleteMode == TicketRouteCompleteMode.EndDate &&
+            if (context.TestRoute.CompleteMode == TicketRouteCompleteMode.Next &&
                 context.TestRoute.ToSectorID == null &&
-                context.MedRoute.CompleteMode == TicketRouteCompleteMode.EndDate &&
+                context.MedRoute.CompleteMode == TicketRouteCompleteMode.Next &&
                 context.MedRoute.ToSectorID == null)
             {
                 if (isMedicinePreferable(connection))
@@ -792,13 +792,13 @@ namespace Ralbedor.ExternalSystems.Controller
             }
 
             if (context.TicketPlace != Place.Test &&
-                context.TestRoute.CompleteMode == TicketRouteCompleteMode.EndDate &&
-                (context.TestRoute.ToSectorID != null || context.MedRoute.CompleteMode != TicketRouteCompleteMode.EndDate))
+                context.TestRoute.CompleteMode == TicketRouteCompleteMode.Next &&
+                (context.TestRoute.ToSectorID != null || context.MedRoute.CompleteMode != TicketRouteCompleteMode.Next))
                 return Place.Test;
 
             if (context.TicketPlace != Place.MedicalBiomaterial && 
-                context.MedRoute.CompleteMode == TicketRouteCompleteMode.EndDate &&
-               (context.MedRoute.ToSectorID != null || context.TestRoute.CompleteMode != TicketRouteCompleteMode.EndDate))
+                context.MedRoute.CompleteMode == TicketRouteCompleteMode.Next &&
+               (context.MedRoute.ToSectorID != null || context.TestRoute.CompleteMode != TicketRouteCompleteMode.Next))
                 return Place.MedicalDermatovenerology;
 
             if (context.HasNotPaidServices)
@@ -857,7 +857,7 @@ namespace Ralbedor.ExternalSystems.Controller
         private TicketRoute canEnter(IStoreConnection connection, TurnstileExecutionContext context,
                                      TurnstileResult result, long ticketID)
         {
-            if (context.DactRoute.CompleteMode == TicketRouteCompleteMode.EndDate &&
+            if (context.DactRoute.CompleteMode == TicketRouteCompleteMode.Next &&
                 (context.TurnstileToWindowGroup == WindowGroupType.Test ||
                  context.TurnstileToWindowGroup == WindowGroupType.MedicalDermatovenerology))
                 return null;
@@ -867,21 +867,21 @@ namespace Ralbedor.ExternalSystems.Controller
                 case WindowGroupType.Bank:
                     return context.HasNotPaidServices ? context.BankRoute : null;
                 case WindowGroupType.Dact:
-                    return context.DactRoute.CompleteMode == TicketRouteCompleteMode.EndDate
+                    return context.DactRoute.CompleteMode == TicketRouteCompleteMode.Next
                                ? context.DactRoute
                                : null;
                 case WindowGroupType.Test:
-                    if (context.TestRoute == null || context.TestRoute.CompleteMode == TicketRouteCompleteMode.Completed)
+                    if (context.TestRoute == null || context.TestRoute.CompleteMode == TicketRouteCompleteMode.Archive)
                         return null;
 
                     if (context.TurnstileFromPlace == Place.CommonBuffer &&
-                        context.MedRoute.CompleteMode == TicketRouteCompleteMode.EndDate &&
+                        context.MedRoute.CompleteMode == TicketRouteCompleteMode.Next &&
                         (context.MedRoute.ToSectorID != null ||
-                         context.TestRoute.CompleteMode != TicketRouteCompleteMode.EndDate))
+                         context.TestRoute.CompleteMode != TicketRouteCompleteMode.Next))
                         return null;
 
-                    if (context.TestRoute.CompleteMode == TicketRouteCompleteMode.EndDate &&
-                        (context.TestRoute.ToSectorID != null || context.MedRoute.CompleteMode != TicketRouteCompleteMode.EndDate))
+                    if (context.TestRoute.CompleteMode == TicketRouteCompleteMode.Next &&
+                        (context.TestRoute.ToSectorID != null || context.MedRoute.CompleteMode != TicketRouteCompleteMode.Next))
                         return context.TestRoute;
 
                     if (context.TurnstileFromPlace == Place.TestBuffer)
@@ -894,14 +894,14 @@ namespace Ralbedor.ExternalSystems.Controller
                 case WindowGroupType.MedicalDermatovenerology:
                 case WindowGroupType.MedicalBiomaterial:
                     if (context.TurnstileFromPlace == Place.CommonBuffer &&
-                        context.TestRoute.CompleteMode == TicketRouteCompleteMode.EndDate &&
+                        context.TestRoute.CompleteMode == TicketRouteCompleteMode.Next &&
                         (context.TestRoute.ToSectorID != null ||
-                         context.MedRoute.CompleteMode != TicketRouteCompleteMode.EndDate))
+                         context.MedRoute.CompleteMode != TicketRouteCompleteMode.Next))
                         return null;
 
-                    if (context.MedRoute.CompleteMode == TicketRouteCompleteMode.EndDate &&
+                    if (context.MedRoute.CompleteMode == TicketRouteCompleteMode.Next &&
                         (context.MedRoute.ToSectorID != null ||
-                         context.TestRoute.CompleteMode != TicketRouteCompleteMode.EndDate ||
+                         context.TestRoute.CompleteMode != TicketRouteCompleteMode.Next ||
                          context.TurnstileFromPlace != Place.CommonBuffer))
                         return context.MedRoute;
 
@@ -1088,10 +1088,10 @@ namespace Ralbedor.ExternalSystems.Controller
                 result.TestInterrupted = Sql.GetValue<bool>(reader, "TestInterrupted");
                 result.TicketServiceID = Sql.GetValue<int>(reader, "ServiceID");
 
-                if (result.TicketStatus == TicketStatus.Appended && !result.HasNotPaidServices && result.TurnstileToPlace != Place.CommonBuffer)
+                if (result.TicketStatus == TicketStatus.Archive && !result.HasNotPaidServices && result.TurnstileToPlace != Place.CommonBuffer)
                     throw new TicketInArchiveException(ticketID, result.TurnstileMonitorID);
 
-                if (result.TicketStatus == TicketStatus.Refusal || result.TicketStatus == TicketStatus.RefusalTesting)
+                if (result.TicketStatus == TicketStatus.Refused || result.TicketStatus == TicketStatus.SystemRefuse)
                     throw new TicketIsRefusedException(ticketID, result.TurnstileMonitorID);
 
                 reader.NextResult();
@@ -1124,7 +1124,7 @@ namespace Ralbedor.ExternalSystems.Controller
                             break;
                     }
 
-                    if (route.CompleteMode == TicketRouteCompleteMode.BankWait)
+                    if (route.CompleteMode == TicketRouteCompleteMode.WaitEvent)
                         result.NotPaidServices.Add((WindowGroupType)route.ToWindowGroupID);
 
                     result.TicketRoutes.Add(route);

@@ -7,6 +7,7 @@ namespace Ralbedor.ExternalSystems.Model
 		NotSet = 0,
 
 		SingleWindow = 1,
+		SingleWindowSelfMade = 6,
 		
 		Dactyloscopy = 2,
 

@@ -71,7 +71,12 @@ namespace Ralbedor.Kernel.Model
         /// <summary>
         /// Отказ из отложенных
         /// </summary>
-        HoldOverRefuse = 14
+        HoldOverRefuse = 14,
+
+        /// <summary>
+        /// Переход в сектор через турникет
+        /// </summary>
+        GotoSector = 15
 
     }
 }

@@ -45,7 +45,7 @@ namespace Ralbedor.Manager.WebApp.Controllers
         protected override void OnActionExecuted(ActionExecutedContext filterContext)
         {
             AuthenticationProvider authenticationProvider = Settings.AuthenticationProvider();
-            if (authenticationProvider == AuthenticationProvider.Application)
+            if (authenticationProvider == AuthenticationProvider.Ralbedor)
             {
                 RalbedorPrincipal currentPrincipal = RalbedorAuthenticationModule.CurrentPrincipal;
                 ViewBag.Name = currentPrincipal.LastName + " " + currentPrincipal.FirstName + " " + currentPrincipal.MiddleName;

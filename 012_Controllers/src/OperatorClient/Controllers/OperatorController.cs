@@ -38,7 +38,7 @@ namespace Ralbedor.Operator.WebApp.Controllers
                 {
                    return RalbedorAuthenticationModule.CurrentPrincipal.Identity.Name;
                 }
-                ICasPrincipal principal = Settings.AuthenticationProvider() == AuthenticationProvider.StubCas
+                ICasPrincipal principal = Settings.AuthenticationProvider() == AuthenticationProvider.Stub
                                               ? new StubPrincipal()
                                               : CasAuthentication.CurrentPrincipal;
                 return principal == null ? null : principal.Assertion.PrincipalName;
@@ -104,7 +104,7 @@ namespace Ralbedor.Operator.WebApp.Controllers
                 }
                 else
                 {
-                    ICasPrincipal principal = Settings.AuthenticationProvider() == AuthenticationProvider.StubCas
+                    ICasPrincipal principal = Settings.AuthenticationProvider() == AuthenticationProvider.Stub
                                                   ? new StubPrincipal()
                                                   : CasAuthentication.CurrentPrincipal;
                     if (principal != null && principal.Assertion != null)
@@ -162,7 +162,7 @@ namespace Ralbedor.Operator.WebApp.Controllers
 
                 ViewBag.CanSuspendAssignTickets = permissionsWithoutZone.Contains("SuspendAssignTickets");
 
-                if (Settings.AuthenticationProvider() == AuthenticationProvider.StubCas)
+                if (Settings.AuthenticationProvider() == AuthenticationProvider.Stub)
                     ViewBag.LogoffUrl = Url.Action("StubLogoff", "Account", new { id = _currentWindow.WindowId });
                 else
                     ViewBag.LogoffUrl = Url.Action("PreLogOff", "Account", new { id = _currentWindow.WindowId });
@@ -275,7 +275,7 @@ namespace Ralbedor.Operator.WebApp.Controllers
                 _currentWindow.Window = _windowManager.GetWindowSettings(_currentWindow.WindowId);
             }
 
-            List<WindowTicket> tickets = _currentWindow.Window.QueueType == WindowQueueType.WindowQueue
+            List<WindowTicket> tickets = _currentWindow.Window.QueueType == WindowQueueType.SingleServiceByQueue
                                             ? _windowManager.GetWindowList(_currentWindow.WindowId)
                                             : _windowManager.GetWindowHoldOverList(_currentWindow.WindowId);
 
@@ -368,7 +368,7 @@ namespace Ralbedor.Operator.WebApp.Controllers
         {
             try
             {
-                WindowActionResult t = _windowManager.Execute(null, _currentWindow.WindowId, TicketAction.CallNext, _userLogin);
+                WindowActionResult t = _windowManager.Execute(null, _currentWindow.WindowId, TicketAction.Next, _userLogin);
                 if (!t.IsSuccess)
                 {
                     string errorMsg = t.Message;
@@ -393,7 +393,7 @@ namespace Ralbedor.Operator.WebApp.Controllers
                         Id = t.TicketID,
                         TicketNumber = t.Number,
                         ServiceName = t.ServiceName,
-                        Status = TicketStatus.Called,
+                        Status = TicketStatus.WindowWaiting,
                         WindowId = _currentWindow.WindowId
                     }
                 };
@@ -416,7 +416,7 @@ namespace Ralbedor.Operator.WebApp.Controllers
             Trace.Write("InvokeSuspendedTicket (windowId=" + _currentWindow.WindowId + ")", "Operator");
             try
             {
-                WindowActionResult t = _windowManager.Execute(ticketId, _currentWindow.WindowId, TicketAction.InvokeSuspendedTicket, _userLogin);
+                WindowActionResult t = _windowManager.Execute(ticketId, _currentWindow.WindowId, TicketAction.TakeHoldOver, _userLogin);
                 if (!t.IsSuccess)
                 {
                     return new JsonResult { Data = new Ticket { ErrorMessage = t.Message } };
@@ -428,7 +428,7 @@ namespace Ralbedor.Operator.WebApp.Controllers
                         Id = t.TicketID,
                         TicketNumber = t.Number,
                         ServiceName = t.ServiceName,
-                        Status = TicketStatus.Called,
+                        Status = TicketStatus.WindowWaiting,
                         WindowId = _currentWindow.WindowId
                     }
                 }; ;
@@ -450,7 +450,7 @@ namespace Ralbedor.Operator.WebApp.Controllers
         {
             try
             {
-                WindowActionResult t = _windowManager.Execute(ticketId, _currentWindow.WindowId, TicketAction.InvokeMayorTicket, _userLogin);
+                WindowActionResult t = _windowManager.Execute(ticketId, _currentWindow.WindowId, TicketAction.CallTicket, _userLogin);
                 if (!t.IsSuccess)
                 {
                     return new JsonResult { Data = new Ticket { ErrorMessage = t.Message } };
@@ -462,7 +462,7 @@ namespace Ralbedor.Operator.WebApp.Controllers
                         Id = t.TicketID,
                         TicketNumber = t.Number,
                         ServiceName = t.ServiceName,
-                        Status = TicketStatus.Called,
+                        Status = TicketStatus.WindowWaiting,
                         WindowId = _currentWindow.WindowId
                     }
                 }; ;
@@ -484,12 +484,12 @@ namespace Ralbedor.Operator.WebApp.Controllers
         {
             try
             {
-                WindowActionResult t = _windowManager.Execute(ticketId, _currentWindow.WindowId, TicketAction.Process, _userLogin);
+                WindowActionResult t = _windowManager.Execute(ticketId, _currentWindow.WindowId, TicketAction.Start, _userLogin);
                 if (!t.IsSuccess)
                 {
                     return new JsonResult { Data = new Ticket { ErrorMessage = t.Message } };
                 }
-                return new JsonResult { Data = new Ticket { Id = t.TicketID, TicketNumber = t.Number, ServiceName = t.ServiceName, Status = TicketStatus.Process, WindowId = _currentWindow.WindowId } };
+                return new JsonResult { Data = new Ticket { Id = t.TicketID, TicketNumber = t.Number, ServiceName = t.ServiceName, Status = TicketStatus.WindowProcessing, WindowId = _currentWindow.WindowId } };
             }
             catch (Exception ex)
             {
@@ -532,7 +532,7 @@ namespace Ralbedor.Operator.WebApp.Controllers
         {
             try
             {
-                WindowActionResult t = _windowManager.Execute(ticketId, _currentWindow.WindowId, TicketAction.Suspend, _userLogin);
+                WindowActionResult t = _windowManager.Execute(ticketId, _currentWindow.WindowId, TicketAction.HoldOver, _userLogin);
                 if (!t.IsSuccess)
                 {
                     return new JsonResult { Data = new Ticket { ErrorMessage = t.Message } };
@@ -557,7 +557,7 @@ namespace Ralbedor.Operator.WebApp.Controllers
             try
             {
                 WindowActionResult t =
-                    _windowManager.Execute(ticketId, _currentWindow.WindowId, TicketAction.SuspendToQueue, _userLogin);
+                    _windowManager.Execute(ticketId, _currentWindow.WindowId, TicketAction.HoldOverToQueue, _userLogin);
                 if (!t.IsSuccess)
                 {
                     return new JsonResult { Data = new Ticket { ErrorMessage = t.Message } };

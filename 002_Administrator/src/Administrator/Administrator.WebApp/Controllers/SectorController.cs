@@ -41,11 +41,11 @@ namespace Ralbedor.Administrator.WebApp.Controllers
         {
             get
             {
-                if (Settings.AuthenticationProvider() == AuthenticationProvider.Suppworks)
+                if (Settings.AuthenticationProvider() == AuthenticationProvider.Ralbedor)
                 {
                     return RalbedorAuthenticationModule.CurrentPrincipal.Identity.Name;
                 }
-                ICasPrincipal principal = Settings.AuthenticationProvider() == AuthenticationProvider.Test
+                ICasPrincipal principal = Settings.AuthenticationProvider() == AuthenticationProvider.Stub
                     ? new StubPrincipal()
                     : CasAuthentication.CurrentPrincipal;
                 return principal != null ? principal.Assertion.PrincipalName : null;

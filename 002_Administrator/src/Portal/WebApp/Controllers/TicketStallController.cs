@@ -39,9 +39,9 @@ namespace Ralbedor.Administrator.WebApp.Controllers
         {
             get
             {
-                if (Settings.AuthenticationProvider() == AuthenticationProvider.RalbedorKernel)
+                if (Settings.AuthenticationProvider() == AuthenticationProvider.Ralbedor)
                     return RalbedorAuthenticationModule.CurrentPrincipal.Identity.Name;
-                var principal = Settings.AuthenticationProvider() == AuthenticationProvider.StubPrincipal
+                var principal = Settings.AuthenticationProvider() == AuthenticationProvider.Stub
                     ? new StubPrincipal()
                     : CasAuthentication.CurrentPrincipal;
                 return principal == null ? null : principal.Assertion.PrincipalName;

@@ -35,9 +35,9 @@ namespace Ralbedor.Administrator.WebApp.Controllers
         {
             get
             {
-                return Settings.AuthenticationProvider() == AuthenticationProvider.RALBEDOR ?
+                return Settings.AuthenticationProvider() == AuthenticationProvider.Ralbedor ?
                                                                                              Kernel.Security.RalbedorAuthenticationModule.CurrentPrincipal.Identity.Name :
-                                                                                                 Settings.AuthenticationProvider() == AuthenticationProvider.STUB && new StubPrincipal() != null ? new StubPrincipal().Assertion.PrincipalName :
+                                                                                                 Settings.AuthenticationProvider() == AuthenticationProvider.Stub && new StubPrincipal() != null ? new StubPrincipal().Assertion.PrincipalName :
                                                                                                      DotNetCasClient.CasAuthentication.CurrentPrincipal != null ? DotNetCasClient.CasAuthentication.CurrentPrincipal.Assertion.PrincipalName : null;
             }
         }

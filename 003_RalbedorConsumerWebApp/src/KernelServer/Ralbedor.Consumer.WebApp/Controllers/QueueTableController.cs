@@ -133,7 +133,7 @@ namespace Ralbedor.Consumer.WebApp.Controllers
                 case VIEW_DoctorIndexNew:
                     return Json(new
                     {
-                        data = l.Where(v => v.Status != TicketStatus.WaitingAfterStartProcessing).Select(v => new { number = v.Number, windowNumber = v.WindowNumber, inProcess = v.Status == TicketStatus.InProcess }).ToArray(),
+                        data = l.Where(v => v.Status != TicketStatus.WindowProcessing).Select(v => new { number = v.Number, windowNumber = v.WindowNumber, inProcess = v.Status == TicketStatus.WindowWaiting }).ToArray(),
                         column1 = DateTime.Now.ToShortTimeString(),
                         column2 = DateTime.Now.ToShortDateString()
                     });
@@ -180,9 +180,9 @@ namespace Ralbedor.Consumer.WebApp.Controllers
                 case VIEW_Index:
                     var z = new
                     {
-                        numbers = l.Where(vx => vx.Status == TicketStatus.InProcess || vx.Status == TicketStatus.WaitingAfterStartProcessing)
-                            .Select(v => new { number = v.Number, windowNumber = v.WindowNumber ?? "", inProcess = v.Status == TicketStatus.InProcess }).ToArray(),
-                        others = l.Where(vx => vx.Status == TicketStatus.WaitingBeforeProcessing || vx.Status == TicketStatus.None).Select(v => new { number = v.Number }).ToArray(),
+                        numbers = l.Where(vx => vx.Status == TicketStatus.WindowWaiting || vx.Status == TicketStatus.WindowProcessing)
+                            .Select(v => new { number = v.Number, windowNumber = v.WindowNumber ?? "", inProcess = v.Status == TicketStatus.WindowWaiting }).ToArray(),
+                        others = l.Where(vx => vx.Status == TicketStatus.Walking || vx.Status == TicketStatus.NotSet).Select(v => new { number = v.Number }).ToArray(),
                         column1 = DateTime.Now.ToShortTimeString(),
                         column2 = DateTime.Now.ToShortDateString()
                     };
@@ -190,20 +190,20 @@ namespace Ralbedor.Consumer.WebApp.Controllers
                 case VIEW_IndexNew:
                     var c = new
                     {
-                        numbers = l.Where(vx => vx.Status == TicketStatus.InProcess).Select(v => new { number = v.Number, windowNumber = v.WindowNumber ?? "", inProcess = true }).ToArray(),
-                        others = l.Where(vx => vx.Status == TicketStatus.WaitingBeforeProcessing || vx.Status == TicketStatus.None).Select(v => new { number = v.Number }).ToArray(),
+                        numbers = l.Where(vx => vx.Status == TicketStatus.WindowWaiting).Select(v => new { number = v.Number, windowNumber = v.WindowNumber ?? "", inProcess = true }).ToArray(),
+                        others = l.Where(vx => vx.Status == TicketStatus.Walking || vx.Status == TicketStatus.NotSet).Select(v => new { number = v.Number }).ToArray(),
                         column1 = DateTime.Now.ToShortTimeString(),
                         column2 = DateTime.Now.ToShortDateString()
 
                     };
                     return Json(c);
                 case VIEW_DoctorNew:
-                    var current = l.Where(xx => xx.Status == TicketStatus.InProcess || xx.Status == TicketStatus.WaitingAfterStartProcessing)
-                            .Select(v => new { ticket = v.Number, blink = v.Status == TicketStatus.InProcess, inProcess = v.Status == TicketStatus.InProcess || v.Status == TicketStatus.WaitingAfterStartProcessing }).SingleOrDefault()
+                    var current = l.Where(xx => xx.Status == TicketStatus.WindowWaiting || xx.Status == TicketStatus.WindowProcessing)
+                            .Select(v => new { ticket = v.Number, blink = v.Status == TicketStatus.WindowWaiting, inProcess = v.Status == TicketStatus.WindowWaiting || v.Status == TicketStatus.WindowProcessing }).SingleOrDefault()
                             ?? new { ticket = "", blink = false, inProcess = true };
                     var j = new
                     {
-                        others = String.Join(", ", l.Where(xx => xx.Status == TicketStatus.WaitingBeforeProcessing || xx.Status == TicketStatus.None).Select(v => v.Number).Take(5)),
+                        others = String.Join(", ", l.Where(xx => xx.Status == TicketStatus.Walking || xx.Status == TicketStatus.NotSet).Select(v => v.Number).Take(5)),
                         ticket = current.ticket,
                         blink = current.blink,
                         blankTicket = String.IsNullOrWhiteSpace(current.ticket),
@@ -212,12 +212,12 @@ namespace Ralbedor.Consumer.WebApp.Controllers
                     };
                     return Json(j);
                 case VIEW_OldDoctor:
-                    var currentOld = l.Where(xx => xx.Status == TicketStatus.InProcess || xx.Status == TicketStatus.WaitingAfterStartProcessing)
-                            .Select(v => new { ticket = v.Number, blink = v.Status == TicketStatus.InProcess, inProcess = v.Status == TicketStatus.InProcess || v.Status == TicketStatus.WaitingAfterStartProcessing }).SingleOrDefault()
+                    var currentOld = l.Where(xx => xx.Status == TicketStatus.WindowWaiting || xx.Status == TicketStatus.WindowProcessing)
+                            .Select(v => new { ticket = v.Number, blink = v.Status == TicketStatus.WindowWaiting, inProcess = v.Status == TicketStatus.WindowWaiting || v.Status == TicketStatus.WindowProcessing }).SingleOrDefault()
                             ?? new { ticket = "", blink = false, inProcess = true };
                     var d = new
                     {
-                        others = l.Where(xx => xx.Status == TicketStatus.WaitingBeforeProcessing || xx.Status == TicketStatus.None).Select(v => v.Number).Take(20).ToArray(),
+                        others = l.Where(xx => xx.Status == TicketStatus.Walking || xx.Status == TicketStatus.NotSet).Select(v => v.Number).Take(20).ToArray(),
                         ticket = currentOld.ticket,
                         blink = currentOld.blink,
                         column1 = DateTime.Now.ToShortTimeString(),
@@ -227,7 +227,7 @@ namespace Ralbedor.Consumer.WebApp.Controllers
                 case VIEW_OldClass:
                     return Json(new
                     {
-                        data = l.Select(v => (object)new { number = v.Number, ws = v.ExtNumber, inProcess = (v.Status == TicketStatus.WaitingBeforeProcessing) }).ToArray(),
+                        data = l.Select(v => (object)new { number = v.Number, ws = v.ExtNumber, inProcess = (v.Status == TicketStatus.Walking) }).ToArray(),
                         column1 = DateTime.Now.ToShortTimeString(),
                         column2 = DateTime.Now.ToShortDateString()
                     });

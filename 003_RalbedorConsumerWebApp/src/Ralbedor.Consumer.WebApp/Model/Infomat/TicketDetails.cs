@@ -23,8 +23,8 @@ namespace Ralbedor.Consumer.WebApp.Model.Infomat
             gotoNextZoneMessages.Add(InfomatMessageType.GotoSector, RS.INFOMAT_GOTO_SECTOR);
             gotoNextZoneMessages.Add(InfomatMessageType.GotoExit, RS.INFOMAT_FINISHED);
             
-            _gotoNextZoneMessages.Add(Place.HealthCenter, new Dictionary<InfomatMessageType, string>());
-            var gotoHealthCenterMessage = _gotoNextZoneMessages[Place.HealthCenter];
+            _gotoNextZoneMessages.Add(Place.Bank, new Dictionary<InfomatMessageType, string>());
+            var gotoHealthCenterMessage = _gotoNextZoneMessages[Place.Bank];
             gotoHealthCenterMessage.Add(InfomatMessageType.GotoDact, RS.INFOMAT_GOTO_TRUNSTILE_TO_ATRIUM_ZONA_D);
             gotoHealthCenterMessage.Add(InfomatMessageType.GotoBank, RS.INFOMAT_BANK_NEED_PAID_SERVICES);
             gotoHealthCenterMessage.Add(InfomatMessageType.GotoTest, RS.INFOMAT_GOTO_TURNSTILE_TO_ATRIUM_ZONA_T);
@@ -35,28 +35,28 @@ namespace Ralbedor.Consumer.WebApp.Model.Infomat
             gotoHealthCenterMessage.Add(InfomatMessageType.GotoSector, gotoNextZoneMessages[InfomatMessageType.GotoSector]);
             gotoHealthCenterMessage.Add(InfomatMessageType.GotoExit, gotoNextZoneMessages[InfomatMessageType.GotoExit]);
 
-            _gotoNextZoneMessages.Add(Place.MRZ, new Dictionary<InfomatMessageType, string>());
-            var gotoMrzMessage = _gotoNextZoneMessages[Place.MRZ];
+            _gotoNextZoneMessages.Add(Place.CommonBuffer, new Dictionary<InfomatMessageType, string>());
+            var gotoMrzMessage = _gotoNextZoneMessages[Place.CommonBuffer];
             gotoMrzMessage.Add(InfomatMessageType.GotoDact, RS.INFOMAT_GOTO_ZONA_D);
             gotoMrzMessage.Add(InfomatMessageType.GotoBank, RS.INFOMAT_GOTO_ZONA_B);
             gotoMrzMessage.Add(InfomatMessageType.GotoTest, RS.INFOMAT_GOTO_ZONA_T);
             gotoMrzMessage.Add(InfomatMessageType.GotoMed, RS.INFOMAT_GOTO_ZONA_M);
             gotoMrzMessage.Add(InfomatMessageType.GotoExit, gotoNextZoneMessages[InfomatMessageType.GotoExit]);
 
-            _gotoNextZoneMessages.Add(Place.Bio, new Dictionary<InfomatMessageType, string>());
-            var gotoBioMessage = _gotoNextZoneMessages[Place.Bio];
+            _gotoNextZoneMessages.Add(Place.MedicalBiomaterial, new Dictionary<InfomatMessageType, string>());
+            var gotoBioMessage = _gotoNextZoneMessages[Place.MedicalBiomaterial];
             gotoBioMessage.Add(InfomatMessageType.GotoBank, RS.INFOMAT_GOTO_TURNSTILE_TO_ATRIUM_ZONA_B);
             gotoBioMessage.Add(InfomatMessageType.GotoTest, RS.INFOMAT_GOTO_TURNSTILE_TO_ATRIUM_ZONA_T);
             gotoBioMessage.Add(InfomatMessageType.GotoWindowAndWait, RS.INFOMAT_GOTO_CABINET_AND_WAIT);
             gotoBioMessage.Add(InfomatMessageType.GotoWindow, RS.INFOMAT_GOTO_CABINET);
             gotoBioMessage.Add(InfomatMessageType.GotoExit, gotoNextZoneMessages[InfomatMessageType.GotoExit]);
-            _gotoNextZoneMessages.Add(Place.Dermatovenerology, gotoBioMessage);
-            _gotoNextZoneMessages.Add(Place.Fluorography, gotoBioMessage);
-            _gotoNextZoneMessages.Add(Place.Narcology, gotoBioMessage);
-            _gotoNextZoneMessages.Add(Place.Phthisiatry, gotoBioMessage);
+            _gotoNextZoneMessages.Add(Place.MedicalDermatovenerology, gotoBioMessage);
+            _gotoNextZoneMessages.Add(Place.MedicalFluorography, gotoBioMessage);
+            _gotoNextZoneMessages.Add(Place.MedicalNarcology, gotoBioMessage);
+            _gotoNextZoneMessages.Add(Place.MedicalPhthisiatry, gotoBioMessage);
 
-            _gotoNextZoneMessages.Add(Place.Dactylography, new Dictionary<InfomatMessageType, string>());
-            var gotoDactMessage = _gotoNextZoneMessages[Place.Dactylography];
+            _gotoNextZoneMessages.Add(Place.Dactyloscopy, new Dictionary<InfomatMessageType, string>());
+            var gotoDactMessage = _gotoNextZoneMessages[Place.Dactyloscopy];
             gotoDactMessage.Add(InfomatMessageType.GotoBank, RS.INFOMAT_GOTO_TURNSTILE_TO_ATRIUM_ZONA_B);
             gotoDactMessage.Add(InfomatMessageType.GotoTest, RS.INFOMAT_GOTO_TURNSTILE_TO_ATRIUM_ZONA_T);
             gotoDactMessage.Add(InfomatMessageType.GotoMed, RS.INFOMAT_GOTO_TURNSTILE_TO_ATRIUM_ZONA_M);
@@ -66,8 +66,8 @@ namespace Ralbedor.Consumer.WebApp.Model.Infomat
             gotoDactMessage.Add(InfomatMessageType.GotoSector, gotoNextZoneMessages[InfomatMessageType.GotoSector]);
             gotoDactMessage.Add(InfomatMessageType.GotoExit, gotoNextZoneMessages[InfomatMessageType.GotoExit]);
 
-            _gotoNextZoneMessages.Add(Place.TestCabinet, new Dictionary<InfomatMessageType, string>());
-            var gotoTestCabinetMessage = _gotoNextZoneMessages[Place.TestCabinet];
+            _gotoNextZoneMessages.Add(Place.Test, new Dictionary<InfomatMessageType, string>());
+            var gotoTestCabinetMessage = _gotoNextZoneMessages[Place.Test];
             gotoTestCabinetMessage.Add(InfomatMessageType.GotoBank, RS.INFOMAT_GOTO_TURNSTILE_TO_ATRIUM_ZONA_B); 
             gotoTestCabinetMessage.Add(InfomatMessageType.GotoMed, RS.INFOMAT_GOTO_TURNSTILE_TO_ATRIUM_ZONA_M);
             gotoTestCabinetMessage.Add(InfomatMessageType.GotoTest, RS.INFOMAT_TEST_REPEAT);
@@ -92,21 +92,21 @@ namespace Ralbedor.Consumer.WebApp.Model.Infomat
         {
             get
             {
-                return (context.TicketPlace == Place.Dactylography && !context.TicketWindowGroupID.HasValue) || context.DactylographyPass == DaltelixPass.Completed || !isTicketActive;
+                return (context.TicketPlace == Place.Dactyloscopy && !context.TicketWindowGroupID.HasValue) || context.DactylographyPass == DaltelixPass.Passed || !isTicketActive;
             }
         }
         public bool TestCompeted
         {
             get
             {
-                return context.TestPass == DaltelixPass.Completed || context.TestPmnt == DaltelixPmnt.NotNeed || !isTicketActive;
+                return context.TestPass == DaltelixPass.Passed || context.TestPmnt == DaltelixPmnt.Noneed || !isTicketActive;
             }
         }
         public bool BankCompleted
         {
             get
             {
-                return (context.HasDaltelixEvents && context.DaltelixPmnt != DaltelixPmnt.Completed && context.NzppPmnt != DaltelixPmnt.Completed && context.DmsPmnt != DaltelixPmnt.Completed && context.MedicinePmnt != DaltelixPmnt.Completed && context.TestPmnt != DaltelixPmnt.Completed) || (!isTicketActive && context.TicketPlace == Place.SingleWindow) || (!isTicketActive && context.TicketStatus != (TicketStatus)200);
+                return (context.HasDaltelixEvents && context.DaltelixPmnt != DaltelixPmnt.Paid && context.NzppPmnt != DaltelixPmnt.Paid && context.DmsPmnt != DaltelixPmnt.Paid && context.MedicinePmnt != DaltelixPmnt.Paid && context.TestPmnt != DaltelixPmnt.Paid) || (!isTicketActive && context.TicketPlace == Place.SingleWindow) || (!isTicketActive && context.TicketStatus != (TicketStatus)200);
             }
         }
         public bool AnalysisOfUrine
@@ -120,7 +120,7 @@ namespace Ralbedor.Consumer.WebApp.Model.Infomat
         {
             get
             {
-                return context.MedicinePass == DaltelixPass.Completed || context.MedicinePmnt == DaltelixPmnt.NotNeed || !isTicketActive || (context.TicketPlace == Place.Bio && !context.TicketWindowGroupID.HasValue);
+                return context.MedicinePass == DaltelixPass.Passed || context.MedicinePmnt == DaltelixPmnt.Noneed || !isTicketActive || (context.TicketPlace == Place.MedicalBiomaterial && !context.TicketWindowGroupID.HasValue);
             }
         }
 
@@ -150,21 +150,21 @@ namespace Ralbedor.Consumer.WebApp.Model.Infomat
         {			
             TicketPlaceOfClass = context.TicketPlaceOfClass.ToString();
 
-            MedicineM5Completed = (context.MedicinePass == DaltelixPass.Completed && context.MedicinePmnt == DaltelixPmnt.Payed) || (!context.TicketWindowGroupID.HasValue && context.TicketPlace == Place.Bio);
+            MedicineM5Completed = (context.MedicinePass == DaltelixPass.Passed && context.MedicinePmnt == DaltelixPmnt.Paid) || (!context.TicketWindowGroupID.HasValue && context.TicketPlace == Place.MedicalBiomaterial);
             int completedMedicineM = MedicineM5Completed ? 6 : 0;
             switch (context.TicketPlace)
             {
-                case Place.Dermatovenerology: completedMedicineM = 1; break;
-                case Place.Fluorography: completedMedicineM = 2; break;
-                case Place.Phthisiatry: completedMedicineM = 3; break;
-                case Place.Narcology: completedMedicineM = 4; break;
-                case Place.Bio: completedMedicineM = 5; break;
+                case Place.MedicalDermatovenerology: completedMedicineM = 1; break;
+                case Place.MedicalFluorography: completedMedicineM = 2; break;
+                case Place.MedicalPhthisiatry: completedMedicineM = 3; break;
+                case Place.MedicalNarcology: completedMedicineM = 4; break;
+                case Place.MedicalBiomaterial: completedMedicineM = 5; break;
             }
 
-            MedicineM4Completed = completedMedicineM > 4 || (context.TicketPlace == Place.Narcology && !context.TicketWindowGroupID.HasValue);
-            MedicineM3Completed = completedMedicineM > 3 || (context.TicketPlace == Place.Phthisiatry && !context.TicketWindowGroupID.HasValue);
-            MedicineM2Completed = completedMedicineM > 2 || (context.TicketPlace == Place.Fluorography && !context.TicketWindowGroupID.HasValue);
-            MedicineM1Completed = completedMedicineM > 1 || (context.TicketPlace == Place.Dermatovenerology && !context.TicketWindowGroupID.HasValue);
+            MedicineM4Completed = completedMedicineM > 4 || (context.TicketPlace == Place.MedicalNarcology && !context.TicketWindowGroupID.HasValue);
+            MedicineM3Completed = completedMedicineM > 3 || (context.TicketPlace == Place.MedicalPhthisiatry && !context.TicketWindowGroupID.HasValue);
+            MedicineM2Completed = completedMedicineM > 2 || (context.TicketPlace == Place.MedicalFluorography && !context.TicketWindowGroupID.HasValue);
+            MedicineM1Completed = completedMedicineM > 1 || (context.TicketPlace == Place.MedicalDermatovenerology && !context.TicketWindowGroupID.HasValue);
 
             if (context.HasDaltelixEvents)
             {
@@ -188,11 +188,11 @@ namespace Ralbedor.Consumer.WebApp.Model.Infomat
             BankNzppItemShowMode = context.NzppPmnt.ToString();
             BankTestItemShowMode = context.TestPmnt.ToString();
 
-            BankDmsItemVisible = (context.DmsPmnt != DaltelixPmnt.NotNeed);
-            BankMedicineItemVisible = (context.MedicinePmnt != DaltelixPmnt.NotNeed);
-            BankDaltelixItemVisible = (context.DaltelixPmnt != DaltelixPmnt.NotNeed);
-            BankNzppItemVisible = (context.NzppPmnt != DaltelixPmnt.NotNeed);
-            BankTestItemVisible = (context.TestPmnt != DaltelixPmnt.NotNeed);
+            BankDmsItemVisible = (context.DmsPmnt != DaltelixPmnt.Noneed);
+            BankMedicineItemVisible = (context.MedicinePmnt != DaltelixPmnt.Noneed);
+            BankDaltelixItemVisible = (context.DaltelixPmnt != DaltelixPmnt.Noneed);
+            BankNzppItemVisible = (context.NzppPmnt != DaltelixPmnt.Noneed);
+            BankTestItemVisible = (context.TestPmnt != DaltelixPmnt.Noneed);
 
             DactylographyItemShowMode = context.DactylographyPass.ToString();
             TestItemShowMode = context.TestPass.ToString();
@@ -212,16 +212,16 @@ namespace Ralbedor.Consumer.WebApp.Model.Infomat
             switch (context.InfomatPlace)
             {
                 case  Place.SingleWindow: case Place.SingleWindowSelfMade: { BlinkZone = "А"; return _nextActionFromSingleWindow(); }                
-                case Place.HealthCenter: { BlinkZone = "Б"; return _nextActionFromBank(); }
-                case Place.MRZ: { return  _gotoNextZoneMessages[Place.MRZ][_switchNextZone()]; }
-                case Place.Dactylography: { BlinkZone = "Д"; return _nextActionFromDactyloscopy(); }
+                case Place.Bank: { BlinkZone = "Б"; return _nextActionFromBank(); }
+                case Place.CommonBuffer: { return  _gotoNextZoneMessages[Place.CommonBuffer][_switchNextZone()]; }
+                case Place.Dactyloscopy: { BlinkZone = "Д"; return _nextActionFromDactyloscopy(); }
                 case Place.TestBuffer: { BlinkZone = "Т"; return _nextActionFromTestBuffer(); }
-                case Place.TestCabinet: { BlinkZone = "Т"; return _nextActionFromTest(); }
-                case Place.Dermatovenerology: { BlinkZone = "М"; return _nextActionFromDermatovenerology(); }
-                case Place.Fluorography: { BlinkZone = "М"; return _nextActionFromFluorography(); }
-                case Place.Phthisiatry: { BlinkZone = "М"; return _nextActionFromPhthisiatry(); }
-                case Place.Narcology: { BlinkZone = "М"; return _nextActionFromNarcology(); }
-                case Place.Bio: { BlinkZone = "М"; return _nextActionFromBio(); }
+                case Place.Test: { BlinkZone = "Т"; return _nextActionFromTest(); }
+                case Place.MedicalDermatovenerology: { BlinkZone = "М"; return _nextActionFromDermatovenerology(); }
+                case Place.MedicalFluorography: { BlinkZone = "М"; return _nextActionFromFluorography(); }
+                case Place.MedicalPhthisiatry: { BlinkZone = "М"; return _nextActionFromPhthisiatry(); }
+                case Place.MedicalNarcology: { BlinkZone = "М"; return _nextActionFromNarcology(); }
+                case Place.MedicalBiomaterial: { BlinkZone = "М"; return _nextActionFromBio(); }
                 default: { return ""; }
             }
         }
@@ -259,7 +259,7 @@ namespace Ralbedor.Consumer.WebApp.Model.Infomat
                 return string.Format(RS.INFOMAT_TEST_GOTO_PLACE, context.TicketWindowNumber, context.TicketPlaceOfClass);
             }
             
-            return _gotoNextZoneMessages[Place.TestCabinet][_switchNextZone()];
+            return _gotoNextZoneMessages[Place.Test][_switchNextZone()];
         }
 
         private string _nextActionFromDactyloscopy()
@@ -269,19 +269,19 @@ namespace Ralbedor.Consumer.WebApp.Model.Infomat
                 return _switchRouteToSectorAndWindow();
             }
 
-            return _gotoNextZoneMessages[Place.Dactylography][_switchNextZone()];
+            return _gotoNextZoneMessages[Place.Dactyloscopy][_switchNextZone()];
         }
 
         private string _nextActionFromBank()
         {
             if (BankCompleted)
             {
-                return _gotoNextZoneMessages[Place.HealthCenter][_switchNextZone()];
+                return _gotoNextZoneMessages[Place.Bank][_switchNextZone()];
             }
 
             return context.TicketWindowGroupID.HasValue ?
                 _switchRouteToSectorAndWindow() :
-                _gotoNextZoneMessages[Place.HealthCenter][InfomatMessageType.GotoBank];
+                _gotoNextZoneMessages[Place.Bank][InfomatMessageType.GotoBank];
         }
 
         private string _nextActionFromNarcology()
@@ -331,14 +331,14 @@ namespace Ralbedor.Consumer.WebApp.Model.Infomat
                 return _switchRouteToSectorAndWindow();
             }
 
-            return _gotoNextZoneMessages[Place.Bio][_switchNextZone()];
+            return _gotoNextZoneMessages[Place.MedicalBiomaterial][_switchNextZone()];
         }
 
         #endregion
         private string _switchRouteToSectorAndWindow()
         {
             return context.TicketWindowNumber.HasValue ?
-            (context.TicketStatus == TicketStatus.Serviced || context.TicketStatus==TicketStatus.NotProcessed) ? string.Format(
+            (context.TicketStatus == TicketStatus.WindowHoldOver || context.TicketStatus==TicketStatus.Walking) ? string.Format(
                 _gotoNextZoneMessages[context.TicketPlace][InfomatMessageType.GotoWindowAndWait],
                 context.TicketWindowNumber,
                 context.TicketSectorFullName) :
@@ -360,8 +360,8 @@ namespace Ralbedor.Consumer.WebApp.Model.Infomat
             if (!TestCompeted && !MedicineCompleted 
                 && !context.IsTestRouteReserver 
                 && !context.IsMedicineRouteReserved
-                && context.TestPmnt == DaltelixPmnt.Payed
-                && context.MedicinePmnt == DaltelixPmnt.Payed)
+                && context.TestPmnt == DaltelixPmnt.Paid
+                && context.MedicinePmnt == DaltelixPmnt.Paid)
             {
                 return InfomatMessageType.GotoTurnstile;
             }
@@ -380,13 +380,13 @@ namespace Ralbedor.Consumer.WebApp.Model.Infomat
                 }
             }
 
-            if (!TestCompeted && context.TestPmnt == DaltelixPmnt.Payed)
+            if (!TestCompeted && context.TestPmnt == DaltelixPmnt.Paid)
             {
                 BlinkZone = "Т";
                 return InfomatMessageType.GotoTest;
             }
 
-            if (!MedicineCompleted && context.MedicinePmnt == DaltelixPmnt.Payed)
+            if (!MedicineCompleted && context.MedicinePmnt == DaltelixPmnt.Paid)
             {
                 BlinkZone = "М";
                 return InfomatMessageType.GotoMed;

@@ -56,7 +56,7 @@ namespace Ralbedor.Kernel.Action.TicketStall {
             }
             else {
                 var window = _lessBusyController.GetLessBusyWindowOrDefault(connection, ext.ServiceID, ext.ServiceStageID.Value);
-                if (window.State != Common.Window.WindowState.Open) {
+                if (window.State != Common.Window.WindowState.Opened) {
                     throw new NoOpenWindowsException();
                 }
 

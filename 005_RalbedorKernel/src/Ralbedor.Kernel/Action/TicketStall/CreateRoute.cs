@@ -89,7 +89,7 @@ namespace Ralbedor.Kernel.Action.TicketStall {
             var startWindowGroupID = executionContext.WindowGroupID;
 
             //для пульта выбора подачи, сектор определяется по типу и для этого присылается сектор 0
-            if (executionContext.ServiceRouteType == ServiceRouteType.Select_Demand) { sectorID = 0; } 
+            if (executionContext.ServiceRouteType == ServiceRouteType.RouteSecondWindowGroupBusysSectorAndCommonSectors) { sectorID = 0; } 
 
             var routeList = new List<TicketStallRoute>();
             while (true) {
@@ -106,7 +106,7 @@ namespace Ralbedor.Kernel.Action.TicketStall {
                 };
 
                 var sectorInfoList = sectorList[nextWindowGroup.Value.ID];
-                if (!sectorInfoList.Exists(n => n.ID == sectorID) || executionContext.ServiceRouteType == ServiceRouteType.SingleService_ByOrder) {
+                if (!sectorInfoList.Exists(n => n.ID == sectorID) || executionContext.ServiceRouteType == ServiceRouteType.RouteBusySectors) {
                     sectorID = _windowQueueController.GetLessBusyWindowGroupSector(storeConnection, nextWindowGroup.Value.ID);
                     if (sectorID == -1) {
                         executionContext.IsSuccess = false;

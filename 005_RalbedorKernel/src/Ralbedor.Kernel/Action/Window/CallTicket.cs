@@ -29,16 +29,16 @@ namespace Ralbedor.Kernel.Action.Window {
                 );
             }
 
-            if (executionContext.TicketStatus == TicketStatus.Canceled) {
+            if (executionContext.TicketStatus == TicketStatus.Refused) {
                 throw new WindowException(1000, executionContext.TicketNumber);
             }
 
-            if (executionContext.TicketStatus == TicketStatus.Closed
+            if (executionContext.TicketStatus == TicketStatus.Archive
                 || (executionContext.TicketWindowGroupID == null && !executionContext.IsNewAlg)) {
                 throw new WindowWarningException(100, executionContext.TicketNumber);
             }
 
-            if (executionContext.TicketStatus != TicketStatus.New && executionContext.TicketStatus != TicketStatus.HoldOver) {
+            if (executionContext.TicketStatus != TicketStatus.Walking && executionContext.TicketStatus != TicketStatus.WindowHoldOver) {
                 throw new WindowWarningException(200, executionContext.TicketNumber);
             }
 
@@ -54,7 +54,7 @@ namespace Ralbedor.Kernel.Action.Window {
             #endregion // Анализ данных
 
             _data.CallTicket(storeConnection, executionContext.TicketID.Value, executionContext.CallingWindowID);
-            executionContext.TicketStatus = TicketStatus.Called;
+            executionContext.TicketStatus = TicketStatus.WindowWaiting;
             executionContext.IsSuccess = true;
             executionContext.Message = "Талон успешно приглашен к окну";
         }

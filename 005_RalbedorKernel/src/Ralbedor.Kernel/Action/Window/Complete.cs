@@ -38,11 +38,11 @@ namespace Ralbedor.Kernel.Action.Window {
 
             if (executionContext.WindowCurrentTicketID == null) { throw new WindowException(100); }
             if (executionContext.WindowCurrentTicketID.Value != executionContext.TicketID.Value) { throw new WindowException(200, executionContext.WindowCurrentTicketID.Value); }
-            if (executionContext.TicketStatus != TicketStatus.Processing) { throw new WindowException(700, executionContext.TicketID); }
+            if (executionContext.TicketStatus != TicketStatus.WindowProcessing) { throw new WindowException(700, executionContext.TicketID); }
 
             #endregion // Анализ данных
 
-            var resultTicketStatus = TicketStatus.New;
+            var resultTicketStatus = TicketStatus.Walking;
             int? sectorID = null;
             int? windowNumber = null;
             int placeID = 0;
@@ -65,14 +65,14 @@ namespace Ralbedor.Kernel.Action.Window {
                 }
 
                 switch (executionContext.ServiceRouteType) {
-                    case ServiceRouteType.SingleService_Print:
-                        resultTicketStatus = TicketStatus.Closed;
+                    case ServiceRouteType.WithoutRouteWithArchive:
+                        resultTicketStatus = TicketStatus.Archive;
                         break;
-                    case ServiceRouteType.SingleService:
-                    case ServiceRouteType.SingleService_ByOrder:
-                    case ServiceRouteType.Select_Demand:
+                    case ServiceRouteType.RouteWithCommonSectors:
+                    case ServiceRouteType.RouteBusySectors:
+                    case ServiceRouteType.RouteSecondWindowGroupBusysSectorAndCommonSectors:
                         if (executionContext.ToWindowGroupID == null)
-                            resultTicketStatus = TicketStatus.Closed;
+                            resultTicketStatus = TicketStatus.Archive;
                         break;
                 }
 
@@ -87,11 +87,11 @@ namespace Ralbedor.Kernel.Action.Window {
 
                 switch (executionContext.CurrentServiceStage.CompletationType) {
                     case ServiceStageCompletationType.StayInPlace:
-                        resultTicketStatus = TicketStatus.New;
+                        resultTicketStatus = TicketStatus.Walking;
                         break;
 
                     case ServiceStageCompletationType.NextStage:
-                        resultTicketStatus = TicketStatus.New;
+                        resultTicketStatus = TicketStatus.Walking;
 
                         var nextServiceStage = _serviceStageController.GetNextStage(storeConnection,
                             executionContext.TicketServiceID, executionContext.CurrentServiceStage.ID);
@@ -114,7 +114,7 @@ namespace Ralbedor.Kernel.Action.Window {
                         break;
 
                     case ServiceStageCompletationType.ToArchive:
-                        resultTicketStatus = TicketStatus.Closed;
+                        resultTicketStatus = TicketStatus.Archive;
                         break;
                 }
 

@@ -20,19 +20,19 @@ namespace Ralbedor.Kernel.Action.Window {
         #region Методы
 
         public override void Execute(IStoreConnection storeConnection, IWindowExecutionContext executionContext) {
-            var resultStatus = TicketStatus.HoldOver;
+            var resultStatus = TicketStatus.WindowHoldOver;
 
             if (executionContext.WindowCurrentTicketID == null) { throw new WindowException(100); }
             if (executionContext.WindowCurrentTicketID.Value != executionContext.TicketID.Value) {
                 throw new WindowException(200, executionContext.WindowCurrentTicketID.Value);
             }
-            if (executionContext.TicketStatus != TicketStatus.Processing) {
+            if (executionContext.TicketStatus != TicketStatus.WindowProcessing) {
                 throw new WindowException(700, executionContext.TicketID);
             }
 
             _data.HoldOver(storeConnection, executionContext.TicketID.Value, 
                 resultStatus, executionContext.CallingWindowID, 0, 0, executionContext.ProcessingTime);
-            executionContext.TicketStatus = TicketStatus.HoldOver;
+            executionContext.TicketStatus = TicketStatus.WindowHoldOver;
             executionContext.IsSuccess = true;
             executionContext.Message = string.Format("Талон № {0} отложен", executionContext.TicketNumber);
         }

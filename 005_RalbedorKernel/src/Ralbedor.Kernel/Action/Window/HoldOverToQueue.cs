@@ -23,13 +23,13 @@ namespace Ralbedor.Kernel.Action.Window {
 
         public override void Execute(IStoreConnection storeConnection, IWindowExecutionContext executionContext) {
             int? queueNumber = null;
-            var resultStatus = TicketStatus.HoldOver;
+            var resultStatus = TicketStatus.WindowHoldOver;
 
             if (executionContext.WindowCurrentTicketID == null) { throw new WindowException(100); }
             if (executionContext.WindowCurrentTicketID.Value != executionContext.TicketID.Value) {
                 throw new WindowException(200, executionContext.WindowCurrentTicketID.Value);
             }
-            if (executionContext.TicketStatus != TicketStatus.Called) {
+            if (executionContext.TicketStatus != TicketStatus.WindowWaiting) {
                 throw new WindowException(800, executionContext.TicketID); 
             }
 
@@ -55,7 +55,7 @@ namespace Ralbedor.Kernel.Action.Window {
                 resultStatus, queueNumber, holdOverCount, holdOverMinutes, 0);
             executionContext.TicketStatus = resultStatus;
             executionContext.IsSuccess = true;
-            if (resultStatus == TicketStatus.HoldOver) {
+            if (resultStatus == TicketStatus.WindowHoldOver) {
                 executionContext.Message = string.Format("Талон № {0} отложен в очередь", executionContext.TicketNumber);
             } 
             else {

@@ -273,7 +273,7 @@ namespace Ralbedor.Kernel.Controller
 
                     _historyController = new TicketHistoryController();
 
-                    if (action == TicketAction.HoldOverToQueue && context.TicketStatus == TicketStatus.Reserved)
+                    if (action == TicketAction.HoldOverToQueue && context.TicketStatus == TicketStatus.Refused)
                     {
                         action = TicketAction.HoldOverRefuse;
                     }
@@ -297,7 +297,7 @@ namespace Ralbedor.Kernel.Controller
 					
 					windowAction.ExecutionCompleted(connection, context, historyID);					
 
-					if (historyState == TicketStatus.CreatedCustomer || historyState == TicketStatus.CreatedProvider)
+					if (historyState == TicketStatus.Walking)
 					{
 						_data.WriteQueueTime(
                             connection,
@@ -501,7 +501,7 @@ namespace Ralbedor.Kernel.Controller
 			        throw new WindowException(10000, settings.TicketNumber);
                 }
 
-                if (ticketStatus != TicketStatus.Waiting && ticketStatus != TicketStatus.HoldOver)
+                if (ticketStatus != TicketStatus.WindowWaiting && ticketStatus != TicketStatus.WindowHoldOver)
                 {
 			        throw new WindowException(10001, settings.TicketNumber);
                 }

@@ -63,7 +63,7 @@ namespace Ralbedor.Kernel.BusinessLogic
                 int? neighboringWindowID;
                 var ticket = wndController.GetCurrentActiveTicket(connection, windowID, out groupID, out groupCode, out neighboringWindowID);
                 if (ticket != null)
-                    _controller.ExecuteAction(connection, userID, ticket.TicketID, Model.TicketAction.EndWorkWindow);
+                    _controller.ExecuteAction(connection, userID, ticket.TicketID, Model.TicketAction.SessionRefuse);
                 connection.CommitTransaction();
             }
 

@@ -67,7 +67,7 @@ namespace Ralbedor.Kernel.BusinessLogic
                 var monitor = _windowMonitors[monitorSystemID.Value];
                 if (monitor != null)
                 {
-                    if (ticket.Status == TicketStatus.Invited)
+                    if (ticket.Status == TicketStatus.WindowWaiting)
                     {
                         Task.Factory.StartNew(() =>
                             monitor.BlinkInformation(ip, port.Value, ticket.WindowNumber.ToString().PadLeft(2, '0'), ticket.Number));
@@ -196,7 +196,7 @@ namespace Ralbedor.Kernel.BusinessLogic
 
             var result = _controller.Login(new StoreConnectionType(), windowID, userID);
 
-            if (result.ShowMode == WindowShowMode.FullQueue)
+            if (result.ShowMode == WindowShowMode.AlwaysShowWindowNumber)
             {
                 if (result.SystemMonitorID != null && result.IP != null && result.Port != null &&
                 _windowMonitors.ContainsKey(result.SystemMonitorID.Value))
@@ -283,7 +283,7 @@ namespace Ralbedor.Kernel.BusinessLogic
         {
             var result = new WindowActionResult { IsSuccess = false };
 
-            if (action == TicketAction.Return || action == TicketAction.Delete)
+            if (action == TicketAction.ManagerHoldOverToQueue || action == TicketAction.ManagerRefuse)
             {
                 result.IsSuccess = false;
                 result.Message = "Данное действие доступно только для менеджеров.";
@@ -297,7 +297,7 @@ namespace Ralbedor.Kernel.BusinessLogic
                 return result;
             }
 
-            if (action != TicketAction.Call && !ticketID.HasValue)
+            if (action != TicketAction.Next && !ticketID.HasValue)
             {
                 result.Message = "Данному действию требуется идентификатор талона";
                 Trace.TraceError(result.Message);
@@ -329,9 +329,9 @@ namespace Ralbedor.Kernel.BusinessLogic
                 }
                 if (result.IsSuccess)
                 {
-                    if (action == TicketAction.Call ||
-                        action == TicketAction.Invite ||
-                        action == TicketAction.CallAgain)
+                    if (action == TicketAction.Next ||
+                        action == TicketAction.CallTicket ||
+                        action == TicketAction.TakeHoldOver)
                     {
                         Task.Factory.StartNew(() =>
                         {
@@ -346,18 +346,18 @@ namespace Ralbedor.Kernel.BusinessLogic
                         {
                             switch (action)
                             {
-                                case TicketAction.Call:
-                                case TicketAction.Invite:
-                                case TicketAction.CallAgain:
+                                case TicketAction.Next:
+                                case TicketAction.CallTicket:
+                                case TicketAction.TakeHoldOver:
                                     Task.Factory.StartNew(() =>
                                         monitor.BlinkInformation(result.IpAddress, result.Port.Value, result.CallingWindowNumber, result.Number));
                                     break;
-                                case TicketAction.Decline:
+                                case TicketAction.Start:
                                     Task.Factory.StartNew(() =>
                                         monitor.ShowInformation(result.IpAddress, result.Port.Value, result.CallingWindowNumber, result.Number));
                                     break;
                                 default:
-                                    if (result.ShowMode == WindowShowMode.FullQueue)
+                                    if (result.ShowMode == WindowShowMode.AlwaysShowWindowNumber)
                                     {
                                         Task.Factory.StartNew(() =>
                                             monitor.ShowInformation(result.IpAddress, result.Port.Value, result.CallingWindowNumber, "    "));

@@ -13,7 +13,7 @@ namespace Ralbedor.Manager.WebApp
         protected override bool AuthorizeCore(HttpContextBase httpContext)
         {
             var authProvider = Settings.AuthenticationProvider();
-            if (authProvider == AuthenticationProvider.Stub || authProvider == AuthenticationProvider.Cas)
+            if (authProvider == AuthenticationProvider.Stub || authProvider == AuthenticationProvider.Oib)
             {
                 ICasPrincipal principal = (authProvider == AuthenticationProvider.Stub) ? new StubPrincipal() : DotNetCasClient.CasAuthentication.CurrentPrincipal;
                 if (base.AuthorizeCore(httpContext))
@@ -21,7 +21,7 @@ namespace Ralbedor.Manager.WebApp
                 else
                     return false;
             }
-            else if (authProvider == AuthenticationProvider.Suppkernel)
+            else if (authProvider == AuthenticationProvider.Ralbedor)
             {
                 var permissions = R.PERMISSION_DeactivateWindow.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                 var permissionsTrimmed = permissions.Select(item => item.Trim()).ToArray();

@@ -37,7 +37,7 @@ namespace Ralbedor.Administrator.WebApp.Controllers
                     return Kernel.Security.RalbedorAuthenticationModule.CurrentPrincipal.Identity.Name;
                 }
 
-                var principal = Settings.AuthenticationProvider() == Kernel.Security.Implementation.AuthenticationProvider.Stab
+                var principal = Settings.AuthenticationProvider() == Kernel.Security.Implementation.AuthenticationProvider.Stub
                                     ? new StubPrincipal()
                                     : DotNetCasClient.CasAuthentication.CurrentPrincipal;
 

@@ -6,6 +6,11 @@ namespace Ralbedor.Kernel.Common.Ticket
     public enum TicketRouteCompleteMode
     {
         /// <summary>
+        /// Маршрут на группу решеров у талона отсутствует
+        /// </summary>
+        NotExists = 0,
+
+        /// <summary>
         ///Завершить в архив 
         /// </summary>
         Archive = 1,

@@ -441,16 +441,16 @@ namespace Ralbedor.Kernel.Statistics.Controller
                             case WindowState.Closed:
                                 item.Action = PlaceWindowAction.Close;
                                 break;
-                            case WindowState.SystemClosed:
+                            case WindowState.ClosedBySystem:
                                 item.Action = PlaceWindowAction.SystemClose;
                                 break;
-                            case WindowState.Open:
+                            case WindowState.Opened:
                                 item.Action = PlaceWindowAction.Open;
                                 break;
                             case WindowState.Paused:
                                 item.Action = PlaceWindowAction.Paused;
                                 break;
-                            case WindowState.Resumed:
+                            case WindowState.Resume:
                                 item.Action = PlaceWindowAction.Resume;
                                 break;
                         }
@@ -458,13 +458,13 @@ namespace Ralbedor.Kernel.Statistics.Controller
                         item.IsTicketAction = true;
                         switch ((TicketAction)reader.GetValue<int>("WindowAction"))
                         {
-                            case TicketAction.Call:
+                            case TicketAction.CallTicket:
                                 item.Action = PlaceWindowAction.Call;
                                 break;
                             case TicketAction.Complete:
                                 item.Action = PlaceWindowAction.Complete;
                                 break;
-                            case TicketAction.HoldOverToWindow:
+                            case TicketAction.HoldOver:
                                 item.Action = PlaceWindowAction.HoldOverToWindow;
                                 break;
                             case TicketAction.HoldOverToQueue:
@@ -602,14 +602,14 @@ namespace Ralbedor.Kernel.Statistics.Controller
             switch (window.Status)
             {
                 case WindowState.Closed:
-                case WindowState.SystemClosed:
+                case WindowState.ClosedBySystem:
                     break;
 
-                case WindowState.Open:
+                case WindowState.Opened:
                 case WindowState.Paused:
                     if (ticketStatus != null)
                     {
-                        if (ticketStatus == TicketStatus.Waiting)
+                        if (ticketStatus == TicketStatus.WindowWaiting)
                         {
                             TimeSpan time = window.IdleTime;
                             if (time.TotalSeconds <= maxWaiting.TotalSeconds)

@@ -27,12 +27,12 @@ namespace Ralbedor.Manager.WebApp.Controllers
             Response.Cookies.Clear();
             FormsAuthentication.SignOut();
             
-            if (Settings.AuthenticationProvider() == AuthenticationProvider.Cas)
+            if (Settings.AuthenticationProvider() == AuthenticationProvider.Oib)
                 CasAuthentication.SingleSignOut();
 
             Session.Clear();
 
-            if (Settings.AuthenticationProvider() == AuthenticationProvider.Suppkernel)
+            if (Settings.AuthenticationProvider() == AuthenticationProvider.Ralbedor)
                 return RedirectToAction("Index", "Zone");
 
             return new EmptyResult();

@@ -99,18 +99,18 @@ namespace Ralbedor.Consumer.WebApp.Model.Infomat
         static BaseTicketInfo()
         {
             _youAreHereMessages = new Dictionary<Place, string>();
-            _youAreHereMessages.Add(Place.ZoneA, "Вы в зоне <span style='color:#d50058'>А</span> - Регистрация.");
-            _youAreHereMessages.Add(Place.Stream, "Вы в зоне - коридор перед банком.");
-            _youAreHereMessages.Add(Place.ZoneB, "Вы в зоне <span style='color:#71277a'>Б</span> - Банк, оплата услуг.");
-            _youAreHereMessages.Add(Place.Atrium, "Вы в атриуме.");
-            _youAreHereMessages.Add(Place.ZoneD, "Вы в зоне <span style='color:#8fad05'>Д</span> - Дактилоскопия.");
-            _youAreHereMessages.Add(Place.ZoneT, "Вы в зоне <span style='color:#ff7c00'>Т</span> - Тестирование.");
-            _youAreHereMessages.Add(Place.ZoneTWaitingZone, "Вы в зоне <span style='color:#ff7c00'>Т</span> - Тестирование (зона ожидания).");
-            _youAreHereMessages.Add(Place.ZoneM1, "Вы в отделении <span style='color:#0291ac'>М1</span> - Дерматовенерология.");
-            _youAreHereMessages.Add(Place.ZoneM2, "Вы в отделении <span style='color:#0291ac'>М2</span> - Флюорография.");
-            _youAreHereMessages.Add(Place.ZoneM3, "Вы в отделении <span style='color:#0291ac'>М3</span> - Фтизиатрия.");
-            _youAreHereMessages.Add(Place.ZoneM4, "Вы в отделении <span style='color:#0291ac'>М4</span> - Наркология.");
-            _youAreHereMessages.Add(Place.ZoneM5, "Вы в отделении <span style='color:#0291ac'>М5</span> - Отделение забора крови.");
+            _youAreHereMessages.Add(Place.SingleWindow, "Вы в зоне <span style='color:#d50058'>А</span> - Регистрация.");
+            _youAreHereMessages.Add(Place.BankBuffer, "Вы в зоне - коридор перед банком.");
+            _youAreHereMessages.Add(Place.Bank, "Вы в зоне <span style='color:#71277a'>Б</span> - Банк, оплата услуг.");
+            _youAreHereMessages.Add(Place.CommonBuffer, "Вы в атриуме.");
+            _youAreHereMessages.Add(Place.Dactyloscopy, "Вы в зоне <span style='color:#8fad05'>Д</span> - Дактилоскопия.");
+            _youAreHereMessages.Add(Place.Test, "Вы в зоне <span style='color:#ff7c00'>Т</span> - Тестирование.");
+            _youAreHereMessages.Add(Place.TestBuffer, "Вы в зоне <span style='color:#ff7c00'>Т</span> - Тестирование (зона ожидания).");
+            _youAreHereMessages.Add(Place.MedicalDermatovenerology, "Вы в отделении <span style='color:#0291ac'>М1</span> - Дерматовенерология.");
+            _youAreHereMessages.Add(Place.MedicalFluorography, "Вы в отделении <span style='color:#0291ac'>М2</span> - Флюорография.");
+            _youAreHereMessages.Add(Place.MedicalPhthisiatry, "Вы в отделении <span style='color:#0291ac'>М3</span> - Фтизиатрия.");
+            _youAreHereMessages.Add(Place.MedicalNarcology, "Вы в отделении <span style='color:#0291ac'>М4</span> - Наркология.");
+            _youAreHereMessages.Add(Place.MedicalBiomaterial, "Вы в отделении <span style='color:#0291ac'>М5</span> - Отделение забора крови.");
         }
 
         #endregion Constructors
@@ -135,9 +135,9 @@ namespace Ralbedor.Consumer.WebApp.Model.Infomat
         {
             this.context = context;
             this.isManagerView = isManagerView;
-            isTciketNeedToWindow = context.TicketStatus == TicketStatus.NeedToDoctor ||
-                                    context.TicketStatus == TicketStatus.NeedToLaboratory ||
-                                    (context.TicketStatus == TicketStatus.Activated && context.TicketWindowNumber != null);
+            isTciketNeedToWindow = context.TicketStatus == TicketStatus.WindowWaiting ||
+                                    context.TicketStatus == TicketStatus.WindowProcessing ||
+                                    (context.TicketStatus == TicketStatus.WindowHoldOver && context.TicketWindowNumber != null);
 
             TicketStatus = context.TicketStatus;
             TicketPlace = context.TicketPlace;
@@ -148,10 +148,10 @@ namespace Ralbedor.Consumer.WebApp.Model.Infomat
 
             switch (context.TicketStatus)
             {
-                case TicketStatus.QueueActive:
-                case TicketStatus.NeedToDoctor:
-                case TicketStatus.NeedToLaboratory:
-                case TicketStatus.Activated:
+                case TicketStatus.Walking:
+                case TicketStatus.WindowWaiting:
+                case TicketStatus.WindowProcessing:
+                case TicketStatus.WindowHoldOver:
                     isTicketActive = true;
                     break;
             }
@@ -172,9 +172,9 @@ namespace Ralbedor.Consumer.WebApp.Model.Infomat
             {
                 switch (context.TicketStatus)
                 {
-                    case TicketStatus.Idle:
-                    case TicketStatus.Registered:
-                    case TicketStatus.Pause:
+                    case TicketStatus.SystemRefuse:
+                    case TicketStatus.Refused:
+                    case TicketStatus.HoldOverRefuse:
                         NextAction = RS.INFOMAT_REFUSE;
                         break;
                     default:
