@@ -22,7 +22,7 @@ namespace Ralbedor.Kernel.Data
             }
         }
 
-        internal int WriteWindowAction(IStoreConnection storeConnection, int serviceID, int? serviceStageID, long ticketID, TicketAction action, int windowID, long? currentWindowTicketID, int processingTime, int idleTime, int userID)
+        internal int WriteWindowAction(IStoreConnection storeConnection, int serviceID, int? serviceStageID, long ticketID, TicketAction action, int windowID, int processingTime, int idleTime, int userID)
         {
             using (var cmd = storeConnection.NextCommand("tic.TicketHistoryData_WriteWindowAction"))
             {
@@ -31,7 +31,6 @@ namespace Ralbedor.Kernel.Data
                 SqlCommandHelper.AddParameter(cmd, "@TicketID", SqlDbType.BigInt, ticketID);
                 SqlCommandHelper.AddParameter(cmd, "@WindowActionID", SqlDbType.Int, (int)action);
                 SqlCommandHelper.AddParameter(cmd, "@WindowID", SqlDbType.Int, windowID);
-                SqlCommandHelper.AddParameter(cmd, "@CurrentWindowTicketID", SqlDbType.Int, currentWindowTicketID);
                 SqlCommandHelper.AddParameter(cmd, "@ProcessingTime", SqlDbType.Int, processingTime);
                 SqlCommandHelper.AddParameter(cmd, "@IdleTime", SqlDbType.Int, idleTime);
                 SqlCommandHelper.AddParameter(cmd, "@UserID", SqlDbType.Int, userID);

@@ -128,7 +128,7 @@ namespace Ralbedor.Kernel.Model
                 using (IDataReader numberReader = numberCommand.ExecuteReader())
                 {
                     numberReader.Read();
-                    value = numberReader.GetValue<int>("Value");
+                    value = (int)numberReader.GetValue<long>("Value");
                 }
             }
             TicketNumber = value.ToString();

@@ -44,7 +44,7 @@ namespace Ralbedor.Kernel.Model
         using(IDataReader rdr = cmd.ExecuteReader())
         {
           rdr.Read();
-          val = rdr.GetValue<int>("Value");
+          val = (int)rdr.GetValue<long>("Value");
         }
       }
 

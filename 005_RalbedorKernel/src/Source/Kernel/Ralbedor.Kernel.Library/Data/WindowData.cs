@@ -134,7 +134,7 @@ namespace Ralbedor.Kernel.Data
             }
         }
 
-        internal void Complete(IStoreConnection connection, long ticketID, int? stateID, int? windowGroupID, int? windowID, int? sectorID, int? placeID, int? serviceStageID)
+        internal void Complete(IStoreConnection connection, long ticketID, int? stateID, int? windowGroupID, int? windowID, int? sectorID, int? placeID = null, int? serviceStageID = null)
         {
             if (!placeID.HasValue)
             {
