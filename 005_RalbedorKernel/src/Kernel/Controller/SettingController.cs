@@ -27,7 +27,7 @@ namespace Ralbedor.Kernel.Controller
             {
                 while (reader.Read())
                 {
-                    if (reader.GetValue<string>("Name") == key) return reader.GetValue<string>("Value");
+                    if (reader.GetValue<string>("Key") == key) return reader.GetValue<string>("Value");
                 }
             }
             return null;
