@@ -1,0 +1,29 @@
+using System;
+using System.Linq;
+using Ralbedor.Kernel.Common.Data;
+using Ralbedor.Kernel.Controller;
+using Xunit;
+
+namespace Ralbedor.Tests.Kernel
+{
+    public class TicketStallTests
+    {
+        [Fact]
+        public void KioskIssuesNumberedTicketIntoSectorQueueAndWritesHistory()
+        {
+            var place = new KernelPlace();
+
+            var settings = new TicketStallController().GetSettings(new StoreConnectionType(), place.TicketStallID);
+            var first = place.Issue();
+            var second = place.Issue();
+
+            Assert.Equal(place.ServiceID, settings.AllowedActions.Single().ID);
+            Assert.True(first.IsSuccess, first.ResultMessage);
+            Assert.Equal("T001", first.TicketNumber);
+            Assert.Equal("T002", second.TicketNumber);
+            Assert.Equal("пройдите в s" + place.Tag, first.ResultMessage);
+            Assert.Equal("1|" + place.SectorID + "|11", place.Scalar(
+                "SELECT CONCAT(t.StateID, '|', t.SectorID, '|', h.ActionID) FROM tic.Ticket t JOIN tic.TicketHistory h ON h.TicketID = t.ID WHERE t.ID = " + first.TicketID));
+        }
+    }
+}
