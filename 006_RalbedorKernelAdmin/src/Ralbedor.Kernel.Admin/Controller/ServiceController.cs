@@ -105,8 +105,9 @@ namespace Ralbedor.Kernel.Admin.Controller
                         old = s.Serialize(oldEntity);
                     }
                     service.ID = _data.Save(connection, service);
-                    foreach (ServiceRouteItem item in service.Route)
+                    foreach (ServiceRouteItem item in service.Route ?? new List<ServiceRouteItem>())
                     {
+                        item.ServiceId = service.ID;
                         _data.AddRouteItem(connection, item);
                     }
 

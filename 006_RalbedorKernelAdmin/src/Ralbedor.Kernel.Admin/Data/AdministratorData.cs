@@ -17,8 +17,8 @@ namespace Ralbedor.Kernel.Admin.Data
         {
             using (IDbCommand cmd = connection.NextCommand("adm.AdministratorData_SaveSetting"))
             {
-                cmd.AddParameter("@Key", SqlDbType.VarChar, settingName);
-                cmd.AddParameter("@Value", SqlDbType.VarChar, settingValue);
+                cmd.AddParameter("@SettingName", SqlDbType.VarChar, settingName);
+                cmd.AddParameter("@SettingValue", SqlDbType.VarChar, settingValue);
 
                 cmd.ExecuteNonQuery();
             }
