@@ -4,19 +4,6 @@ namespace Ralbedor.Kernel.Security.Implementation
     {
         Oib = 0,
         Ralbedor = 1,
-        Stub = 3,
-        Cas = Oib,
-        Kernel = Ralbedor,
-        RalbedorKernel = Ralbedor,
-        RALBEDOR = Ralbedor,
-        OpenRealm = Ralbedor,
-        Suppkernel = Ralbedor,
-        Suppworks = Ralbedor,
-        Application = Ralbedor,
-        StubCas = Stub,
-        StubPrincipal = Stub,
-        STUB = Stub,
-        Stab = Stub,
-        Test = Stub
+        Stub = 3
     }
 }
