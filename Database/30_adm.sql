@@ -332,7 +332,7 @@ CREATE OR REPLACE PROCEDURE adm.TurnstileGroupData_Delete(ID INT)
   DELETE FROM adm.TurnstileGroup WHERE adm.TurnstileGroup.ID = ID//
 CREATE OR REPLACE PROCEDURE adm.TurnstileData_Select(UID INT, TurnstileGroupID INT, FailureOnly TINYINT(1))
   SELECT t.ID, t.UID, t.Name, t.TurnstileGroupID, g.Name AS TurnstileGroupName, t.MonitorID, t.TurnstileStatusID,
-    CASE t.TurnstileStatusID WHEN 1 THEN 'Открыт' WHEN 2 THEN 'Закрыт' WHEN 3 THEN 'Нормальный режим' WHEN 4 THEN 'Неисправен' END AS TurnstileStatusName,
+    CASE t.TurnstileStatusID WHEN 1 THEN 'Всегда открыт' WHEN 2 THEN 'Всегда закрыт' WHEN 3 THEN 'Работает в штатном режиме' WHEN 4 THEN 'Не работает' END AS TurnstileStatusName,
     t.LastActivityMonitor, t.IP, t.Port, t.ShowInFailure
   FROM adm.Turnstile t JOIN adm.TurnstileGroup g ON g.ID = t.TurnstileGroupID
   WHERE (UID IS NULL OR t.UID = UID) AND (TurnstileGroupID IS NULL OR t.TurnstileGroupID = TurnstileGroupID)

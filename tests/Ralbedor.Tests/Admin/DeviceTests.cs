@@ -139,7 +139,7 @@ namespace Ralbedor.Tests.Admin
 
             controller.Save(new StoreConnectionType(), turnstile, Setup.Login);
             var listed = Assert.Single(controller.GetList(new StoreConnectionType(), group.ID));
-            Assert.Equal(new object[] { TunrstileMonitorStatus.Inactive, 3, "Нормальный режим" }, new object[] { listed.MonitorStatus, listed.StatusId, listed.Status });
+            Assert.Equal(new object[] { TunrstileMonitorStatus.Inactive, 3, "Работает в штатном режиме" }, new object[] { listed.MonitorStatus, listed.StatusId, listed.Status });
             Assert.Contains(controller.GetFailureList(new StoreConnectionType()), item => item.ID == turnstile.ID);
             Assert.True(new CommonController().CheckEntitiesPresence(new StoreConnectionType()).TurnstileExist);
 
