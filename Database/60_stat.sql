@@ -1,5 +1,5 @@
 -- Статистика и отчёты (stat.*): читают настройку (adm) и журналы работы очереди (tic).
--- Значения перечислений: TicketStatus (талон ждёт 2, обслуживается 3, отложен 4, идёт к окну 1, действующий < 100),
+-- Значения перечислений: TicketStatus (ждёт в очереди 1, вызван к окну 2, обслуживается 3, отложен 4, действующий < 100),
 -- WindowState (открыто 2, пауза 3, продолжено 5), TicketAction (вызов 1 и 7, начало 2, завершение 3, отложить 4,
 -- отказы 6, 10, 14). Смены: день 08:00-19:59:59 (SessionRangeID 1), ночь 20:00-07:59:59 (SessionRangeID 2).
 -- Роли менеджера (@Values) приходят JSON-массивом [{"Value": роль}], место видно при совпадении его SecurityRole.
@@ -65,9 +65,9 @@ BEGIN
     FROM stat.TodayAction a JOIN stat_Place p ON p.ID = a.PlaceID WHERE a.ActionID = 3 GROUP BY a.PlaceID;
   SELECT a.PlaceID, tic.AsInt(COUNT(*)) Refused FROM stat.TodayAction a JOIN stat_Place p ON p.ID = a.PlaceID
     WHERE a.ActionID IN (6, 10, 14) GROUP BY a.PlaceID;
-  SELECT t.PlaceID, tic.AsInt(COUNT(*)) Waiting FROM stat.ActiveTicket t JOIN stat_Place p ON p.ID = t.PlaceID WHERE t.StateID = 2 GROUP BY t.PlaceID;
-  SELECT t.PlaceID, tic.AsInt(COUNT(*)) Processing FROM stat.ActiveTicket t JOIN stat_Place p ON p.ID = t.PlaceID WHERE t.StateID = 3 GROUP BY t.PlaceID;
-  SELECT t.PlaceID, tic.AsInt(COUNT(*)) Passived FROM stat.ActiveTicket t JOIN stat_Place p ON p.ID = t.PlaceID WHERE t.StateID IN (1, 4) GROUP BY t.PlaceID;
+  SELECT t.PlaceID, tic.AsInt(COUNT(*)) Waiting FROM stat.ActiveTicket t JOIN stat_Place p ON p.ID = t.PlaceID WHERE t.StateID = 1 GROUP BY t.PlaceID;
+  SELECT t.PlaceID, tic.AsInt(COUNT(*)) Processing FROM stat.ActiveTicket t JOIN stat_Place p ON p.ID = t.PlaceID WHERE t.StateID IN (2, 3) GROUP BY t.PlaceID;
+  SELECT t.PlaceID, tic.AsInt(COUNT(*)) Passived FROM stat.ActiveTicket t JOIN stat_Place p ON p.ID = t.PlaceID WHERE t.StateID = 4 GROUP BY t.PlaceID;
   SELECT q.PlaceID, tic.AsInt(AVG(q.QueueTime)) WaitingTimeAverage FROM stat.TodayQueueTime q JOIN stat_Place p ON p.ID = q.PlaceID GROUP BY q.PlaceID;
   DROP TEMPORARY TABLE stat_Place;
 END//
@@ -86,8 +86,8 @@ BEGIN
     FROM stat.TodayAction a JOIN stat_Sector s ON s.ID = a.SectorID WHERE a.ActionID = 3 GROUP BY a.SectorID;
   SELECT a.SectorID, tic.AsInt(COUNT(*)) Refused FROM stat.TodayAction a JOIN stat_Sector s ON s.ID = a.SectorID
     WHERE a.ActionID IN (6, 10, 14) GROUP BY a.SectorID;
-  SELECT t.SectorID, tic.AsInt(COUNT(*)) Waiting FROM stat.ActiveTicket t JOIN stat_Sector s ON s.ID = t.SectorID WHERE t.StateID = 2 GROUP BY t.SectorID;
-  SELECT t.SectorID, tic.AsInt(COUNT(*)) Processing FROM stat.ActiveTicket t JOIN stat_Sector s ON s.ID = t.SectorID WHERE t.StateID = 3 GROUP BY t.SectorID;
+  SELECT t.SectorID, tic.AsInt(COUNT(*)) Waiting FROM stat.ActiveTicket t JOIN stat_Sector s ON s.ID = t.SectorID WHERE t.StateID = 1 GROUP BY t.SectorID;
+  SELECT t.SectorID, tic.AsInt(COUNT(*)) Processing FROM stat.ActiveTicket t JOIN stat_Sector s ON s.ID = t.SectorID WHERE t.StateID IN (2, 3) GROUP BY t.SectorID;
   SELECT t.SectorID, tic.AsInt(COUNT(*)) AllInSector FROM stat.ActiveTicket t JOIN stat_Sector s ON s.ID = t.SectorID GROUP BY t.SectorID;
   SELECT q.SectorID, tic.AsInt(AVG(q.QueueTime)) WaitingTimeAverage FROM stat.TodayQueueTime q JOIN stat_Sector s ON s.ID = q.SectorID GROUP BY q.SectorID;
   DROP TEMPORARY TABLE stat_Sector;
@@ -111,10 +111,10 @@ BEGIN
     FROM stat.TodayAction a JOIN stat_Window x ON x.ID = a.WindowID WHERE a.ActionID = 3 GROUP BY a.WindowID;
   SELECT a.WindowID, tic.AsInt(COUNT(*)) Refused FROM stat.TodayAction a JOIN stat_Window x ON x.ID = a.WindowID
     WHERE a.ActionID IN (6, 10, 14) GROUP BY a.WindowID;
-  SELECT t.WindowID, tic.AsInt(COUNT(*)) Waiting FROM stat.ActiveTicket t JOIN stat_Window x ON x.ID = t.WindowID WHERE t.StateID = 2 GROUP BY t.WindowID;
+  SELECT t.WindowID, tic.AsInt(COUNT(*)) Waiting FROM stat.ActiveTicket t JOIN stat_Window x ON x.ID = t.WindowID WHERE t.StateID = 1 GROUP BY t.WindowID;
   SELECT a.WindowID, tic.AsInt(COUNT(*)) HoldOvered FROM stat.TodayAction a JOIN stat_Window x ON x.ID = a.WindowID
     WHERE a.ActionID = 4 GROUP BY a.WindowID;
-  SELECT t.WindowID, tic.AsInt(COUNT(*)) Processing FROM stat.ActiveTicket t JOIN stat_Window x ON x.ID = t.WindowID WHERE t.StateID = 3 GROUP BY t.WindowID;
+  SELECT t.WindowID, tic.AsInt(COUNT(*)) Processing FROM stat.ActiveTicket t JOIN stat_Window x ON x.ID = t.WindowID WHERE t.StateID IN (2, 3) GROUP BY t.WindowID;
   SELECT q.WindowID, tic.AsInt(AVG(q.QueueTime)) WaitingTimeAverage FROM stat.TodayQueueTime q JOIN stat_Window x ON x.ID = q.WindowID GROUP BY q.WindowID;
   DROP TEMPORARY TABLE stat_Window;
 END//
@@ -151,9 +151,9 @@ BEGIN
   SELECT tic.AsInt(COUNT(*)) Completed, tic.AsInt(IFNULL(AVG(a.ProcessingTime), 0)) ProcessingTimeAverage
     FROM stat.TodayAction a WHERE a.WindowID = WindowID AND a.ActionID = 3;
   SELECT tic.AsInt(COUNT(*)) Refused FROM stat.TodayAction a WHERE a.WindowID = WindowID AND a.ActionID IN (6, 10, 14);
-  SELECT tic.AsInt(COUNT(*)) Waiting FROM stat.ActiveTicket t WHERE t.WindowID = WindowID AND t.StateID = 2;
+  SELECT tic.AsInt(COUNT(*)) Waiting FROM stat.ActiveTicket t WHERE t.WindowID = WindowID AND t.StateID = 1;
   SELECT tic.AsInt(COUNT(*)) HoldOvered FROM stat.TodayAction a WHERE a.WindowID = WindowID AND a.ActionID = 4;
-  SELECT tic.AsInt(COUNT(*)) Processing FROM stat.ActiveTicket t WHERE t.WindowID = WindowID AND t.StateID = 3;
+  SELECT tic.AsInt(COUNT(*)) Processing FROM stat.ActiveTicket t WHERE t.WindowID = WindowID AND t.StateID IN (2, 3);
   SELECT tic.AsInt(IFNULL(AVG(q.QueueTime), 0)) WaitingTimeAverage FROM stat.TodayQueueTime q WHERE q.WindowID = WindowID;
 END//
 
