@@ -4,9 +4,14 @@ using Ralbedor.Kernel.Common.Ticket;
 using Ralbedor.Kernel.Common.Window;
 using Ralbedor.Kernel.Model;
 using Ralbedor.Tests.Kernel;
+using Xunit;
 
 namespace Ralbedor.Tests.Statistics
 {
+    /// <summary>Отчёты читают все группы, участки и окна несколькими запросами: строки, которые другие тесты добавляют между ними, отчёт не сопоставит</summary>
+    [CollectionDefinition("Statistics", DisableParallelization = true)]
+    public class StatisticsCollection { }
+
     /// <summary>Место теста, видимое менеджеру с ролью Role; окна, талоны и журналы работы с заданными моментами.</summary>
     internal class StatScene : KernelPlace
     {
