@@ -122,14 +122,14 @@ BEGIN
   END IF;
 END//
 CREATE OR REPLACE PROCEDURE adm.WindowGroupData_GetWindowShowModeList()
-  SELECT 1 AS ID, 'Только во время обработки заявки' AS Name UNION ALL SELECT 2, 'Показывать всегда'//
+  SELECT ID, Name FROM tic.WindowShowMode ORDER BY ID//
 CREATE OR REPLACE PROCEDURE adm.WindowGroupData_GetWindowMonitorSystemList()
   SELECT ID, Name FROM adm.WindowMonitorSystem ORDER BY Name//
 CREATE OR REPLACE PROCEDURE adm.WindowGroupData_SelectWindow(WindowGroupID INT, WindowID INT)
   SELECT w.ID, w.WindowGroupID, w.Number, w.SectorID, s.FullName AS SectorFullName, w.IP, w.Port, w.WindowMonitorSystemID,
-    ms.Name AS WindowMonitorSystemName, w.WindowShowModeID,
-    CASE w.WindowShowModeID WHEN 1 THEN 'Только во время обработки заявки' WHEN 2 THEN 'Показывать всегда' END AS WindowShowModeName
+    ms.Name AS WindowMonitorSystemName, w.WindowShowModeID, sm.Name AS WindowShowModeName
   FROM adm.Window w JOIN adm.Sector s ON s.ID = w.SectorID LEFT JOIN adm.WindowMonitorSystem ms ON ms.ID = w.WindowMonitorSystemID
+    LEFT JOIN tic.WindowShowMode sm ON sm.ID = w.WindowShowModeID
   WHERE (WindowGroupID IS NULL OR w.WindowGroupID = WindowGroupID) AND (WindowID IS NULL OR w.ID = WindowID) ORDER BY w.Number//
 CREATE OR REPLACE PROCEDURE adm.WindowGroupData_GetWindowList(WindowGroupID INT)
   CALL adm.WindowGroupData_SelectWindow(WindowGroupID, NULL)//
@@ -154,7 +154,7 @@ CREATE OR REPLACE PROCEDURE adm.ServiceData_Select(ID INT)
   SELECT s.ID, s.TicketStallActionID, a.Name AS TicketStallActionName, s.ExtTicketStallActionID, ea.Name AS ExtTicketStallActionName,
     s.WindowGroupID, g.Name AS WindowGroupName, s.PlaceID, p.Name AS PlaceName, s.IsRequireScan, s.ServiceName, s.QueueID, q.QueueName,
     s.IsActive, s.TravelTime, s.ServiceRouteTypeID,
-    (SELECT t.Name FROM adm.ServiceRouteTypeList t WHERE t.ID = s.ServiceRouteTypeID) AS ServiceRouteTypeName
+    (SELECT t.Name FROM tic.ServiceRouteType t WHERE t.ID = s.ServiceRouteTypeID) AS ServiceRouteTypeName
   FROM adm.Service s
     LEFT JOIN adm.TicketStallAction a ON a.SystemID = s.TicketStallActionID LEFT JOIN adm.TicketStallAction ea ON ea.SystemID = s.ExtTicketStallActionID
     LEFT JOIN adm.WindowGroup g ON g.ID = s.WindowGroupID LEFT JOIN adm.Place p ON p.ID = s.PlaceID LEFT JOIN adm.Queue q ON q.ID = s.QueueID
@@ -188,7 +188,7 @@ END//
 CREATE OR REPLACE PROCEDURE adm.ServiceData_AddRouteItem(ServiceID INT, FromWindowGroupID INT, ToWindowGroupID INT)
   INSERT INTO adm.ServiceRoute (ServiceID, FromWindowGroupID, ToWindowGroupID) VALUES (ServiceID, FromWindowGroupID, ToWindowGroupID)//
 CREATE OR REPLACE PROCEDURE adm.ServiceData_GetRouteTypes(ID INT)
-  SELECT t.ID, t.Name FROM adm.ServiceRouteTypeList t ORDER BY t.ID//
+  SELECT t.ID, t.Name FROM tic.ServiceRouteType t ORDER BY t.ID//
 CREATE OR REPLACE PROCEDURE adm.TicketStallActionData_GetList()
   SELECT SystemID, Name FROM adm.TicketStallAction ORDER BY Name//
 
@@ -455,11 +455,7 @@ CREATE OR REPLACE PROCEDURE trace.TraceData_Clear()
   DELETE FROM trace.Message//
 DELIMITER ;
 
--- Перечисления кода, которые страницы администрирования показывают списками (ServiceRouteType, WindowGroupMonitorType)
-CREATE OR REPLACE VIEW adm.ServiceRouteTypeList AS
-  SELECT 1 AS ID, 'Без маршрута' AS Name UNION ALL SELECT 2, 'Без маршрута, с архивированием'
-  UNION ALL SELECT 3, 'Маршрут по общим секторам' UNION ALL SELECT 4, 'Маршрут по занятым секторам'
-  UNION ALL SELECT 5, 'Маршрут по занятым секторам второй группы окон и общим секторам';
+-- Режимы выборки данных табло (Ralbedor.Kernel.Model.WindowGroupMonitorType)
 CREATE OR REPLACE VIEW adm.MonitorQueueModeList AS
   SELECT 0 AS ID, 'NoData' AS SystemName, 'Нет данных' AS Description UNION ALL SELECT 1, 'WindowRoute', 'Маршрут'
   UNION ALL SELECT 2, 'Window', 'Окно' UNION ALL SELECT 4, 'Sector', 'Подразделение';

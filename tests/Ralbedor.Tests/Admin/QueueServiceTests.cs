@@ -110,7 +110,7 @@ namespace Ralbedor.Tests.Admin
             Assert.Equal(new object[] { group.Name, WindowGroupQueueType.Sector, 2 }, new object[] { loadedGroup.Name, loadedGroup.QueueType, loadedGroup.HoldOverCount });
             Assert.Contains(controller.GetList(new StoreConnectionType()), item => item.ID == group.ID && item.SessionName != null);
             var loadedWindow = Assert.Single(controller.GetWindowList(new StoreConnectionType(), group.ID));
-            Assert.Equal(new object[] { 7, sector.FullName, "Показывать всегда" }, new object[] { loadedWindow.Number, loadedWindow.SectorFullName, loadedWindow.WindowShowModeName });
+            Assert.Equal(new object[] { 7, sector.FullName, "Всегда показывать номер окна" }, new object[] { loadedWindow.Number, loadedWindow.SectorFullName, loadedWindow.WindowShowModeName });
             Assert.DoesNotContain("\"State\"", WindowGroupController.GetWindowState(controller.LoadWindow(new StoreConnectionType(), window.ID)));
         }
     }
