@@ -75,6 +75,25 @@ namespace Ralbedor.Tests.Kernel
         }
 
         [Fact]
+        public void QueueBoardGetsItsSettingsAndPlaceAttributes()
+        {
+            var place = new KernelPlace();
+            var typeID = Convert.ToInt32(place.Scalar("SELECT m.MonitorTypeID FROM adm.Monitor m WHERE m.ID = 'm{0}'"));
+            place.Exec("INSERT INTO adm.MonitorAttributeValue (MonitorTypeID, PlaceID, Name, Value) VALUES (" + typeID + ", " + place.PlaceID + ", 'Color', 'ff0000')");
+
+            using (var connection = new StoreConnectionType().CreateConnection())
+            {
+                var controller = new WindowQueueController();
+                var settings = controller.GetMonitorSettings(connection, place.MonitorID);
+
+                Assert.Equal(WindowGroupMonitorType.Sector, settings.DisplayType);
+                Assert.Equal("Index|s" + place.Tag + "|p" + place.Tag, settings.Code + "|" + settings.SectorFullName + "|" + settings.PlaceName);
+                Assert.Equal("Color=ff0000", controller.GetMonitorAttributes(connection, settings.MonitorTypeID, settings.PlaceID).Select(n => n.Name + "=" + n.Value).Single());
+                Assert.Throws<Ralbedor.Kernel.Exceptions.MonitorNotRegisteredException>(() => controller.GetMonitorSettings(connection, "x" + place.Tag));
+            }
+        }
+
+        [Fact]
         public void SettingsAndFailedTicketsAreKeptByKey()
         {
             var place = new KernelPlace();

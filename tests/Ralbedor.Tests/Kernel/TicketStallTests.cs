@@ -18,6 +18,7 @@ namespace Ralbedor.Tests.Kernel
             var second = place.Issue();
 
             Assert.Equal(place.ServiceID, settings.AllowedActions.Single().ID);
+            Assert.Equal("Working", new TicketStallController().UpdateLastActivity(new StoreConnectionType(), place.TicketStallID));
             Assert.True(first.IsSuccess, first.ResultMessage);
             Assert.Equal("T001", first.TicketNumber);
             Assert.Equal("T002", second.TicketNumber);

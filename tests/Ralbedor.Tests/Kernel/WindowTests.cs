@@ -26,6 +26,10 @@ namespace Ralbedor.Tests.Kernel
             Assert.Equal(WindowShowMode.ShowOnlyExecution, login.ShowMode);
             Assert.Equal("2|" + place.UserID, place.Scalar("SELECT CONCAT(w.StateID, '|', w.UserID) FROM adm.Window w WHERE w.ID = " + place.Window2));
 
+            Assert.True(controller.Pause(new StoreConnectionType(), place.Window2));
+            Assert.False(controller.Pause(new StoreConnectionType(), place.Window2));
+            Assert.True(controller.Resume(new StoreConnectionType(), place.Window2));
+
             controller.Logout(new StoreConnectionType(), place.Window2, place.UserID);
             Assert.Equal("1", place.Scalar("SELECT CONCAT(w.StateID, COALESCE(w.UserID, '')) FROM adm.Window w WHERE w.ID = " + place.Window2));
         }
@@ -204,6 +208,11 @@ namespace Ralbedor.Tests.Kernel
             Assert.Equal(new[] { TicketStatus.WindowWaiting, TicketStatus.Walking }, sector.Select(n => n.Status).ToArray());
             Assert.Equal(waiting.TicketNumber, sector[1].Number);
             Assert.Equal(new[] { "T001|1|WindowWaiting", "T002||Walking" }, monitor.Select(n => n.Number + "|" + n.WindowNumber + "|" + n.Status));
+
+            place.Exec("UPDATE adm.Monitor m SET m.MonitorQueueModeID = 2, m.WindowID = " + place.Window1 + " WHERE m.ID = 'm{0}'");
+            Assert.Equal("T001|WindowWaiting", new WindowQueueController().GetList(new StoreConnectionType(), place.MonitorID).Select(n => n.Number + "|" + n.Status).Single());
+            place.Exec("UPDATE adm.Monitor m SET m.MonitorQueueModeID = 1 WHERE m.ID = 'm{0}'");
+            Assert.Equal(new[] { "T001|1", "T002|0" }, new WindowQueueController().GetList(new StoreConnectionType(), place.MonitorID).Select(n => n.Number + "|" + n.ExtNumber));
         }
 
         [Fact]
