@@ -19,11 +19,6 @@ namespace Ralbedor.Tests.Kernel
         public int PlaceID, SectorID, GroupID, Window1, Window2, QueueID, TicketStallTypeID, TicketStallID, ServiceID, UserID, RefuseReasonID;
         public string MonitorID;
 
-        static KernelPlace()
-        {
-            Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
-        }
-
         /// <param name="queueType">1 — очередь участка, 2 — очередь окна</param>
         /// <param name="action">действие киоска услуги</param>
         /// <param name="routeType">ServiceRouteType услуги (2 — без маршрута с завершением в архив)</param>
