@@ -1,7 +1,7 @@
 -- Наименьшая конфигурация, на которой после первого запуска работают киоск, окна операторов и табло:
 -- место с участком, группа из двух окон, услуга с этапом и очередью номеров, киоск своего типа, табло участка (127.0.0.1),
 -- оператор (вход operator / operator) и менеджер (manager / manager) зоны Reception.
-INSERT IGNORE INTO adm.Place (ID, Name) VALUES (1, 'Центр обслуживания');
+INSERT IGNORE INTO adm.Place (ID, Name, SecurityRole) VALUES (1, 'Центр обслуживания', 'Reception');
 INSERT IGNORE INTO adm.Sector (ID, FullName, FirstName, LastName, PlaceID) VALUES (1, 'Зал приёма', 'Зал', 'приёма', 1);
 INSERT IGNORE INTO adm.WindowGroup (ID, Name, PlaceID, Type, QueueType, SecurityRole, MaxIdleTime, MaxWaitingTime, MaxProcessingTime,
   HoldOverCount, HoldOverMinutes, VoicePattern)
