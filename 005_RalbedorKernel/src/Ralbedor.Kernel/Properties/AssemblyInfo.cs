@@ -1,0 +1,4 @@
+using System.Runtime.CompilerServices;
+
+[assembly: InternalsVisibleTo("Ralbedor.Kernel.BusinessLogic")]
+[assembly: InternalsVisibleTo("Ralbedor.Tests")]
