@@ -21,14 +21,14 @@ namespace Ralbedor.Administrator.WebApp.Controllers
     ]
     public class TurnstileTestController : Controller
     {
-        private TurnstileGroupController _turnstileGroupController;
-        private TurnstileController _turnstileController;
+        private Kernel.Admin.Controller.TurnstileGroupController _turnstileGroupController;
+        private Kernel.Admin.Controller.TurnstileController _turnstileController;
         private Ralbedor.Kernel.Admin.Controller.TurnstileTestController _turnstileTestController;
 
         public TurnstileTestController()
         {
-            _turnstileGroupController = new TurnstileGroupController();
-            _turnstileController = new TurnstileController();
+            _turnstileGroupController = new Kernel.Admin.Controller.TurnstileGroupController();
+            _turnstileController = new Kernel.Admin.Controller.TurnstileController();
             _turnstileTestController = new Ralbedor.Kernel.Admin.Controller.TurnstileTestController();
         }
 
