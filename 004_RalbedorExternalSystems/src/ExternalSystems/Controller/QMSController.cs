@@ -13,7 +13,7 @@ namespace Ralbedor.ExternalSystems.Controller
     using System.Data;
     using System.Linq;
     using System.Text;
-    using System.Data.SqlClient;
+    using MySqlConnector;
     using System.Diagnostics;
 
     #endregion
@@ -572,7 +572,7 @@ namespace Ralbedor.ExternalSystems.Controller
             }
             if (medRouteFlag != TicketRouteCompleteMode.NotExists)
             {
-                controller.UpdateRouteCompleteMode(connection, ticketID, (int)WindowGroupType.MedicalNarcology, medRouteFlag);
+                controller.UpdateRouteCompleteMode(connection, ticketID, (int)WindowGroupType.MedicalDermatovenerology, medRouteFlag);
             }
 
          

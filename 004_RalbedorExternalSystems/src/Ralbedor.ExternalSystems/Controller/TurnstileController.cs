@@ -343,20 +343,7 @@ namespace Ralbedor.ExternalSystems.Controller
 
                     // Отправляем талон в бегущую строку
                     QMSController qmsController;
-                    if (ConfigurationManager.AppSettings["AutoPassage"] == "true")
-                    {
-                        this.setWindowGroup = (int sectorID) => data.SetWindowGroupExt(connection, ticketID, (int)context.TurnstileFromPlace, (int)context.TurnstileToPlace, (int)context.TurnstileToWindowGroup, sectorID);
-                        this.setWindow = (int windowID, int sectorID) => data.SetWindowExt(connection, ticketID, (int)context.TurnstileFromPlace, (int)context.TurnstileToPlace, (int)context.TurnstileToWindowGroup, windowID);
-                        this.setPlace = (TicketStatus ticketStatus) => data.SetPlaceExt(connection, ticketID, (int)context.TurnstileFromPlace, (int)context.TurnstileToPlace, ticketStatus);
-                        this.setPlaceAndSector = (int sectorID) => this.data.SetSectorAndPlaceExt(connection, ticketID, sectorID, (int)context.TurnstileFromPlace, (int)context.TurnstileToPlace);
-                    }
-                    else
-                    {
-                        this.setWindowGroup = (int sectorID) => this.data.SetWindowGroup(connection, ticketID, (int)context.TurnstileToWindowGroup, (int)context.TurnstileToPlace, sectorID);
-                        this.setWindow = (int windowID, int sectorID) => this.data.SetWindow(connection, ticketID, (int)context.TurnstileToWindowGroup, windowID, (int)context.TurnstileToPlace, sectorID);
-                        this.setPlace = (TicketStatus ticketStatus) => this.data.SetPlace(connection, ticketID, (int)context.TurnstileToPlace, ticketStatus);
-                        this.setPlaceAndSector = (int sectorID) => this.data.SetSectorAndPlace(connection, ticketID, sectorID, (int)context.TurnstileToPlace);
-                    }
+                    this.bindActions(connection, context, ticketID);
 
                     if (ticketID < MINIMAL_RALBEDOR_TICKET_NUMBER)
                     {
@@ -521,6 +508,27 @@ namespace Ralbedor.ExternalSystems.Controller
         }
 
         /// <summary>
+        /// Привязывает действия перевода талона к соединению и контексту текущего прохода
+        /// </summary>
+        private void bindActions(IStoreConnection connection, TurnstileExecutionContext context, long ticketID)
+        {
+            if (ConfigurationManager.AppSettings["AutoPassage"] == "true")
+            {
+                this.setWindowGroup = (int sectorID) => data.SetWindowGroupExt(connection, ticketID, (int)context.TurnstileFromPlace, (int)context.TurnstileToPlace, (int)context.TurnstileToWindowGroup, sectorID);
+                this.setWindow = (int windowID, int sectorID) => data.SetWindowExt(connection, ticketID, (int)context.TurnstileFromPlace, (int)context.TurnstileToPlace, (int)context.TurnstileToWindowGroup, windowID);
+                this.setPlace = (TicketStatus ticketStatus) => data.SetPlaceExt(connection, ticketID, (int)context.TurnstileFromPlace, (int)context.TurnstileToPlace, ticketStatus);
+                this.setPlaceAndSector = (int sectorID) => this.data.SetSectorAndPlaceExt(connection, ticketID, sectorID, (int)context.TurnstileFromPlace, (int)context.TurnstileToPlace);
+            }
+            else
+            {
+                this.setWindowGroup = (int sectorID) => this.data.SetWindowGroup(connection, ticketID, (int)context.TurnstileToWindowGroup, (int)context.TurnstileToPlace, sectorID);
+                this.setWindow = (int windowID, int sectorID) => this.data.SetWindow(connection, ticketID, (int)context.TurnstileToWindowGroup, windowID, (int)context.TurnstileToPlace, sectorID);
+                this.setPlace = (TicketStatus ticketStatus) => this.data.SetPlace(connection, ticketID, (int)context.TurnstileToPlace, ticketStatus);
+                this.setPlaceAndSector = (int sectorID) => this.data.SetSectorAndPlace(connection, ticketID, sectorID, (int)context.TurnstileToPlace);
+            }
+        }
+
+        /// <summary>
         /// Завершает выполнение
         /// </summary>
         /// <param name="connectionType"></param>
@@ -549,6 +557,7 @@ namespace Ralbedor.ExternalSystems.Controller
             using (IStoreConnection connection = connectionType.CreateConnection())
             {
                 TurnstileExecutionContext context = this.loadContext(connection, ticketID, turnstileID);
+                this.bindActions(connection, context, ticketID);
 
                 connection.BeginTransaction();
 

@@ -107,7 +107,7 @@ namespace Ralbedor.ExternalSystems.Data
         /// <param name="windowGroupID">Идентификатор рабочей группы окон, завершающей обслуживание</param>
         /// <param name="windowID">Идентификатор завершившего окна</param>
         internal void WriteTicketHistoryCompleted(IStoreConnection connection, long ticketID, int windowGroupID,
-            int? windowID)
+            int? windowID = null)
         {
             using (IDbCommand command = connection.NextCommand("ext.QMSData_WriteTicketHistoryTestCompleted"))
             {

@@ -1,6 +1,6 @@
 using System;
 using System.Data;
-using System.Data.SqlClient;
+using MySqlConnector;
 using Ralbedor.Kernel.Common.Data;
 using Ralbedor.Kernel.Common.Ticket;
 using Ralbedor.ExternalSystems.Model;

@@ -1,4 +1,5 @@
 using Ralbedor.ExternalSystems.Data;
+using Ralbedor.ExternalSystems.Model;
 using Ralbedor.Kernel.Common.Data;
 using Ralbedor.Kernel.Controller;
 using Ralbedor.Kernel.Model;
@@ -95,7 +96,7 @@ namespace Ralbedor.ExternalSystems.Action.TicketStall
 
                     var placeID = Sql.GetValue<Int32>(reader, "PlaceID");
 
-                    if (placeID != (Int32)Place.Queue)
+                    if (placeID != (Int32)Place.Bank)
                     {
                         throw new Exception("Вы не можете получить данную услугу");
                     }
