@@ -29,6 +29,9 @@ stop
 mkdir -p "$run/nginx"
 dotnet build Ralbedor.slnx -nologo -v q || exit 1
 Database/load.sh || exit 1
+mono stubs/SoapServers/bin/SoapServers.exe http://127.0.0.1:8091/ >"$run/SoapServers.log" 2>&1 &
+echo $! >"$run/SoapServers.pid"
+echo "stand-ins of outside SOAP servers: http://127.0.0.1:8091/education/RemoteService.asmx, http://127.0.0.1:8091/daltelix/QmsWebSupportService"
 servers=""
 while IFS='|' read -r dir assembly port fcgi; do
   [ -f "$dir/bin/$assembly.dll" ] || continue
