@@ -16,6 +16,7 @@ using DotNetCasClient.Security;
 
 using Ralbedor.Kernel.Security;
 using Ralbedor.Kernel.Security.Implementation;
+using Ralbedor.Manager.WebApp;
 
 namespace Ralbedor.Administrator.WebApp.Controllers
 {
@@ -37,7 +38,7 @@ namespace Ralbedor.Administrator.WebApp.Controllers
         {
             get
             {
-                if (Settings.AuthenticationProvider() == AuthenticationProvider.OpenRealm)
+                if (Settings.AuthenticationProvider() == AuthenticationProvider.Ralbedor)
                 {
                     return Ralbedor.Kernel.Security.RalbedorAuthenticationModule.CurrentPrincipal.Identity.Name;
                 }
@@ -90,7 +91,7 @@ namespace Ralbedor.Administrator.WebApp.Controllers
         {
             List<User> list = _userController.GetList(new StoreConnectionType(null));
 
-            ViewBag.RalbedorUser = Settings.AuthenticationProvider() == AuthenticationProvider.OpenRealm ? _userLogin : string.Empty;
+            ViewBag.RalbedorUser = Settings.AuthenticationProvider() == AuthenticationProvider.Ralbedor ? _userLogin : string.Empty;
             
             return View(list);
         }
@@ -183,6 +184,23 @@ namespace Ralbedor.Administrator.WebApp.Controllers
             catch (Exception ex)
             {
                 System.Diagnostics.Trace.TraceError("SecurityController.ReactivateUser error: " + ex);
+
+                return new JsonResult { Data = new FailureResult<string>(ex.Message) };
+            }
+
+            return new JsonResult { Data = new SuccessResult<bool>(true) };
+        }
+
+        [HttpPost]
+        public JsonResult DeleteUser(int id)
+        {
+            try
+            {
+                _userController.Delete(new StoreConnectionType(null), id);
+            }
+            catch (Exception ex)
+            {
+                System.Diagnostics.Trace.TraceError("SecurityController.DeleteUser error: " + ex);
 
                 return new JsonResult { Data = new FailureResult<string>(ex.Message) };
             }

@@ -6,12 +6,12 @@ using System.Web.Security;
 using DotNetCasClient.Security;
 using Ralbedor.Administrator.WebApp.Resources;
 using Ralbedor.Kernel.Admin.Controller;
-using Ralbedor.Administrator.WebApp.Configuration;
 using Ralbedor.Kernel.Common.Data;
 using Ralbedor.Kernel.Common.Trace;
 using Ralbedor.Kernel.Security.Implementation;
 
 using DotNetCasClient;
+using Ralbedor.Manager.WebApp;
 
 namespace Ralbedor.Administrator.WebApp.Filters
 {
@@ -49,7 +49,7 @@ namespace Ralbedor.Administrator.WebApp.Filters
 
             ICasPrincipal principal = authProvider == AuthenticationProvider.Stub ? new StubPrincipal() : CasAuthentication.CurrentPrincipal;
 
-            if ((authProvider == AuthenticationProvider.Cas || authProvider == AuthenticationProvider.Stub)
+            if ((authProvider == AuthenticationProvider.Oib || authProvider == AuthenticationProvider.Stub)
                 &&
                 _splittedPermissions.Length > 0)
             {

@@ -33,6 +33,7 @@ namespace Ralbedor.Kernel.Security
             if (!u.IsActive)
             {
                 ClearAuthCookie();
+                Context.User = new GenericPrincipal(new GenericIdentity(string.Empty), new string[0]);
                 return;
             }
 
@@ -134,7 +135,7 @@ namespace Ralbedor.Kernel.Security
                 if (isRalbedorAuthenticationUrl)
                 {
                     string requestUrl = (request.HttpMethod == "GET" ? request.Url.AbsoluteUri : request.Headers["Referer"]);
-                    var redirUrl = AddReturnUrlAndCookieName(response.RedirectLocation, requestUrl);
+                    var redirUrl = AddReturnUrlAndCookieName(new Uri(request.Url, response.RedirectLocation).AbsoluteUri, requestUrl);
                     response.RedirectLocation = redirUrl;
                 }
             }

@@ -10,7 +10,7 @@ using Ralbedor.Kernel.Common.Data;
 using Ralbedor.Kernel.Common.Trace;
 using Ralbedor.Kernel.Security.Filters;
 using System.Web.Script.Serialization;
-using Ralbedor.Kernel.Common.Mvc;
+using Ralbedor.Manager.WebApp;
 
 namespace Ralbedor.Administrator.WebApp.Controllers
 {
@@ -30,7 +30,7 @@ namespace Ralbedor.Administrator.WebApp.Controllers
                 {
                     return Kernel.Security.RalbedorAuthenticationModule.CurrentPrincipal.Identity.Name;
                 }
-                var user = Settings.AuthenticationProvider() == Kernel.Security.Implementation.AuthenticationProvider.Test ? (DotNetCasClient.Security.ICasPrincipal)new StubPrincipal() : DotNetCasClient.CasAuthentication.CurrentPrincipal;
+                var user = Settings.AuthenticationProvider() == Kernel.Security.Implementation.AuthenticationProvider.Stub ? (DotNetCasClient.Security.ICasPrincipal)new StubPrincipal() : DotNetCasClient.CasAuthentication.CurrentPrincipal;
                 return user != null ? user.Assertion.PrincipalName : null;
             }
         }

@@ -13,6 +13,7 @@ using Ralbedor.Kernel.Security.Implementation;
 using DotNetCasClient;
 using DotNetCasClient.Security;
 using Ralbedor.Kernel.Security;
+using Ralbedor.Manager.WebApp;
 
 namespace Ralbedor.Administrator.WebApp.Controllers
 {
@@ -41,11 +42,11 @@ namespace Ralbedor.Administrator.WebApp.Controllers
         {
             get
             {
-                if (Settings.AuthenticationProvider() == AuthenticationProvider.Suppworks)
+                if (Settings.AuthenticationProvider() == AuthenticationProvider.Ralbedor)
                 {
                     return RalbedorAuthenticationModule.CurrentPrincipal.Identity.Name;
                 }
-                ICasPrincipal principal = Settings.AuthenticationProvider() == AuthenticationProvider.Test
+                ICasPrincipal principal = Settings.AuthenticationProvider() == AuthenticationProvider.Stub
                     ? new StubPrincipal()
                     : CasAuthentication.CurrentPrincipal;
                 return principal != null ? principal.Assertion.PrincipalName : null;

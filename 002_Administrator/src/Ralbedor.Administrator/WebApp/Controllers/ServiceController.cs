@@ -6,10 +6,10 @@ using Ralbedor.Administrator.WebApp.Filters;
 using Ralbedor.Kernel.Admin.Controller;
 using Ralbedor.Kernel.Admin.Model;
 using Ralbedor.Kernel.Common.Data;
-using Ralbedor.Kernel.Common.Mvc.Controllers;
 using Ralbedor.Kernel.Common.Trace;
 using Ralbedor.Kernel.Security.Filters;
 using Ralbedor.Kernel.Security.Implementation;
+using Ralbedor.Manager.WebApp;
 
 namespace Ralbedor.Administrator.WebApp.Controllers
 {
@@ -35,9 +35,9 @@ namespace Ralbedor.Administrator.WebApp.Controllers
         {
             get
             {
-                return Settings.AuthenticationProvider() == AuthenticationProvider.RALBEDOR ?
+                return Settings.AuthenticationProvider() == AuthenticationProvider.Ralbedor ?
                                                                                              Kernel.Security.RalbedorAuthenticationModule.CurrentPrincipal.Identity.Name :
-                                                                                                 Settings.AuthenticationProvider() == AuthenticationProvider.STUB && new StubPrincipal() != null ? new StubPrincipal().Assertion.PrincipalName :
+                                                                                                 Settings.AuthenticationProvider() == AuthenticationProvider.Stub && new StubPrincipal() != null ? new StubPrincipal().Assertion.PrincipalName :
                                                                                                      DotNetCasClient.CasAuthentication.CurrentPrincipal != null ? DotNetCasClient.CasAuthentication.CurrentPrincipal.Assertion.PrincipalName : null;
             }
         }

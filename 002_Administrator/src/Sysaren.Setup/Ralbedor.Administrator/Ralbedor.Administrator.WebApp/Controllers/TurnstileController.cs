@@ -11,6 +11,7 @@ using Ralbedor.Kernel.Common.Monitor.SpeakProvider;
 using Ralbedor.Kernel.Common.Trace;
 using Ralbedor.Kernel.Security.Filters;
 using System.Configuration;
+using Ralbedor.Manager.WebApp;
 
 namespace Ralbedor.Administrator.WebApp.Controllers
 {
@@ -37,7 +38,7 @@ namespace Ralbedor.Administrator.WebApp.Controllers
                     return Kernel.Security.RalbedorAuthenticationModule.CurrentPrincipal.Identity.Name;
                 }
 
-                var principal = Settings.AuthenticationProvider() == Kernel.Security.Implementation.AuthenticationProvider.Stab
+                var principal = Settings.AuthenticationProvider() == Kernel.Security.Implementation.AuthenticationProvider.Stub
                                     ? new StubPrincipal()
                                     : DotNetCasClient.CasAuthentication.CurrentPrincipal;
 
