@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" Class="Ralbedor.ExternalSystems.Service.TurnstileService, Ralbedor.ExternalSystems" %>
