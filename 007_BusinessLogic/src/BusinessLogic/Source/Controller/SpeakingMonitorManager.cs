@@ -97,7 +97,7 @@ namespace Ralbedor.Kernel.BusinessLogic.Controller
             try
             {
                 using (var udpClient = new UdpClient())
-                    udpClient.SendAsync(packet, packet.Length, hostName, port);
+                    udpClient.Send(packet, packet.Length, hostName, port);
             }
             catch (Exception e)
             {

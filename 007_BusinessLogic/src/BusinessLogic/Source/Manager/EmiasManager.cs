@@ -1,4 +1,4 @@
-using Ralbedor.Kernel.BusinessLogic.Services;
+using Services;
 using System.Diagnostics;
 
 namespace Ralbedor.Kernel.BusinessLogic

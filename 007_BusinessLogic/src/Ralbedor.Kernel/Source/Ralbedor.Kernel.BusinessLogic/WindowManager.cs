@@ -7,7 +7,7 @@ using Ralbedor.Kernel.Model;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition.Hosting;
-using System.Data.SqlClient;
+using MySqlConnector;
 using System.Diagnostics;
 using System.Threading.Tasks;
 
@@ -381,7 +381,7 @@ namespace Ralbedor.Kernel.BusinessLogic
                 result.Message = exc.Message;
                 Trace.TraceWarning(exc.Message);
             }
-            catch (SqlException e)
+            catch (MySqlException e)
             {
                 result.IsSuccess = false;
                 result.Message = "Произошла системная ошибка. Повторите действие через несколько секунд.";

@@ -67,7 +67,7 @@ namespace Ralbedor.Kernel.BusinessLogic.Controller
             {
                 foreach (var packet in packets)
                 {
-                    udpClient.SendAsync(packet, packet.Length);
+                    udpClient.Send(packet, packet.Length);
                 }
             }
         }
