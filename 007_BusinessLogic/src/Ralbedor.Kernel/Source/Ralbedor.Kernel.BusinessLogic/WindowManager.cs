@@ -28,7 +28,7 @@ namespace Ralbedor.Kernel.BusinessLogic
         static WindowManager()
         {
             //Инициализация просмотра список всех мониторов автоматом
-            var catalog = new ApplicationCatalog();
+            var catalog = new DirectoryCatalog(AppDomain.CurrentDomain.RelativeSearchPath ?? AppDomain.CurrentDomain.BaseDirectory, "Ralbedor.*");
             var container = new CompositionContainer(catalog);
 
             var ss = container.GetExportedValues<IWindowMonitorController>();
