@@ -95,16 +95,17 @@ namespace Ralbedor.Tests.BusinessLogic
         }
 
         [Fact]
-        public void ZenonDisplayShowsCurrentTicketAgainAndIsClearedAtLogout()
+        public void ZenonDisplayShowsWindowNumberAtLoginAndCurrentTicketAndIsClearedAtLogout()
         {
             var place = new KernelPlace();
             using (var display = Device())
             {
                 place.Exec("UPDATE adm.Window w SET w.IP = '127.0.0.1', w.Port = " + Port(display) + ", w.WindowMonitorSystemID = 'b0a16f95-3723-477f-9a59-f0f1b0779262' WHERE w.ID = " + place.Window1);
-                place.Exec("UPDATE adm.Window w SET w.Number = 12 WHERE w.ID = " + place.Window1);
+                place.Exec("UPDATE adm.Window w SET w.Number = 12, w.WindowShowModeID = 2 WHERE w.ID = " + place.Window1);
                 place.Issue();
                 var manager = new WindowManager();
                 manager.Login(place.Window1, "u" + place.Tag, null);
+                Assert.Equal(new byte[] { 24, 60, 0, 0, 0, 0, 0, 0 }, Receive(display).Skip(8).Take(8));
                 manager.Execute(null, place.Window1, TicketAction.Next, "u" + place.Tag);
                 Receive(display);
 
