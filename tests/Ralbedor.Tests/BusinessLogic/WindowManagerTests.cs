@@ -31,12 +31,18 @@ namespace Ralbedor.Tests.BusinessLogic
             return device.Receive(ref from);
         }
 
+        static void Ok(WindowActionResult result)
+        {
+            Assert.True(result.IsSuccess, result.Message);
+        }
+
         [Fact]
         public void OperatorServesHoldsReturnsAndRefusesTicketsAndPausesWindow()
         {
             var place = new KernelPlace();
             var manager = new WindowManager();
             var login = "u" + place.Tag;
+            place.Exec("UPDATE adm.Queue q SET q.QueuePrefix = 'W' WHERE q.ID = " + place.QueueID); // номер талона ищется по всем местам
             var first = place.Issue();
             var second = place.Issue();
             manager.Login(place.Window1, login, "Оператор " + place.Tag);
@@ -48,20 +54,20 @@ namespace Ralbedor.Tests.BusinessLogic
             Assert.Equal(first.TicketID, act(null, TicketAction.Next, null).TicketID);
             Assert.Equal(first.TicketID, manager.GetWindowList(place.Window1).Single().TicketID);
             Assert.Equal(TicketStatus.WindowWaiting, manager.GetCurrentActiveTicket(place.Window1).Status);
-            Assert.True(act(first.TicketID, TicketAction.Start, null).IsSuccess);
-            Assert.True(act(first.TicketID, TicketAction.HoldOver, null).IsSuccess);
+            Ok(act(first.TicketID, TicketAction.Start, null));
+            Ok(act(first.TicketID, TicketAction.HoldOver, null));
             Assert.Equal(first.TicketID, manager.GetWindowHoldOverList(place.Window1).Single().TicketID);
-            Assert.True(act(first.TicketID, TicketAction.TakeHoldOver, null).IsSuccess);
-            Assert.True(act(first.TicketID, TicketAction.Start, null).IsSuccess);
-            Assert.True(act(first.TicketID, TicketAction.Complete, null).IsSuccess);
+            Ok(act(first.TicketID, TicketAction.TakeHoldOver, null));
+            Ok(act(first.TicketID, TicketAction.Start, null));
+            Ok(act(first.TicketID, TicketAction.Complete, null));
 
             var found = manager.FindTicketByNumber(place.Window1, second.TicketNumber);
-            Assert.True(act(found.TicketID, TicketAction.CallTicket, null).IsSuccess);
-            Assert.True(act(second.TicketID, TicketAction.HoldOverToQueue, null).IsSuccess);
+            Ok(act(found.TicketID, TicketAction.CallTicket, null));
+            Ok(act(second.TicketID, TicketAction.HoldOverToQueue, null));
             Assert.Equal("Данное действие доступно только для менеджеров.", act(second.TicketID, TicketAction.ManagerRefuse, null).Message);
             Assert.Equal(second.TicketID, act(null, TicketAction.Next, null).TicketID);
             var reason = new RefuseParameter { TicketRefuseReasonID = settings.RefuseReasons.Single(n => n.Name == "r" + place.Tag).ID };
-            Assert.True(act(second.TicketID, TicketAction.Refuse, reason).IsSuccess);
+            Ok(act(second.TicketID, TicketAction.Refuse, reason));
             Assert.Equal("200|100", place.Scalar("SELECT GROUP_CONCAT(t.StateID ORDER BY t.ID SEPARATOR '|') FROM tic.Ticket t WHERE t.ID IN (" + first.TicketID + ", " + second.TicketID + ")"));
 
             Assert.True(manager.Pause(place.Window1));
