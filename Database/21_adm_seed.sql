@@ -11,10 +11,10 @@ INSERT IGNORE INTO adm.Menu (Id, ParentId, Url, Name, "Order", Tooltip, Permissi
   (2, NULL, NULL, 'Справочники', 2, NULL, 'Settings:Edit'),
   (3, NULL, NULL, 'Система', 3, NULL, NULL),
   (10, 1, 'Admin/FailureDevices', 'Неисправные устройства', 1, 'Устройства, не отвечающие дольше допустимого', 'ProblemList:View'),
-  (11, 1, 'Monitor/Monitors', 'Табло', 2, NULL, 'Settings:Edit'),
-  (12, 1, 'TicketStall/Index', 'Киоски', 3, NULL, 'Settings:Edit'),
-  (13, 1, 'Turnstile/Index', 'Турникеты', 4, NULL, 'Settings:Edit'),
-  (14, 1, 'Infomat/Index', 'Инфоматы', 5, NULL, 'Settings:Edit'),
+  (11, 1, 'Monitor/MonitorGroup', 'Табло', 2, NULL, 'Settings:Edit'),
+  (12, 1, 'TicketStallType/Index', 'Киоски', 3, NULL, 'Settings:Edit'),
+  (13, 1, 'TurnstileGroup/Index', 'Турникеты', 4, NULL, 'Settings:Edit'),
+  (14, 1, 'InfomatGroup/Index', 'Инфоматы', 5, NULL, 'Settings:Edit'),
   (20, 2, 'Place/Index', 'Местоположения', 1, NULL, 'Settings:Edit'),
   (21, 2, 'Sector/Index', 'Секторы', 2, NULL, 'Settings:Edit'),
   (22, 2, 'Queue/Index', 'Очереди', 3, NULL, 'Settings:Edit'),
@@ -29,4 +29,5 @@ INSERT IGNORE INTO adm.Menu (Id, ParentId, Url, Name, "Order", Tooltip, Permissi
   (33, 3, 'Security/Modules', 'Модули и полномочия', 4, NULL, 'SystemTools:Open'),
   (34, 3, 'Trace/Index', 'Журнал трассировки', 5, NULL, 'SystemTools:Open'),
   (35, 3, 'DeviceLog/Index', 'Журнал регистрации устройств', 6, NULL, 'SystemTools:Open'),
-  (36, 3, 'TurnstileTest/Index', 'Проверка турникетов', 7, NULL, 'SystemTools:Open');
+  (36, 3, 'TurnstileTest/Index', 'Проверка турникетов', 7, NULL, 'SystemTools:Open')
+  ON DUPLICATE KEY UPDATE Url = VALUES(Url);

@@ -92,7 +92,7 @@ namespace Ralbedor.Administrator.WebApp.Controllers
 
         public ActionResult EditGroup(int? id)
         {
-            return RedirectToAction("Edit", "Place", new {id, returnAddress = Url.Action("MonitorGroup")});
+            return RedirectToAction("Edit", "Place", new {id, mainPageUrl = Url.Action("MonitorGroup")});
         }
 
         [HttpPost]

@@ -81,7 +81,7 @@ namespace Ralbedor.Administrator.WebApp.Controllers
             ViewBag.Places = _placeController.GetList(new StoreConnectionType());
             ViewBag.WindowGroups = _windowGroupController.GetList(new StoreConnectionType());
             ViewBag.Queues = _queueController.GetList(new StoreConnectionType());
-            ViewBag.RouteTypes = _controller.GetRouteTypes(new StoreConnectionType());
+            ViewBag.RouteTypes = _controller.GetRouteTypes(new StoreConnectionType(), id);
             return View(service);
         }
 
@@ -112,7 +112,7 @@ namespace Ralbedor.Administrator.WebApp.Controllers
             ViewBag.Places = _placeController.GetList(new StoreConnectionType());
             ViewBag.WindowGroups = _windowGroupController.GetList(new StoreConnectionType());
             ViewBag.Queues = _queueController.GetList(new StoreConnectionType());
-            ViewBag.RouteTypes = _controller.GetRouteTypes(new StoreConnectionType());
+            ViewBag.RouteTypes = _controller.GetRouteTypes(new StoreConnectionType(), service.ID);
             return View(service);
         }
 

@@ -72,6 +72,7 @@ namespace Ralbedor.Administrator.WebApp.Controllers
             }
             catch (Exception ex)
             {
+                TempData["ErrorMessage"] = ex.Message;
                 return new JsonResult { Data = new { error = ex.Message } };
             }
 
