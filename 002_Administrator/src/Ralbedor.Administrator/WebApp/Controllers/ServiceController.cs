@@ -94,7 +94,6 @@ namespace Ralbedor.Administrator.WebApp.Controllers
                 try
                 {
                     _controller.Save(new StoreConnectionType(), service, _userLogin);
-                    UpdateModel(service);
                 }
                 catch (Exception e)
                 {
