@@ -229,7 +229,8 @@ namespace Ralbedor.Kernel.Admin.Controller
                 QueueModeID = reader.GetValue<int>("MonitorQueueModeID"),
                 QueueModeName = reader.GetValue<string>("MonitorQueueModeName"),
                 WindowID = reader.GetValue<int?>("WindowID"),
-                WindowNumber = reader.GetValue<int?>("WindowNumber")
+                WindowNumber = reader.GetValue<int?>("WindowNumber"),
+                ShowInFailureList = reader.GetValue<bool>("ShowInFailure")
             };
 
             return monitor;
