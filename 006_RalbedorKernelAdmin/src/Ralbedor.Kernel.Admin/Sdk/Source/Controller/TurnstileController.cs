@@ -229,6 +229,7 @@ namespace Ralbedor.Kernel.Admin.Controller
 				Status = reader.GetValue<string>("TurnstileStatusName"),
 				IP = reader.GetValue<string>("IP"),
 				Port = reader.GetValue<int?>("Port"),
+				ShowInFailureList = reader.GetValue<bool>("ShowInFailure"),
 			};
 	    }
 
