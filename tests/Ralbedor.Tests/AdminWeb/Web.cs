@@ -54,6 +54,23 @@ namespace Ralbedor.Tests.AdminWeb
             return controller;
         }
 
+        /// <summary>Отправка формы: новый контроллер получает модель с ошибками проверки в ModelState, как их находит привязка модели MVC</summary>
+        public static C Post<C, T>(C controller, T model, Action<C, T> action) where C : Controller
+        {
+            Controller(controller);
+            foreach (var error in ModelValidator.GetModelValidator(ModelMetadataProviders.Current.GetMetadataForType(() => model, typeof(T)), controller.ControllerContext).Validate(null))
+                controller.ModelState.AddModelError(error.MemberName, error.Message);
+            action(controller, model);
+            return controller;
+        }
+
+        /// <summary>Свойство ответа JSON действия (анонимного объекта)</summary>
+        public static object Json(JsonResult result, string name)
+        {
+            var property = result.Data.GetType().GetProperty(name);
+            return property == null ? null : property.GetValue(result.Data);
+        }
+
         class Context : HttpContextWrapper
         {
             public Context(HttpContext context) : base(context) { }
