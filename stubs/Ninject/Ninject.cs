@@ -107,6 +107,7 @@ namespace Ninject.Syntax
 
 namespace Ninject.Modules
 {
+    public interface INinjectModule { }
 }
 
 namespace Ninject.Web

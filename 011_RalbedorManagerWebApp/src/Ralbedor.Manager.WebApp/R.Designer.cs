@@ -84,7 +84,7 @@ namespace Ralbedor.Manager.WebApp {
         }
 
         /// <summary>
-        ///   Ищет локализованную строку, похожую на stub.
+        ///   Ищет локализованную строку, похожую на manager.
         /// </summary>
         public static string StubLogin {
             get {
@@ -102,7 +102,7 @@ namespace Ralbedor.Manager.WebApp {
         }
 
         /// <summary>
-        ///   Ищет локализованную строку, похожую на Zone:View.
+        ///   Ищет локализованную строку, похожую на Manager:View.
         /// </summary>
         public static string PERMISSION_View {
             get {
@@ -111,7 +111,7 @@ namespace Ralbedor.Manager.WebApp {
         }
 
         /// <summary>
-        ///   Ищет локализованную строку, похожую на Window:Deactivate.
+        ///   Ищет локализованную строку, похожую на Manager:DeactivateWindow.
         /// </summary>
         public static string PERMISSION_DeactivateWindow {
             get {
@@ -120,7 +120,7 @@ namespace Ralbedor.Manager.WebApp {
         }
 
         /// <summary>
-        ///   Ищет локализованную строку, похожую на Ticket:Manage.
+        ///   Ищет локализованную строку, похожую на Manager:TicketManagement.
         /// </summary>
         public static string PERMISSION_TicketManagement {
             get {
@@ -129,7 +129,7 @@ namespace Ralbedor.Manager.WebApp {
         }
 
         /// <summary>
-        ///   Ищет локализованную строку, похожую на Report:View.
+        ///   Ищет локализованную строку, похожую на Manager:ReportManagement.
         /// </summary>
         public static string PERMISSION_ReportManagement {
             get {

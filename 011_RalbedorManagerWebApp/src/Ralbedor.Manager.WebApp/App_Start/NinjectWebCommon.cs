@@ -8,7 +8,7 @@ using Ninject.Web.Common;
 using WebActivatorEx;
 using Ralbedor.Manager.WebApp.App_Start;
 
-[assembly: PreApplicationStartMethod(typeof(NinjectWebCommon), "Start")]
+[assembly: WebActivatorEx.PreApplicationStartMethod(typeof(NinjectWebCommon), "Start")]
 [assembly: ApplicationShutdownMethod(typeof(NinjectWebCommon), "Stop")]
 
 namespace Ralbedor.Manager.WebApp.App_Start

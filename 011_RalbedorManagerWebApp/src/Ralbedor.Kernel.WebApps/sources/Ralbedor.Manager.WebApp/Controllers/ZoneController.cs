@@ -17,7 +17,6 @@ namespace Ralbedor.Manager.WebApp.Controllers
 	using Ralbedor.Kernel.Security.Model;
 	using Ralbedor.Kernel.Statistics.Controller;
 	using Ralbedor.Kernel.Statistics.Model;
-	using Ralbedor.Kernel.Statistics.Model.Placements;
 	using Ralbedor.Manager.WebApp.Code;
 	using Ralbedor.Manager.WebApp.Extensions;
 	using Ralbedor.Manager.WebApp.Models;

@@ -1,0 +1,1 @@
+<%@ Application Inherits="Ralbedor.Manager.WebApp.MvcApplication" Language="C#" %>
