@@ -4,6 +4,7 @@ using Ralbedor.Kernel.Common.Data;
 using Ralbedor.Kernel.Controller;
 using Ralbedor.Kernel.Model;
 using Ralbedor.Tests.Kernel;
+using Ralbedor.Tests.Admin;
 using Xunit;
 using static Ralbedor.Tests.External.Ext;
 
@@ -23,7 +24,7 @@ namespace Ralbedor.Tests.External
 
         static string Queue(long ticketID)
         {
-            return (string)Scalar("SELECT CONCAT_WS(' ', ServiceID, WindowGroupID, SectorID, StateID) FROM tic.Ticket WHERE ID = @p0", ticketID);
+            return (string)Setup.Exec("SELECT CONCAT_WS(' ', ServiceID, WindowGroupID, SectorID, StateID) FROM tic.Ticket WHERE ID = @p0", ticketID);
         }
 
         [Fact]

@@ -2,6 +2,7 @@ using System;
 using Ralbedor.ExternalSystems.Controller;
 using Ralbedor.ExternalSystems.Model;
 using Ralbedor.Kernel.Common.Data;
+using Ralbedor.Tests.Admin;
 using Xunit;
 using static Ralbedor.Tests.External.Ext;
 
@@ -27,8 +28,8 @@ namespace Ralbedor.Tests.External
             var status = new EducationController().SetClassAndPlace(new StoreConnectionType(), ticketID.ToString(), number.ToString(), "12");
 
             Assert.Equal(EducationRegistrationStatus.Ok, status);
-            Assert.Equal(windowID + " 12", Scalar("SELECT CONCAT(t.WindowID, ' ', a.ClassPlace) FROM tic.Ticket t JOIN ext.TicketAttribute a ON a.TicketID = t.ID WHERE t.ID = @p0", ticketID));
-            Assert.Equal("Назначен класс " + number + " и место 12", Scalar("SELECT Message FROM ext.DaltelixEvent WHERE TicketID = @p0 AND EventType = 2", ticketID));
+            Assert.Equal(windowID + " 12", Setup.Exec("SELECT CONCAT(t.WindowID, ' ', a.ClassPlace) FROM tic.Ticket t JOIN ext.TicketAttribute a ON a.TicketID = t.ID WHERE t.ID = @p0", ticketID));
+            Assert.Equal("Назначен класс " + number + " и место 12", Setup.Exec("SELECT Message FROM ext.DaltelixEvent WHERE TicketID = @p0 AND EventType = 2", ticketID));
         }
 
         [Fact]
@@ -46,8 +47,8 @@ namespace Ralbedor.Tests.External
             Assert.Equal(EducationRegistrationStatus.WrongClass, assign(outside, "-" + number, "1"));
             Assert.Equal(EducationRegistrationStatus.TicketNotFound, assign(long.MaxValue.ToString(), number, "1"));
             Assert.Equal(EducationRegistrationStatus.TicketWrongPlace, assign(outside, number, "1"));
-            Assert.Equal(DBNull.Value, Scalar("SELECT WindowID FROM tic.Ticket WHERE ID = @p0", outside));
-            Assert.NotNull(Scalar("SELECT ID FROM ext.DaltelixEvent WHERE TicketID = @p0 AND EventType = 2", outside));
+            Assert.Equal(DBNull.Value, Setup.Exec("SELECT WindowID FROM tic.Ticket WHERE ID = @p0", outside));
+            Assert.NotNull(Setup.Exec("SELECT ID FROM ext.DaltelixEvent WHERE TicketID = @p0 AND EventType = 2", outside));
         }
 
         [Fact]
@@ -64,7 +65,7 @@ namespace Ralbedor.Tests.External
             var result = turnstile.BeginPassage(new StoreConnectionType(), ticketID, turnstileID);
 
             Assert.Equal(new object[] { true, "case16xxx" }, new object[] { result.IsSuccess, result.CaseKind });
-            Assert.Equal("Сдан анализ мочи", Scalar("SELECT Message FROM ext.DaltelixEvent WHERE TicketID = @p0 AND EventType = 3", ticketID));
+            Assert.Equal("Сдан анализ мочи", Setup.Exec("SELECT Message FROM ext.DaltelixEvent WHERE TicketID = @p0 AND EventType = 3", ticketID));
         }
     }
 }

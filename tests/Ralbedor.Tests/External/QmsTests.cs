@@ -6,6 +6,7 @@ using Ralbedor.ExternalSystems.Model;
 using Ralbedor.ExternalSystems.Service;
 using Ralbedor.Kernel.Common.Data;
 using Ralbedor.Kernel.Common.Ticket;
+using Ralbedor.Tests.Admin;
 using Xunit;
 using static Ralbedor.Tests.External.Ext;
 
@@ -36,9 +37,9 @@ namespace Ralbedor.Tests.External
 
             Assert.True(result.IsSuccess);
             Assert.Equal(new[] { ToDo, ToDo, TicketRouteCompleteMode.WaitEvent, ToDo }, new[] { 3, 2, 32, 4 }.Select(group => Route(ticketID, group)).ToArray());
-            Assert.Equal("4 3 4 1 3", Scalar("SELECT CONCAT_WS(' ', Test_pmnt, Medicine_pmnt, Dactylography_pmnt, Dactylography_pass, Bank_pmnt) FROM ext.TicketAttribute WHERE TicketID = @p0", ticketID));
+            Assert.Equal("4 3 4 1 3", Setup.Exec("SELECT CONCAT_WS(' ', Test_pmnt, Medicine_pmnt, Dactylography_pmnt, Dactylography_pass, Bank_pmnt) FROM ext.TicketAttribute WHERE TicketID = @p0", ticketID));
             Assert.Equal("Test_pmnt=status=paid; Med_pmnt=status=waiting; Dacto_pass=status=failed; ",
-                         Scalar("SELECT Message FROM ext.DaltelixEvent WHERE TicketID = @p0 AND EventType = 1", ticketID));
+                         Setup.Exec("SELECT Message FROM ext.DaltelixEvent WHERE TicketID = @p0 AND EventType = 1", ticketID));
         }
 
         [Fact]
@@ -81,7 +82,7 @@ namespace Ralbedor.Tests.External
 
             new QMSService().eventFired(Request(ticketID, "NZPP_pmnt", "status=paid", "PI_requested", "status=bank_terminal"));
 
-            Assert.Equal("-4", Scalar("SELECT CONCAT(COALESCE(t.WindowGroupID, '-'), a.Nzpp_pmnt) FROM tic.Ticket t JOIN ext.TicketAttribute a ON a.TicketID = t.ID WHERE t.ID = @p0", ticketID));
+            Assert.Equal("-4", Setup.Exec("SELECT CONCAT(COALESCE(t.WindowGroupID, '-'), a.Nzpp_pmnt) FROM tic.Ticket t JOIN ext.TicketAttribute a ON a.TicketID = t.ID WHERE t.ID = @p0", ticketID));
         }
 
         [Fact]
@@ -93,7 +94,7 @@ namespace Ralbedor.Tests.External
             controller.SubscribeTicket(new StoreConnectionType(), ticketID, new[] { "CLOSE", "HOLD", "UNHOLD" });
             controller.UnSubscribeTicket(new StoreConnectionType(), ticketID, new[] { "HOLD" });
 
-            Assert.Equal("CLOSE,UNHOLD", Scalar("SELECT GROUP_CONCAT(EventType ORDER BY EventType) FROM ext.TicketSubscription WHERE TicketID = @p0", ticketID));
+            Assert.Equal("CLOSE,UNHOLD", Setup.Exec("SELECT GROUP_CONCAT(EventType ORDER BY EventType) FROM ext.TicketSubscription WHERE TicketID = @p0", ticketID));
         }
 
         [Fact]
@@ -116,14 +117,14 @@ namespace Ralbedor.Tests.External
             new QMSController().TrackTickets(new StoreConnectionType(), new List<TrackTicket> { new TrackTicket { TicketID = ticketID, Number = "А017", Flags = "bank;dact" } });
             new TurnstileController().BeginPassage(new StoreConnectionType(), ticketID, Turnstile(Place.SingleWindow, Place.BankBuffer));
 
-            Assert.Equal("А017 bank;dact 1", Scalar("SELECT CONCAT_WS(' ', Number, Flags, PlaceID) FROM ext.TrackTicket WHERE TicketID = @p0", ticketID));
+            Assert.Equal("А017 bank;dact 1", Setup.Exec("SELECT CONCAT_WS(' ', Number, Flags, PlaceID) FROM ext.TrackTicket WHERE TicketID = @p0", ticketID));
         }
 
         [Fact]
         public void QueriesReadTicketPlaceInfoHistoryAndSuggestedOrder()
         {
             long ticketID = Ticket(Place.MedicalPhthisiatry, "Test_pmnt = 4, Medicine_pmnt = 3");
-            Scalar("INSERT INTO ext.PlaceLog (TicketID, PlaceID, FromPlaceID, EnterDate, ExitDate) VALUES (@p0, 9, 1, NOW() - INTERVAL 5 MINUTE, NOW()), (@p0, 31, 9, NOW(), NULL)", ticketID);
+            Setup.Exec("INSERT INTO ext.PlaceLog (TicketID, PlaceID, FromPlaceID, EnterDate, ExitDate) VALUES (@p0, 9, 1, NOW() - INTERVAL 5 MINUTE, NOW()), (@p0, 31, 9, NOW(), NULL)", ticketID);
             long routedID = Ticket(Place.SingleWindow).Routes(ToDo, ToDo, ToDo, Done);
             var controller = new QMSController();
 

@@ -1,8 +1,10 @@
 using System;
+using System.Linq;
 using Ralbedor.ExternalSystems.Controller;
 using Ralbedor.ExternalSystems.Model;
 using Ralbedor.ExternalSystems.Service;
 using Ralbedor.Kernel.Common.Data;
+using Ralbedor.Tests.Admin;
 using Xunit;
 using static Ralbedor.Tests.External.Ext;
 
@@ -13,7 +15,7 @@ namespace Ralbedor.Tests.External
         [Fact]
         public void TicketPassesIntoDactyloscopySectorAndMovesThereOnCompletion()
         {
-            int sectorID = Insert("INSERT INTO adm.Sector (FullName, PlaceID) VALUES (@p0, 2)", Unique("Сектор "));
+            int sectorID = Insert("INSERT INTO adm.Sector (FullName, PlaceID) VALUES (@p0, 2)", Setup.Unique("Сектор "));
             Insert("INSERT INTO adm.Window (WindowGroupID, Number, SectorID, WindowShowModeID, StateID) VALUES (2, 1, @p0, 1, 2)", sectorID);
             long ticketID = Ticket(Place.CommonBuffer, "Daltelix_pmnt = 4").Routes(Done, ToDo, Done, Done);
             string turnstileID = Turnstile(Place.CommonBuffer, Place.Dactyloscopy, WindowGroupType.Dact);
@@ -23,16 +25,16 @@ namespace Ralbedor.Tests.External
             var shown = service.GetDisplayInfo(turnstileID + "m");
             Assert.Equal("case14xxx", shown.Kind);
             Assert.Equal(TurnstileDisplayCase.Idle, service.GetDisplayInfo(turnstileID + "m").Kind);
-            Assert.Equal(9, Scalar("SELECT PlaceID FROM tic.Ticket WHERE ID = @p0", ticketID));
+            Assert.Equal(9, Setup.Exec("SELECT PlaceID FROM tic.Ticket WHERE ID = @p0", ticketID));
 
             service.PassageComplete(turnstileID, ticketID);
 
-            var routeSector = Convert.ToInt32(Scalar("SELECT ToSectorID FROM tic.TicketRoute WHERE TicketID = @p0 AND ToWindowGroupID = 2", ticketID));
-            Assert.Equal(shown.Message, ((string)Scalar("SELECT FullName FROM adm.Sector WHERE ID = @p0", routeSector)).Split(' ')[1]);
-            Assert.Equal("2 2 " + routeSector, Scalar("SELECT CONCAT(PlaceID, ' ', WindowGroupID, ' ', SectorID) FROM tic.Ticket WHERE ID = @p0", ticketID));
-            Assert.Equal(9L, Convert.ToInt64(Scalar("SELECT FromPlaceID FROM ext.PlaceLog WHERE TicketID = @p0 AND PlaceID = 2 AND ExitDate IS NULL", ticketID)));
-            Assert.Equal(15, Convert.ToInt32(Scalar("SELECT ActionID FROM tic.TicketHistory WHERE TicketID = @p0 AND WindowGroupID = 2", ticketID)));
-            Assert.Equal("case14xxx", Scalar("SELECT CaseKind FROM ext.TurnstileLog WHERE TicketID = @p0 AND TurnstileActivityType = 4 AND IsSuccessful", ticketID));
+            var routeSector = Convert.ToInt32(Setup.Exec("SELECT ToSectorID FROM tic.TicketRoute WHERE TicketID = @p0 AND ToWindowGroupID = 2", ticketID));
+            Assert.Equal(shown.Message, ((string)Setup.Exec("SELECT FullName FROM adm.Sector WHERE ID = @p0", routeSector)).Split(' ').Last());
+            Assert.Equal("2 2 " + routeSector, Setup.Exec("SELECT CONCAT(PlaceID, ' ', WindowGroupID, ' ', SectorID) FROM tic.Ticket WHERE ID = @p0", ticketID));
+            Assert.Equal(9L, Convert.ToInt64(Setup.Exec("SELECT FromPlaceID FROM ext.PlaceLog WHERE TicketID = @p0 AND PlaceID = 2 AND ExitDate IS NULL", ticketID)));
+            Assert.Equal(15, Convert.ToInt32(Setup.Exec("SELECT ActionID FROM tic.TicketHistory WHERE TicketID = @p0 AND WindowGroupID = 2", ticketID)));
+            Assert.Equal("case14xxx", Setup.Exec("SELECT CaseKind FROM ext.TurnstileLog WHERE TicketID = @p0 AND TurnstileActivityType = 4 AND IsSuccessful", ticketID));
         }
 
         [Fact]
@@ -50,15 +52,15 @@ namespace Ralbedor.Tests.External
         [Fact]
         public void TicketOutsideTurnstilePlaceIsToldToReturnToItsZone()
         {
-            int placeID = Insert("INSERT INTO adm.Place (Name) VALUES (@p0)", Unique("Зона "));
+            int placeID = Insert("INSERT INTO adm.Place (Name) VALUES (@p0)", Setup.Unique("Зона "));
             long ticketID = Ticket(Place.Bank).Routes(ToDo, Done, Done, Done);
-            Scalar("UPDATE tic.Ticket SET PlaceID = @p1 WHERE ID = @p0", ticketID, placeID);
+            Setup.Exec("UPDATE tic.Ticket SET PlaceID = @p1 WHERE ID = @p0", ticketID, placeID);
 
             var result = new TurnstileController().BeginPassage(new StoreConnectionType(), ticketID, Turnstile(Place.SingleWindow, Place.BankBuffer));
 
             Assert.False(result.IsSuccess);
             Assert.Equal("case08xxx", result.CaseKind);
-            Assert.Equal("Вернитесь в зону " + Scalar("SELECT Name FROM adm.Place WHERE ID = @p0", placeID), result.Message);
+            Assert.Equal("Вернитесь в зону " + Setup.Exec("SELECT Name FROM adm.Place WHERE ID = @p0", placeID), result.Message);
         }
 
         [Theory]
@@ -80,7 +82,7 @@ namespace Ralbedor.Tests.External
         {
             long ticketID = Ticket(Place.SingleWindow).Routes(ToDo, Done, Done, Done);
 
-            var error = Assert.ThrowsAny<Exception>(() => new TurnstileService().BeginPassage(Unique("ts"), ticketID));
+            var error = Assert.ThrowsAny<Exception>(() => new TurnstileService().BeginPassage(Setup.Unique("ts"), ticketID));
 
             Assert.Equal("TurnstileNotFoundException", error.GetType().Name);
         }
@@ -90,14 +92,14 @@ namespace Ralbedor.Tests.External
         {
             string turnstileID = Turnstile(Place.SingleWindow, Place.BankBuffer);
             var controller = new TurnstileController();
-            Func<object> status = () => Scalar("SELECT TurnstileStatusID FROM adm.Turnstile WHERE ID = @p0", turnstileID);
+            Func<object> status = () => Setup.Exec("SELECT TurnstileStatusID FROM adm.Turnstile WHERE ID = @p0", turnstileID);
 
             controller.TurnstileLifeless(new StoreConnectionType(), turnstileID);
             Assert.Equal(4, status());
             controller.TunrstileWorking(new StoreConnectionType(), turnstileID);
             Assert.Equal(3, status());
             controller.RefreshTurnstileMonitorActivity(new StoreConnectionType(), turnstileID + "m");
-            Assert.NotNull(Scalar("SELECT LastActivityMonitor FROM adm.Turnstile WHERE ID = @p0", turnstileID));
+            Assert.NotNull(Setup.Exec("SELECT LastActivityMonitor FROM adm.Turnstile WHERE ID = @p0", turnstileID));
 
             var byTurnstile = controller.GetSettingsByTurnstileID(new StoreConnectionType(), turnstileID);
             var byMonitor = controller.GetSettingsByMonitorID(new StoreConnectionType(), turnstileID + "m");
