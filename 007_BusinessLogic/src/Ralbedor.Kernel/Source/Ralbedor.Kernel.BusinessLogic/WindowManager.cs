@@ -7,7 +7,7 @@ using Ralbedor.Kernel.Model;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition.Hosting;
-using System.Data.SqlClient;
+using MySqlConnector;
 using System.Diagnostics;
 using System.Threading.Tasks;
 
@@ -28,7 +28,7 @@ namespace Ralbedor.Kernel.BusinessLogic
         static WindowManager()
         {
             //Инициализация просмотра список всех мониторов автоматом
-            var catalog = new ApplicationCatalog();
+            var catalog = new DirectoryCatalog(AppDomain.CurrentDomain.RelativeSearchPath ?? AppDomain.CurrentDomain.BaseDirectory, "Ralbedor.*");
             var container = new CompositionContainer(catalog);
 
             var ss = container.GetExportedValues<IWindowMonitorController>();
@@ -381,7 +381,7 @@ namespace Ralbedor.Kernel.BusinessLogic
                 result.Message = exc.Message;
                 Trace.TraceWarning(exc.Message);
             }
-            catch (SqlException e)
+            catch (MySqlException e)
             {
                 result.IsSuccess = false;
                 result.Message = "Произошла системная ошибка. Повторите действие через несколько секунд.";
