@@ -2,6 +2,7 @@ using System;
 using System.Configuration;
 using System.IO;
 using System.Reflection;
+using System.Security.Principal;
 using System.Web;
 using System.Web.Mvc;
 using System.Web.Routing;
@@ -34,6 +35,7 @@ namespace Ralbedor.Tests.AdminWeb
             if (cookie != null)
                 request.Cookies.Add(cookie);
             HttpContext.Current = new HttpContext(request, new HttpResponse(new StringWriter()));
+            HttpContext.Current.User = new GenericPrincipal(new GenericIdentity(""), new string[0]);
             RalbedorAuthenticationModule.OnAuthenticateRequest();
         }
 

@@ -11,7 +11,6 @@ namespace Ralbedor.Manager.WebApp.Controllers
 	using Ralbedor.Kernel.BusinessLogic;
 	using Ralbedor.Kernel.Common.Data;
 	using Ralbedor.Kernel.Common.Trace;
-	using Ralbedor.Kernel.Common.Mvc;
 	using Ralbedor.Kernel.Security;
 	using Ralbedor.Kernel.Security.Implementation;
 	using Ralbedor.Kernel.Security.Model;
