@@ -49,7 +49,7 @@ namespace Ralbedor.Tests.ManagerWeb
         {
             var content = Assert.IsType<ContentResult>(result);
             Assert.Equal("application/json", content.ContentType);
-            return new JavaScriptSerializer().DeserializeObject(content.Content);
+            return new JavaScriptSerializer { MaxJsonLength = int.MaxValue }.DeserializeObject(content.Content);
         }
 
         [Fact]

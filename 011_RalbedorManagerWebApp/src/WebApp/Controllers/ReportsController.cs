@@ -37,7 +37,7 @@ namespace Ralbedor.Manager.WebApp.Controllers
             _windowsManager = new WindowController();
 
 
-            _customJsonSerializer = new JavaScriptSerializer();
+            _customJsonSerializer = new JavaScriptSerializer() { MaxJsonLength = int.MaxValue };
             _customJsonSerializer.RegisterConverters(new JavaScriptTimespanConverter[] { new JavaScriptTimespanConverter() });
         }
         #endregion
