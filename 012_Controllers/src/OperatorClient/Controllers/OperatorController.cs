@@ -18,6 +18,7 @@ using Ralbedor.Operator.WebApp.Models;
 using Ralbedor.Operator.WebApp;
 using Ralbedor.Operator.WebApp.Resources;
 using Ralbedor.Kernel.BusinessLogic.Controller;
+using Ralbedor.Manager.WebApp;
 
 namespace Ralbedor.Operator.WebApp.Controllers
 {
@@ -163,9 +164,9 @@ namespace Ralbedor.Operator.WebApp.Controllers
                 ViewBag.CanSuspendAssignTickets = permissionsWithoutZone.Contains("SuspendAssignTickets");
 
                 if (Settings.AuthenticationProvider() == AuthenticationProvider.Stub)
-                    ViewBag.LogoffUrl = Url.Action("StubLogoff", "Account", new { id = _currentWindow.WindowId });
+                    ViewBag.LogoffUrl = Url.Action("StubLogout", "Account", new { id = _currentWindow.WindowId });
                 else
-                    ViewBag.LogoffUrl = Url.Action("PreLogOff", "Account", new { id = _currentWindow.WindowId });
+                    ViewBag.LogoffUrl = Url.Action("Logout", "Account", new { id = _currentWindow.WindowId });
 
                 // Регистрация входа оператора в окно
                 var wm = new WindowManager();
@@ -220,7 +221,8 @@ namespace Ralbedor.Operator.WebApp.Controllers
         protected override void OnActionExecuting(ActionExecutingContext filterContext)
         {
             if (string.Compare(filterContext.ActionDescriptor.ActionName, "Index", true) != 0 &&
-                 filterContext.ActionDescriptor.ActionName != "RedirectIfUnauthorized")
+                 filterContext.ActionDescriptor.ActionName != "RedirectIfUnauthorized" &&
+                 filterContext.ActionDescriptor.ActionName != "Help")
             {
                 _currentWindow = (WindowModel)filterContext.ActionParameters["model"];
                 Trace.WriteIf(_configuredTraceLevels.HasFlag(SourceLevels.Verbose),

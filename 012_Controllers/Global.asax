@@ -1,0 +1,1 @@
+<%@ Application Inherits="Ralbedor.Operator.WebApp.MvcApplication" Language="C#" %>
