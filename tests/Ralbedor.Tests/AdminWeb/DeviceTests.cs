@@ -96,7 +96,7 @@ namespace Ralbedor.Tests.AdminWeb
 
             var attributes = new[] { new eventFiredNotificationEvent { code = "Test_pmnt", @params = "status=paid" }, new eventFiredNotificationEvent { code = "Med_pmnt", @params = "status=-" } };
             Assert.IsType<SuccessResult>(bench.SetAttributes(ticketID, true, attributes).Data);
-            Assert.Equal("Test_pmnt=status=paid; ", Ext.Scalar("SELECT Message FROM ext.DaltelixEvent WHERE TicketID = @p0 AND EventType = 1", ticketID));
+            Assert.Equal("Test_pmnt=status=paid; ", Setup.Exec("SELECT Message FROM ext.DaltelixEvent WHERE TicketID = @p0 AND EventType = 1", ticketID));
             Assert.Equal("Анализы успешно сданы", ((SuccessResult<string>)bench.UpdateAnalysis(ticketID).Data).Data);
         }
     }
