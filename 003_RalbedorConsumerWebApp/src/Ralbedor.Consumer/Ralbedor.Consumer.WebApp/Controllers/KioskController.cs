@@ -6,9 +6,11 @@ using System.IO;
 using System.Linq;
 using System.Security.AccessControl;
 using System.Web.Mvc;
+using Ralbedor.Consumer.WebApp.Model.Infomat;
 using Ralbedor.Consumer.WebApp.Models;
+using Ralbedor.ExternalSystems.Controller;
 using Ralbedor.Kernel.BusinessLogic;
-using Ralbedor.Kernel.Common.Mvc;
+using Ralbedor.Kernel.Common.Data;
 using Ralbedor.Kernel.Common.Trace;
 
 #endregion
@@ -179,6 +181,19 @@ namespace Ralbedor.Consumer.WebApp.Controllers
                     ex.GetType().FullName, ex.Message ?? "(no message)", ex.StackTrace ?? "(no stack)");
                 return Json(new { success = false });
             }
+        }
+
+        /// <summary>
+        /// Сведения о талоне: где он сейчас и куда идти дальше
+        /// </summary>
+        /// <param name="deviceId">Id текущего устройства</param>
+        /// <param name="ticketId">Id талона</param>
+        [HttpPost]
+        public JsonResult GetTicketInfo(int deviceId, long ticketId)
+        {
+            var info = new TicketDetails { Id = ticketId };
+            info.Initialize(new InfomatController().LoadContext(new StoreConnectionType(), ticketId, deviceId), true);
+            return Json(info);
         }
 
         public ActionResult Test()

@@ -3,7 +3,6 @@
 using System;
 using System.Web.Mvc;
 using Ralbedor.Kernel.BusinessLogic;
-using Ralbedor.Kernel.Common.Mvc;
 using Ralbedor.Kernel.Common.Trace;
 using System.Web.UI;
 

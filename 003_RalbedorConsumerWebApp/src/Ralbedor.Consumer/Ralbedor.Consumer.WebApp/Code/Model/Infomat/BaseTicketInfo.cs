@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 
 using Ralbedor.ExternalSystems.Model;
-using Ralbedor.Kernel.Common.Translation;
 using Ralbedor.Kernel.Common.Ticket;
 using Ralbedor.Kernel.Model;
 

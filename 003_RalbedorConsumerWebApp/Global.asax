@@ -1,0 +1,1 @@
+<%@ Application Inherits="Ralbedor.Consumer.WebApp.MvcApplication" Language="C#" %>
