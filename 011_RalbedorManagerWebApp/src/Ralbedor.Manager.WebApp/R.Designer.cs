@@ -84,7 +84,7 @@ namespace Ralbedor.Manager.WebApp {
         }
 
         /// <summary>
-        ///   Ищет локализованную строку, похожую на stub.
+        ///   Ищет локализованную строку, похожую на manager.
         /// </summary>
         public static string StubLogin {
             get {

@@ -8,6 +8,7 @@ using System.Net.Sockets;
 using System.Reflection;
 using System.Threading.Tasks;
 using System.Web.Mvc;
+using System.Web.Routing;
 using System.Web.Script.Serialization;
 using System.Xml.Linq;
 using Ralbedor.Consumer.WebApp;
@@ -25,10 +26,17 @@ namespace Ralbedor.Tests.Consumer
     {
         static readonly XNamespace Soap = "http://schemas.xmlsoap.org/soap/envelope/", Ns = "http://ralbedor/turnstile/";
 
+        static readonly RouteCollection _routes = new RouteCollection();
+
         static App()
         {
+            // Маршруты приложения — в своей таблице: таблицу процесса заполняют и другие приложения тестов
+            var table = typeof(RouteTable).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static);
+            var shared = table.GetValue(null);
+            table.SetValue(null, _routes);
             Web.NewRequest(null);
             typeof(MvcApplication).GetMethod("Application_Start", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(new MvcApplication(), null);
+            table.SetValue(null, shared);
             ViewEngines.Engines.Insert(0, new Partials());
 
             var port = new TcpListener(IPAddress.Loopback, 0);
@@ -77,6 +85,7 @@ namespace Ralbedor.Tests.Consumer
             Web.NewRequest(null);
             var controller = Web.Controller((T)DependencyResolver.Current.GetService(typeof(T)));
             controller.RouteData.Values["controller"] = typeof(T).Name.Replace("Controller", "");
+            controller.Url = new UrlHelper(controller.ControllerContext.RequestContext, _routes);
             return controller;
         }
 

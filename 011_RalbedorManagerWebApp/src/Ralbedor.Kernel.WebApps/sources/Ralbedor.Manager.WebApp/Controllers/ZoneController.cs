@@ -11,13 +11,11 @@ namespace Ralbedor.Manager.WebApp.Controllers
 	using Ralbedor.Kernel.BusinessLogic;
 	using Ralbedor.Kernel.Common.Data;
 	using Ralbedor.Kernel.Common.Trace;
-	using Ralbedor.Kernel.Common.Mvc;
 	using Ralbedor.Kernel.Security;
 	using Ralbedor.Kernel.Security.Implementation;
 	using Ralbedor.Kernel.Security.Model;
 	using Ralbedor.Kernel.Statistics.Controller;
 	using Ralbedor.Kernel.Statistics.Model;
-	using Ralbedor.Kernel.Statistics.Model.Placements;
 	using Ralbedor.Manager.WebApp.Code;
 	using Ralbedor.Manager.WebApp.Extensions;
 	using Ralbedor.Manager.WebApp.Models;
