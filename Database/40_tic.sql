@@ -44,7 +44,9 @@ CREATE OR REPLACE PROCEDURE tic.WindowData_FindTicketByNumber(WindowID INT, Tick
 BEGIN
   SELECT t.ID, t.Number, s.ServiceName, t.WindowID, t.StateID, tw.Number AS WindowNumber
   FROM tic.Ticket t JOIN adm.Service s ON s.ID = t.ServiceID LEFT JOIN adm.Window tw ON tw.ID = t.WindowID
-  WHERE t.Number = TicketNumber AND t.CreateDate >= CURDATE() ORDER BY t.ID DESC;
+  WHERE t.Number = TicketNumber AND t.CreateDate >= CURDATE()
+    AND t.PlaceID = (SELECT g.PlaceID FROM adm.Window w JOIN adm.WindowGroup g ON g.ID = w.WindowGroupID WHERE w.ID = WindowID)
+  ORDER BY t.ID DESC;
 END//
 
 CREATE OR REPLACE PROCEDURE tic.WindowData_Login(WindowID INT, UserID INT)

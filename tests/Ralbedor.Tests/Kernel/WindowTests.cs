@@ -156,11 +156,14 @@ namespace Ralbedor.Tests.Kernel
         }
 
         [Fact]
-        public void TicketFoundByNumberIsCalledToWindow()
+        public void TicketFoundByNumberInWindowsPlaceIsCalledToWindow()
         {
             var place = new KernelPlace();
             place.Issue();
             var ticket = place.Issue();
+            var other = new KernelPlace();
+            other.Issue();
+            other.Issue();
             place.Login(place.Window2);
 
             var found = new WindowController().FindTicketByNumber(new StoreConnectionType(), place.Window2, ticket.TicketNumber);
