@@ -33,12 +33,14 @@ mono stubs/SoapServers/bin/SoapServers.exe http://127.0.0.1:8091/ >"$run/SoapSer
 echo $! >"$run/SoapServers.pid"
 echo "stand-ins of outside SOAP servers: http://127.0.0.1:8091/education/RemoteService.asmx, http://127.0.0.1:8091/daltelix/QmsWebSupportService"
 servers=""
+started=""
 while IFS='|' read -r dir assembly port fcgi; do
   [ -f "$dir/bin/$assembly.dll" ] || continue
   mkdir -p "$run/tmp-$assembly"
   TMPDIR="$run/tmp-$assembly" MONO_IOMAP=all fastcgi-mono-server4 /applications=/:"$top/$dir" \
     /socket=tcp:127.0.0.1:$fcgi >"$run/$assembly.log" 2>&1 &
   echo $! >"$run/$assembly.pid"
+  started="$started $fcgi"
   servers="$servers
   server {
     listen 127.0.0.1:$port;
@@ -68,4 +70,7 @@ http {
 CONF
 nginx -c "$run/nginx/nginx.conf" >"$run/nginx/out.log" 2>&1 &
 echo $! >"$run/nginx.pid"
+for port in $started; do
+  for i in $(seq 1 60); do (: </dev/tcp/127.0.0.1/$port) 2>/dev/null && break; sleep 1; done
+done
 echo "started; ./run.sh stop stops it"

@@ -27,7 +27,7 @@ namespace Ralbedor.Tests.Operator
         public Workplace(string zone = "Reception")
         {
             Place.Exec("UPDATE adm.WindowGroup g SET g.SecurityRole = '" + zone + "' WHERE g.ID = " + Place.GroupID);
-            Place.Exec("UPDATE adm.Queue q SET q.QueuePrefix = 'O' WHERE q.ID = " + Place.QueueID); // номер ищется среди талонов всех мест
+            Place.Exec("UPDATE adm.Queue q SET q.QueuePrefix = 'O' WHERE q.ID = " + Place.QueueID);
             Web.SignIn("operator", "operator");
         }
 

@@ -166,7 +166,7 @@ namespace Ralbedor.Operator.WebApp.Controllers
                 if (Settings.AuthenticationProvider() == AuthenticationProvider.Stub)
                     ViewBag.LogoffUrl = Url.Action("StubLogout", "Account", new { id = _currentWindow.WindowId });
                 else
-                    ViewBag.LogoffUrl = Url.Action("Logout", "Account", new { id = _currentWindow.WindowId });
+                    ViewBag.LogoffUrl = Url.Action("PreLogOff", "Account", new { id = _currentWindow.WindowId });
 
                 // Регистрация входа оператора в окно
                 var wm = new WindowManager();

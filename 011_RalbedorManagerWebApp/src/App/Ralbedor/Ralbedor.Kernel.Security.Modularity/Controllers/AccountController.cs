@@ -4,6 +4,7 @@ using System;
 using System.Web;
 using System.Web.Mvc;
 using System.Web.Security;
+using Ralbedor.Kernel.BusinessLogic;
 using Ralbedor.Kernel.Common.Data;
 using Ralbedor.Kernel.Common.Trace;
 using Ralbedor.Kernel.Security.Controller;
@@ -41,6 +42,16 @@ namespace Ralbedor.Manager.WebApp.Controllers
             }
             FormsAuthentication.SetAuthCookie(user.Login, false);
             return Redirect(string.IsNullOrEmpty(returnUrl) ? Url.Content("~/") : returnUrl);
+        }
+
+        /// <summary>
+        /// Выход оператора: регистрация закрытия окна, затем выход из системы
+        /// </summary>
+        /// <param name="id">Идентификатор окна</param>
+        public ActionResult PreLogOff(int id)
+        {
+            new WindowManager().Logout(id, User.Identity.Name);
+            return Logout();
         }
 
         public ActionResult StubLogout()
