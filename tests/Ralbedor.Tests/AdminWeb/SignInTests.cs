@@ -1,7 +1,6 @@
 using System.Web;
 using System.Web.Mvc;
 using System.Web.Security;
-using System.Web.SessionState;
 using Ralbedor.Kernel.Security;
 using Ralbedor.Manager.WebApp.Controllers;
 using Xunit;
@@ -22,8 +21,7 @@ namespace Ralbedor.Tests.AdminWeb
             Assert.Equal("admin", RalbedorAuthenticationModule.CurrentPrincipal.Identity.Name);
             Assert.Contains("Settings:Edit", RalbedorAuthenticationModule.CurrentPrincipal.Permissions);
 
-            SessionStateUtility.AddHttpSessionStateToContext(HttpContext.Current, new HttpSessionStateContainer("s", new SessionStateItemCollection(),
-                new HttpStaticObjectsCollection(), 20, true, HttpCookieMode.UseCookies, SessionStateMode.InProc, false));
+            Web.AddSession();
             Assert.Equal("/", Assert.IsType<RedirectResult>(Web.Controller(new AccountController()).Logout()).Url);
             var cookie = HttpContext.Current.Response.Cookies.Get(FormsAuthentication.FormsCookieName);
             Assert.True(string.IsNullOrEmpty(cookie.Value));

@@ -39,6 +39,13 @@ namespace Ralbedor.Tests.AdminWeb
             RalbedorAuthenticationModule.OnAuthenticateRequest();
         }
 
+        /// <summary>Состояние сеанса текущего запроса, как его добавляет модуль сеансов ASP.NET (выход его очищает)</summary>
+        public static void AddSession()
+        {
+            System.Web.SessionState.SessionStateUtility.AddHttpSessionStateToContext(HttpContext.Current, new System.Web.SessionState.HttpSessionStateContainer("s",
+                new System.Web.SessionState.SessionStateItemCollection(), new HttpStaticObjectsCollection(), 20, true, HttpCookieMode.UseCookies, System.Web.SessionState.SessionStateMode.InProc, false));
+        }
+
         /// <summary>Вход через AccountController.Login; следующий запрос несёт выданную куку.</summary>
         public static ActionResult SignIn(string login, string password)
         {

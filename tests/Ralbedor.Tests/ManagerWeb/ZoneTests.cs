@@ -5,7 +5,6 @@ using System.Web;
 using System.Web.Mvc;
 using System.Web.Script.Serialization;
 using System.Web.Security;
-using System.Web.SessionState;
 using Ralbedor.Kernel.Common.Ticket;
 using Ralbedor.Kernel.Common.Window;
 using Ralbedor.Kernel.Model;
@@ -58,8 +57,7 @@ namespace Ralbedor.Tests.ManagerWeb
             Web.SignIn("manager", "manager");
             Assert.Null(Authorize(Zone(), "Index"));
 
-            SessionStateUtility.AddHttpSessionStateToContext(HttpContext.Current, new HttpSessionStateContainer("s", new SessionStateItemCollection(),
-                new HttpStaticObjectsCollection(), 20, true, HttpCookieMode.UseCookies, SessionStateMode.InProc, false));
+            Web.AddSession();
             Assert.Equal("/", Assert.IsType<RedirectResult>(Web.Controller(new AccountController()).Logout()).Url);
             Web.NewRequest(HttpContext.Current.Response.Cookies.Get(FormsAuthentication.FormsCookieName));
             Assert.IsType<HttpUnauthorizedResult>(Authorize(Zone(), "Index"));

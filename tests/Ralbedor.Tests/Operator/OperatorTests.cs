@@ -33,8 +33,7 @@ namespace Ralbedor.Tests.Operator
             Assert.Equal("/Account/PreLogOff/" + workplace.Place.Window1, view.ViewBag.LogoffUrl);
             Assert.Equal("2|operator", workplace.Place.Scalar("SELECT CONCAT(w.StateID, '|', u.NtLogin) FROM adm.Window w JOIN tic.\"User\" u ON u.ID = w.UserID WHERE w.ID = " + workplace.Place.Window1));
 
-            System.Web.SessionState.SessionStateUtility.AddHttpSessionStateToContext(HttpContext.Current, new System.Web.SessionState.HttpSessionStateContainer("s",
-                new System.Web.SessionState.SessionStateItemCollection(), new HttpStaticObjectsCollection(), 20, true, HttpCookieMode.UseCookies, System.Web.SessionState.SessionStateMode.InProc, false));
+            Web.AddSession();
             Assert.IsType<RedirectResult>(Web.Controller(new Ralbedor.Manager.WebApp.Controllers.AccountController()).PreLogOff(workplace.Place.Window1));
             Assert.Equal(1, workplace.Place.Scalar("SELECT w.StateID FROM adm.Window w WHERE w.ID = " + workplace.Place.Window1));
         }
