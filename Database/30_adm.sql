@@ -9,7 +9,7 @@ CREATE OR REPLACE PROCEDURE adm.CommonData_WriteLog(EntityName VARCHAR(100), Act
   VALUES (EntityName, ActionType, EntityId, Login, Comment, EntityState)//
 CREATE OR REPLACE PROCEDURE adm.CommonData_GetHistoryForPeriod(EntityName VARCHAR(100), Start DATETIME, End DATETIME)
   SELECT a.Id, a.ActionType, a.ActionDate, a.EntityId, a.EntityState, a.Login FROM adm.AuditLog a
-  WHERE a.EntityName = EntityName AND a.ActionDate >= Start AND (End IS NULL OR a.ActionDate <= End) ORDER BY a.Id DESC//
+  WHERE a.EntityName = EntityName AND a.ActionDate >= Start AND (End IS NULL OR a.ActionDate < DATE(End) + INTERVAL 1 DAY) ORDER BY a.Id DESC//
 CREATE OR REPLACE PROCEDURE adm.CommonData_GetHistory(EntityName VARCHAR(100), DayCount INT)
   CALL adm.CommonData_GetHistoryForPeriod(EntityName, NOW() - INTERVAL DayCount DAY, NULL)//
 -- Состояние сущности после изменения: сохранённое следующей записью журнала по той же сущности

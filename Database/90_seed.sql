@@ -29,6 +29,9 @@ INSERT IGNORE INTO adm.TicketStallTypeService (TicketStallTypeID, ServiceID, "Or
 INSERT IGNORE INTO adm.TicketStall (ID, TicketStallTypeID, Description) VALUES (1, 1, 'Киоск у входа');
 
 INSERT IGNORE INTO adm.MonitorType (ID, Code, Description) VALUES (1, 'Index', 'Табло очереди участка');
+-- Цвет участка и наибольшее время в зоне (-1 — без ограничения) табло этого типа на месте 1, как их берёт табло без атрибутов
+INSERT IGNORE INTO adm.MonitorTypeAttribute (MonitorTypeID, Name, Type) VALUES (1, 'SectorColor', 2), (1, 'MaxZoneTime', 1);
+INSERT IGNORE INTO adm.MonitorAttributeValue (MonitorTypeID, PlaceID, Name, Value) VALUES (1, 1, 'SectorColor', '#000000'), (1, 1, 'MaxZoneTime', '-1');
 INSERT IGNORE INTO adm.Monitor (UID, ID, MonitorQueueModeID, SectorID, MonitorTypeID, IP, Port, Speak)
   VALUES (1, 'monitor-1', 4, 1, 1, '127.0.0.1', 5000, 1);
 

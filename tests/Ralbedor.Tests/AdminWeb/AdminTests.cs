@@ -54,6 +54,20 @@ namespace Ralbedor.Tests.AdminWeb
         }
 
         [Fact]
+        public void HistoryByPeriodIncludesItsLastDay()
+        {
+            var key = Setup.Unique("Setting");
+            Setup.Exec("INSERT INTO adm.Setting (\"Key\", Type, Value, Description) VALUES (@p0, 1, '10', 'Тест')", key);
+            Web.SignIn("admin", "admin");
+            Web.Controller(new AdminController()).EditSetting(new Setting { Name = key, Value = "20" });
+
+            var period = new HistoryFilterModel { Kind = FilterKind.ByPeriod, Start = System.DateTime.Today, End = System.DateTime.Today };
+            var model = (HistoryViewModel)((ViewResult)Web.Controller(new HistoryController()).GetHistoryByParam(new HistoryViewModel { EntityName = "Setting", Filter = period })).Model;
+
+            Assert.Contains(model.Items, item => item.EntityId == key);
+        }
+
+        [Fact]
         public void UserWithoutSettingsEditIsRefused()
         {
             var user = Security.SignInTests.NewUser("pass");

@@ -104,5 +104,23 @@ namespace Ralbedor.Tests.AdminWeb
             Assert.Equal(true, types.SaveAttributes(new MonitorTypeViewModel { MonitorTypeId = typeID, PlaceId = placeID, Attributes = attributes }).Data);
             Assert.Equal("Зал", Assert.Single(((MonitorTypeViewModel)((ViewResult)types.GetAttributes(placeID, typeID)).Model).Attributes).Value);
         }
+
+        [Fact]
+        public void SeededMonitorTypeHasBoardAttributesAndSavedColourShowsOnBoard()
+        {
+            Web.SignIn("admin", "admin");
+            var types = Web.Controller(new MonitorTypeController());
+            var seeded = ((MonitorTypeViewModel)((ViewResult)types.GetAttributes(1, 1)).Model).Attributes;
+            Assert.Equal(new[] { "SectorColor", "MaxZoneTime" }, seeded.Select(item => item.Name).ToArray());
+
+            var place = new Kernel.KernelPlace();
+            place.Exec("UPDATE adm.Monitor SET MonitorTypeID = 1 WHERE ID = 'm{0}'");
+            var attributes = new List<MonitorTypeAttribute> { new MonitorTypeAttribute { Name = "SectorColor", Value = "#ff0000" } };
+            types.SaveAttributes(new MonitorTypeViewModel { MonitorTypeId = 1, PlaceId = place.PlaceID, Attributes = attributes });
+            var board = Consumer.App.Controller<Ralbedor.Consumer.WebApp.Controllers.QueueTableController>();
+            board.Index(place.MonitorID);
+
+            Assert.Contains("Color=ff0000", (string)board.ViewBag.StyleScript);
+        }
     }
 }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Linq;
 using System.Web.Mvc;
 using Ralbedor.Administrator.WebApp;
@@ -65,6 +66,22 @@ namespace Ralbedor.Tests.AdminWeb
             Assert.False(string.IsNullOrEmpty(controller.ViewBag.ErrorMessage));
             Assert.False(controller.ModelState.IsValid);
             Assert.Null(Listed(controller, login));
+        }
+
+        [Fact]
+        public void UserWithoutLoginAndModuleRowWithoutCodeShowErrorAndAreNotSaved()
+        {
+            var lastName = Setup.Unique("Петров");
+            var id = System.Convert.ToInt32(Setup.Exec("INSERT INTO sec.Module (Code, Name) VALUES (@p0, 'Модуль'); SELECT LAST_INSERT_ID()", Setup.Unique("M")));
+            var controller = Controller();
+
+            Assert.NotEmpty((string)Web.Post(new SecurityController(), new User { Password = "p1", LastName = lastName }, (c, m) => c.EditUser(m)).ViewBag.ErrorMessage);
+            var form = new NameValueCollection { { "Id", id.ToString() }, { "Code", "M" }, { "Name", "Модуль" }, { "SecurityItems.Index", "0" }, { "SecurityItems[0].Name", "Зона" } };
+            controller.EditModule(Web.Bind<Module>(controller, form));
+
+            Assert.NotEmpty((string)controller.ViewBag.ErrorMessage);
+            Assert.DoesNotContain((List<User>)((ViewResult)controller.Users()).Model, item => item.LastName == lastName);
+            Assert.Empty(((Module)((ViewResult)controller.EditModule(id)).Model).SecurityItems);
         }
 
         [Fact]

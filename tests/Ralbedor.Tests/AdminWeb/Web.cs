@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Specialized;
 using System.Configuration;
 using System.IO;
 using System.Reflection;
@@ -71,6 +72,17 @@ namespace Ralbedor.Tests.AdminWeb
                 controller.ModelState.AddModelError(error.MemberName, error.Message);
             action(controller, model);
             return controller;
+        }
+
+        /// <summary>Модель из полей формы, как её собирает привязка модели MVC: ошибки проверки вложенных строк — в ModelState контроллера</summary>
+        public static T Bind<T>(Controller controller, NameValueCollection form)
+        {
+            return (T)new DefaultModelBinder().BindModel(controller.ControllerContext, new ModelBindingContext
+            {
+                ModelMetadata = ModelMetadataProviders.Current.GetMetadataForType(null, typeof(T)),
+                ModelState = controller.ModelState,
+                ValueProvider = new NameValueCollectionValueProvider(form, System.Globalization.CultureInfo.InvariantCulture)
+            });
         }
 
         /// <summary>Свойство ответа JSON действия (анонимного объекта)</summary>

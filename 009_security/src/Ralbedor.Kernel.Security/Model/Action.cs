@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.ComponentModel.DataAnnotations;
 
 namespace Ralbedor.Kernel.Security.Model
 {
@@ -9,7 +10,9 @@ namespace Ralbedor.Kernel.Security.Model
     {
         public int Id { get; set; }
         public int SecurityItemId { get; set; }
+        [Required(ErrorMessage = "Должно быть задано название действия")]
         public string Name { get; set; }
+        [Required(ErrorMessage = "Должен быть задан код действия")]
         public string Code { get; set; }
         public string SecurityItemName { get; set; }
         public List<Role> Roles { get; set; } = new List<Role>();

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.ComponentModel.DataAnnotations;
 
 namespace Ralbedor.Kernel.Security.Model
 {
@@ -8,7 +9,9 @@ namespace Ralbedor.Kernel.Security.Model
     public class Module
     {
         public int Id { get; set; }
+        [Required(ErrorMessage = "Должно быть задано название модуля")]
         public string Name { get; set; }
+        [Required(ErrorMessage = "Должен быть задан код модуля")]
         public string Code { get; set; }
         public List<Role> Roles { get; set; } = new List<Role>();
         public List<Action> Actions { get; set; } = new List<Action>();

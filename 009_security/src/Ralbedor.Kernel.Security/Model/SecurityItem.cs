@@ -1,3 +1,5 @@
+using System.ComponentModel.DataAnnotations;
+
 namespace Ralbedor.Kernel.Security.Model
 {
     /// <summary>
@@ -7,7 +9,9 @@ namespace Ralbedor.Kernel.Security.Model
     {
         public int Id { get; set; }
         public int ModuleId { get; set; }
+        [Required(ErrorMessage = "Должно быть задано название объекта безопасности")]
         public string Name { get; set; }
+        [Required(ErrorMessage = "Должен быть задан код объекта безопасности")]
         public string Code { get; set; }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel.DataAnnotations;
 
 namespace Ralbedor.Kernel.Security.Model
 {
@@ -9,6 +10,7 @@ namespace Ralbedor.Kernel.Security.Model
     public class User
     {
         public int Id { get; set; }
+        [Required(ErrorMessage = "Должна быть задана учётная запись")]
         public string Login { get; set; }
         public string FirstName { get; set; }
         public string LastName { get; set; }
