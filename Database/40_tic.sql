@@ -390,6 +390,8 @@ END//
 -- ===== Табло и загрузка =====
 CREATE OR REPLACE PROCEDURE tic.WindowQueueData_GetMonitorSettings(MonitorID VARCHAR(100))
 BEGIN
+  -- каждый запрос табло — его активность (панель неисправностей, MonitorMaxIdleTime)
+  UPDATE adm.Monitor m SET m.LastActivity = NOW() WHERE m.ID = MonitorID;
   SELECT m.ID, m.SectorID, sc.FullName AS SectorFullName, sc.FirstName AS SectorFirstName, sc.LastName AS SectorLastName,
          p.Name AS PlaceName, m.WindowID, m.MonitorQueueModeID, w.Number AS WindowNumber, mt.Code, m.MonitorTypeID, p.ID AS PlaceID
   FROM adm.Monitor m JOIN adm.Sector sc ON sc.ID = m.SectorID JOIN adm.Place p ON p.ID = sc.PlaceID

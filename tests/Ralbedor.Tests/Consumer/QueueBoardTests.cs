@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web.Mvc;
 using Ralbedor.Consumer.WebApp.Controllers;
+using Ralbedor.Kernel.Common.Data;
 using Ralbedor.Kernel.Model;
 using Ralbedor.Tests.Kernel;
 using Xunit;
@@ -31,6 +32,20 @@ namespace Ralbedor.Tests.Consumer
             var called = (Dictionary<string, object>)Assert.Single((IEnumerable)info["numbers"]);
             Assert.Equal(new object[] { "T001", "1", true }, new[] { called["number"], called["windowNumber"], called["inProcess"] });
             Assert.Equal("T002", ((Dictionary<string, object>)Assert.Single((IEnumerable)info["others"]))["number"]);
+        }
+
+        [Fact]
+        public void PollingBoardLeavesFailureDashboardAndStoppedOneReturns()
+        {
+            var place = new KernelPlace();
+            var failures = new Ralbedor.Kernel.Admin.Controller.MonitorController();
+            Assert.Contains(failures.GetFailureList(new StoreConnectionType()), item => item.ID == place.MonitorID);
+
+            App.Controller<QueueTableController>().QueueDisplayInfo(place.MonitorID, "Index");
+            Assert.DoesNotContain(failures.GetFailureList(new StoreConnectionType()), item => item.ID == place.MonitorID);
+
+            place.Exec("UPDATE adm.Monitor SET LastActivity = NOW() - INTERVAL 1 DAY WHERE ID = 'm{0}'");
+            Assert.Contains(failures.GetFailureList(new StoreConnectionType()), item => item.ID == place.MonitorID);
         }
     }
 }

@@ -106,7 +106,7 @@ namespace Ralbedor.Consumer.WebApp.Model.Infomat
         {
             get
             {
-                return (context.HasDaltelixEvents && context.DaltelixPmnt != DaltelixPmnt.Paid && context.NzppPmnt != DaltelixPmnt.Paid && context.DmsPmnt != DaltelixPmnt.Paid && context.MedicinePmnt != DaltelixPmnt.Paid && context.TestPmnt != DaltelixPmnt.Paid) || (!isTicketActive && context.TicketPlace == Place.SingleWindow) || (!isTicketActive && context.TicketStatus != (TicketStatus)200);
+                return (context.HasDaltelixEvents && context.DaltelixPmnt != DaltelixPmnt.Waiting && context.NzppPmnt != DaltelixPmnt.Waiting && context.DmsPmnt != DaltelixPmnt.Waiting && context.MedicinePmnt != DaltelixPmnt.Waiting && context.TestPmnt != DaltelixPmnt.Waiting) || (!isTicketActive && context.TicketPlace == Place.SingleWindow) || (!isTicketActive && context.TicketStatus != (TicketStatus)200);
             }
         }
         public bool AnalysisOfUrine

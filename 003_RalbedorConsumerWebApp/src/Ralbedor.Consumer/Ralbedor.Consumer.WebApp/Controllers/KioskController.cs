@@ -6,11 +6,8 @@ using System.IO;
 using System.Linq;
 using System.Security.AccessControl;
 using System.Web.Mvc;
-using Ralbedor.Consumer.WebApp.Model.Infomat;
 using Ralbedor.Consumer.WebApp.Models;
-using Ralbedor.ExternalSystems.Controller;
 using Ralbedor.Kernel.BusinessLogic;
-using Ralbedor.Kernel.Common.Data;
 using Ralbedor.Kernel.Common.Trace;
 
 #endregion
@@ -191,9 +188,7 @@ namespace Ralbedor.Consumer.WebApp.Controllers
         [HttpPost]
         public JsonResult GetTicketInfo(int deviceId, long ticketId)
         {
-            var info = new TicketDetails { Id = ticketId };
-            info.Initialize(new InfomatController().LoadContext(new StoreConnectionType(), ticketId, deviceId), true);
-            return Json(info);
+            return Json(InfomatController.TicketInfo(deviceId, ticketId, true));
         }
 
         public ActionResult Test()

@@ -1,0 +1,34 @@
+using System.Web.Mvc;
+using Ralbedor.Consumer.WebApp.Controllers;
+using Ralbedor.ExternalSystems.Model;
+using Ralbedor.Kernel.Common.Data;
+using Ralbedor.Tests.Admin;
+using Ralbedor.Tests.External;
+using Xunit;
+
+namespace Ralbedor.Tests.Consumer
+{
+    public class InfomatTests
+    {
+        [Fact]
+        public void InfomatPageShowsItsPlaceLeavesFailureDashboardAndTellsWhereTicketGoes()
+        {
+            int groupID = Ext.Insert("INSERT INTO adm.InfomatGroup (Name, PlaceID) VALUES (@p0, 1)", Setup.Unique("Инфоматы "));
+            int id = Ext.Insert("INSERT INTO adm.Infomat (Name, InfomatGroupID, CoordinateX, CoordinateY, Floor) VALUES (@p0, @p1, 10, 20, 2)", Setup.Unique("Инфомат "), groupID);
+            var failures = new Ralbedor.Kernel.Admin.Controller.InfomatController();
+            var infomat = App.Controller<InfomatController>();
+            Assert.Contains(failures.GetFailureList(new StoreConnectionType()), item => item.ID == id);
+
+            var settings = (InfomatSettings)Assert.IsType<ViewResult>(infomat.Infomat(id)).Model;
+            Assert.Equal(new object[] { Setup.Exec("SELECT Name FROM adm.Place WHERE ID = 1"), 2, 10, 20 },
+                         new object[] { settings.Location.PlaceName, settings.Location.Floor, settings.Location.X, settings.Location.Y });
+            infomat.QueryInfomatInfo(id);
+            Assert.DoesNotContain(failures.GetFailureList(new StoreConnectionType()), item => item.ID == id);
+
+            var info = App.Json(infomat.GetTicketInfo(id, Ext.Ticket(Place.SingleWindow, windowGroupID: 1)));
+            Assert.Contains("Регистрация", (string)info["InfomatLocationMessage"]);
+            Assert.StartsWith("Пройдите в ", (string)info["NextAction"]);
+            Assert.Contains("не найден", (string)((ViewResult)App.Controller<InfomatController>().Infomat(-1)).ViewBag.Message);
+        }
+    }
+}
