@@ -79,6 +79,16 @@ namespace Ralbedor.Manager.WebApp.Controllers
 		/// <param name="filterContext">Контекст действия.</param>
 		protected override void OnActionExecuted(ActionExecutedContext filterContext)
 		{
+			SetUserInfo(ViewBag);
+			base.OnActionExecuted(filterContext);
+		}
+
+		/// <summary>
+		/// Имя пользователя и доступные ему разделы для шапки страниц.
+		/// </summary>
+		/// <param name="ViewBag">ViewBag страницы.</param>
+		internal static void SetUserInfo(dynamic ViewBag)
+		{
 			var authProvider = Settings.AuthenticationProvider();
 			if (authProvider == AuthenticationProvider.Ralbedor)
 			{
@@ -119,7 +129,6 @@ namespace Ralbedor.Manager.WebApp.Controllers
 											where vx == R.PERMISSION_DeactivateWindow
 											select vx).Any();
 			}
-			base.OnActionExecuted(filterContext);
 		}
 
 		// GET: /Zone/
@@ -203,7 +212,7 @@ namespace Ralbedor.Manager.WebApp.Controllers
 		{
 			try
 			{
-				this._managerManager.Logout(windowID, this.CurrentUserLogin);
+				this._managerManager.Logout(windowID, CurrentUserLogin);
 				return RedirectToAction("Windows", new { zoneID, sectorID });
 			}
 			catch (Exception err)
@@ -218,7 +227,7 @@ namespace Ralbedor.Manager.WebApp.Controllers
 		/// <summary>
 		/// Логин текущего пользователя.
 		/// </summary>
-		private string CurrentUserLogin
+		internal static string CurrentUserLogin
 		{
 			get
 			{
