@@ -196,12 +196,14 @@ namespace Ralbedor.Administrator.WebApp.Controllers
             return View(monitor);
         }
 
-        public JsonResult Reload(string ip, int port)
+        [HttpPost]
+        public JsonResult Reload(int uid)
         {
             try
             {
                 AndroidForMinix amProvider = new AndroidForMinix();
-                SpeakingMonitor monitor = new SpeakingMonitor() { IPAdress = ip, Port = port };
+                Monitor stored = _controller.Load(new StoreConnectionType(), uid);
+                SpeakingMonitor monitor = new SpeakingMonitor() { IPAdress = stored.IP, Port = stored.Port };
                 amProvider.Reload(monitor);
                 return new JsonResult { JsonRequestBehavior = JsonRequestBehavior.AllowGet };
             }
@@ -212,13 +214,14 @@ namespace Ralbedor.Administrator.WebApp.Controllers
         }
 
         [HttpPost]
-        public JsonResult TestVoice(string id,string text, string ip, int port)
+        public JsonResult TestVoice(int uid, string text)
         {
             try
             {
                 AndroidForMinix amProvider = new AndroidForMinix();
                 List<SpeakingMonitor> monitors = new List<SpeakingMonitor>();
-                SpeakingMonitor monitor = new SpeakingMonitor() { IPAdress = ip, Port = port };
+                Monitor stored = _controller.Load(new StoreConnectionType(), uid);
+                SpeakingMonitor monitor = new SpeakingMonitor() { IPAdress = stored.IP, Port = stored.Port };
                 monitors.Add(monitor);
                 amProvider.Speak(monitors, text);
                 return new JsonResult { JsonRequestBehavior = JsonRequestBehavior.AllowGet };

@@ -105,7 +105,7 @@ namespace Ralbedor.Administrator.WebApp.Controllers
                     if (!String.IsNullOrEmpty(model.MenuItems[i].Permissions))
                     {
                         var menuItemPermissions = model.MenuItems[i].Permissions.Split(new[] { ',', ';', ' ' }, StringSplitOptions.RemoveEmptyEntries);
-                        if (menuItemPermissions.Any(permission => userPermissions.All(item => item != permission)))
+                        if (menuItemPermissions.Any(permission => userPermissions.All(item => item != permission && !item.StartsWith(permission + ":"))))
                             model.MenuItems.RemoveAt(i);
                     }
                 ViewBag.UserName = user.LastName + " " + user.FirstName + " " + user.MiddleName;
@@ -129,6 +129,8 @@ namespace Ralbedor.Administrator.WebApp.Controllers
         /// Получить список настроек
         /// </summary>
         /// <returns></returns>
+        [CasAuthorize(Permissions = "Settings:Edit")]
+        [RalbedorAuthorize(Permissions = "Settings:Edit")]
         public JsonResult GetCommonSettings()
         {
             var settings = _controller.GetSettings(new StoreConnectionType());
@@ -141,9 +143,13 @@ namespace Ralbedor.Administrator.WebApp.Controllers
             return View();
         }
 
+        [CasAuthorize(Permissions = "Settings:Edit")]
+        [RalbedorAuthorize(Permissions = "Settings:Edit")]
         public ActionResult EditSetting(string name)
         {
             var setting = _controller.GetSettings(new StoreConnectionType()).Find(item => item.Name == name);
+            if (setting == null)
+                return HttpNotFound();
 
             var serializer = new System.Web.Script.Serialization.JavaScriptSerializer();
             setting.OldState = serializer.Serialize(setting);
@@ -153,6 +159,8 @@ namespace Ralbedor.Administrator.WebApp.Controllers
 
         /// <summary> Изменить настройку </summary>
         /// <param name="setting"> The setting. </param>
+        [CasAuthorize(Permissions = "Settings:Edit")]
+        [RalbedorAuthorize(Permissions = "Settings:Edit")]
         [HttpPost]
         public ActionResult EditSetting(Setting setting)
         {
@@ -172,11 +180,13 @@ namespace Ralbedor.Administrator.WebApp.Controllers
         /// Получить значение настройки
         /// </summary>
         /// <returns></returns>
+        [CasAuthorize(Permissions = "Settings:Edit")]
+        [RalbedorAuthorize(Permissions = "Settings:Edit")]
         public JsonResult GetSettingValue(string name)
         {
             var setting = _controller.GetSettings(new StoreConnectionType()).Find(item => item.Name == name);
 
-            return new JsonResult {Data = setting.Value, JsonRequestBehavior = JsonRequestBehavior.AllowGet };
+            return new JsonResult {Data = setting != null ? setting.Value : null, JsonRequestBehavior = JsonRequestBehavior.AllowGet };
         }
 
         /// <summary>

@@ -53,9 +53,7 @@ namespace Ralbedor.Administrator.WebApp.Filters
                 &&
                 _splittedPermissions.Length > 0)
             {
-                bool hasPermission = _splittedPermissions.Any(permission => principal.Assertion.Attributes["Permissions"].Any(item => item.StartsWith(permission + ":")));
-
-                bool ok = base.AuthorizeCore(httpContext) && hasPermission;
+                bool ok = base.AuthorizeCore(httpContext) && _splittedPermissions.Any(permission => principal.Assertion.Attributes["Permissions"].Any(item => item.StartsWith(permission + ":")));
 
                 if (ok)
                 {

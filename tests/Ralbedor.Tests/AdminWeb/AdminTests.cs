@@ -15,19 +15,22 @@ namespace Ralbedor.Tests.AdminWeb
         [Fact]
         public void MenuShowsPermittedItemsAndDashboardListsFailedDevices()
         {
+            Setup.Exec("INSERT IGNORE INTO adm.Menu (Id, ParentId, Url, Name, \"Order\", Permissions) VALUES (37, 3, 'Admin/ActionSettings', 'Значения настроек', 8, 'Settings')");
             Web.SignIn("admin", "admin");
             var menu = Assert.IsType<MenuModel>(Web.Controller(new AdminController()).Menu().Model);
             var dashboard = Assert.IsType<FailureDevicesModel>(Assert.IsType<ViewResult>(Web.Controller(new AdminController()).FailureDevices()).Model);
 
             Assert.Equal("/", menu.MenuItemsPrefix);
             Assert.Contains(menu.MenuItems, item => item.Url == "Admin/CommonSettings");
+            Assert.Contains(menu.MenuItems, item => item.Url == "Admin/ActionSettings");
             Assert.NotNull(dashboard.TicketStalls);
             Assert.NotNull(dashboard.Monitors);
 
             var user = Security.SignInTests.NewUser("pass");
             Web.SignIn(user.Login, "pass");
             var userMenu = (MenuModel)Web.Controller(new AdminController()).Menu().Model;
-            Assert.DoesNotContain(userMenu.MenuItems, item => item.Url == "Admin/CommonSettings");
+            Assert.DoesNotContain(userMenu.MenuItems, item => item.Url == "Admin/CommonSettings" || item.Url == "Admin/ActionSettings");
+            Setup.Exec("DELETE FROM adm.Menu WHERE Id = 37");
         }
 
         [Fact]
@@ -77,6 +80,19 @@ namespace Ralbedor.Tests.AdminWeb
             Assert.True(admin.ActionInvoker.InvokeAction(admin.ControllerContext, "CommonSettings"));
 
             Assert.Equal(401, HttpContext.Current.Response.StatusCode);
+            foreach (var action in new[] { typeof(AdminController).GetMethod("GetCommonSettings"), typeof(AdminController).GetMethod("EditSetting", new[] { typeof(Setting) }) })
+            {
+                var context = new AuthorizationContext(admin.ControllerContext, new ReflectedActionDescriptor(action, action.Name, new ReflectedControllerDescriptor(typeof(AdminController))));
+                foreach (IAuthorizationFilter filter in action.GetCustomAttributes(typeof(AuthorizeAttribute), true))
+                    filter.OnAuthorization(context);
+                Assert.IsType<HttpUnauthorizedResult>(context.Result);
+            }
+        }
+
+        /// <summary>Действие, вызванное запросом GET; false — действия для GET нет</summary>
+        internal static bool InvokeByGet(Controller controller, string action)
+        {
+            return controller.ActionInvoker.InvokeAction(controller.ControllerContext, action);
         }
     }
 }

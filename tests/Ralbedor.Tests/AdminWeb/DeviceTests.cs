@@ -57,6 +57,7 @@ namespace Ralbedor.Tests.AdminWeb
             var turnstile = Assert.Single((List<Turnstile>)list.Model);
             Assert.Equal(new object[] { id + "m", group.Name, "http://127.0.0.1:8082/Turnstiles/Display/" }, new object[] { turnstile.MonitorID, list.ViewBag.GroupName, list.ViewBag.MonitorPath });
             Assert.True(((Turnstile)((ViewResult)turnstiles.Edit(turnstile.Uid, group.ID)).Model).ShowInFailureList);
+            Assert.False(AdminTests.InvokeByGet(turnstiles, "Reload"));
 
             Assert.Equal(true, Web.Json(turnstiles.Delete(turnstile.Uid), "success"));
             Assert.Empty((List<Turnstile>)((ViewResult)turnstiles.Index(group.ID)).Model);

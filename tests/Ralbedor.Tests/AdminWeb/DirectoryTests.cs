@@ -65,6 +65,9 @@ namespace Ralbedor.Tests.AdminWeb
             Assert.Single((List<Service>)((ViewResult)services.Index()).Model, item => item.QueueID == queue.ID);
 
             var unused = Setup.Queue();
+            queues.RouteData.Values["id"] = unused.ID.Value;
+            Assert.False(AdminTests.InvokeByGet(queues, "Delete"));
+            Assert.Contains((List<Queue>)((ViewResult)queues.Index()).Model, item => item.ID == unused.ID);
             queues.Delete(unused.ID.Value);
             Assert.DoesNotContain((List<Queue>)((ViewResult)queues.Index()).Model, item => item.ID == unused.ID);
         }
@@ -79,7 +82,8 @@ namespace Ralbedor.Tests.AdminWeb
             Setup.Exec("INSERT INTO adm.MonitorTypeAttribute (MonitorTypeID, Name, Type) VALUES (@p0, 'Title', 1)", typeID);
 
             Assert.NotEmpty((string)Web.Post(new MonitorController(), new Monitor { SectorID = sectorID, MonitorTypeID = typeID }, (c, m) => c.Edit(m, placeID)).ViewBag.ErrorMessage);
-            var monitor = new Monitor { ID = Setup.Unique("monitor"), SectorID = sectorID, MonitorTypeID = typeID, QueueModeID = 4, IP = "127.0.0.1", Port = 5000, ShowInFailureList = true };
+            var box = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+            var monitor = new Monitor { ID = Setup.Unique("monitor"), SectorID = sectorID, MonitorTypeID = typeID, QueueModeID = 4, IP = "127.0.0.1", Port = ((IPEndPoint)box.Client.LocalEndPoint).Port, ShowInFailureList = true };
             Web.Post(new MonitorController(), monitor, (c, m) => c.Edit(m, placeID));
             var monitors = Web.Controller(new MonitorController());
             var list = (ViewResult)monitors.Monitors(placeID);
@@ -87,13 +91,13 @@ namespace Ralbedor.Tests.AdminWeb
             Assert.Equal("http://127.0.0.1:8082/QueueTable/Index/", list.ViewBag.MonitorPath);
             Assert.True(((Monitor)((ViewResult)monitors.Edit(saved.UID, placeID)).Model).ShowInFailureList);
             Assert.True(((RedirectToRouteResult)monitors.EditGroup(placeID)).RouteValues.ContainsKey("mainPageUrl"));
-            using (var box = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            using (box)
             {
                 var from = new IPEndPoint(IPAddress.Any, 0);
                 box.Client.ReceiveTimeout = 5000;
-                monitors.Reload("127.0.0.1", ((IPEndPoint)box.Client.LocalEndPoint).Port);
+                monitors.Reload(saved.UID);
                 Assert.Equal(new byte[] { 0xAF, 0x02, 0x00 }, box.Receive(ref from));
-                monitors.TestVoice(null, "Талон", "127.0.0.1", ((IPEndPoint)box.Client.LocalEndPoint).Port);
+                monitors.TestVoice(saved.UID, "Талон");
                 Assert.Equal("Талон", System.Text.Encoding.UTF8.GetString(box.Receive(ref from).Skip(3).ToArray()));
             }
             monitors.Delete(placeID, saved.UID);

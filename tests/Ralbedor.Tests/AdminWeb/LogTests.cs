@@ -41,6 +41,7 @@ namespace Ralbedor.Tests.AdminWeb
             var device = Setup.Unique("device");
             Setup.Exec("CALL log.RegisterDeviceData_Register(@p0, '127.0.0.1', 9001)", device);
             Web.SignIn("admin", "admin");
+            Assert.False(AdminTests.InvokeByGet(Web.Controller(new DeviceLogController()), "Clear"));
 
             var page = (CustomJsonResult)((ViewResult)Web.Controller(new DeviceLogController()).Index()).Model;
 

@@ -16,7 +16,7 @@ namespace Ralbedor.Kernel.Security.Implementation
                 string assemblyConfigName = ConfigurationManager.AppSettings["WebAssemblyConfigName"];
                 map.ExeConfigFilename = Path.Combine(AppDomain.CurrentDomain.RelativeSearchPath, assemblyConfigName + ".config");
                 var assemblyConfig = ConfigurationManager.OpenMappedExeConfiguration(map, ConfigurationUserLevel.None);
-                result = assemblyConfig.AppSettings.Settings[settingName].Value;
+                result = assemblyConfig.AppSettings.Settings[settingName]?.Value;
             }
             return result;
         }

@@ -39,6 +39,7 @@ namespace Ralbedor.Administrator.WebApp.Controllers
       return View(_controller.GetList(new StoreConnectionType()));
     }
 
+    [HttpPost]
     public ActionResult Delete(int id)
     {
       _controller.Delete(new StoreConnectionType(), id, _userLogin);

@@ -45,6 +45,7 @@ namespace Ralbedor.Administrator.WebApp.Controllers
             };
         }
 
+        [HttpPost]
         public JsonResult Clear()
         {
             _controller.Clear(new StoreLogConnectionType(null));

@@ -143,12 +143,14 @@ namespace Ralbedor.Administrator.WebApp.Controllers
             }
         }
 
-        public JsonResult Reload(string ip, int port)
+        [HttpPost]
+        public JsonResult Reload(int uid)
         {
             try
             {
                 var reloader = new AndroidForMinix();
-                var monitor = new SpeakingMonitor{IPAdress = ip, Port = port};
+                var turnstile = _controller.Load(new StoreConnectionType(null), uid);
+                var monitor = new SpeakingMonitor{IPAdress = turnstile.IP, Port = turnstile.Port};
                 reloader.Reload(monitor);
                 return new JsonResult
                             {
