@@ -25,6 +25,7 @@ namespace Ralbedor.Kernel.Security
         public static void OnAuthenticateRequest()
         {
             var Context = HttpContext.Current;
+            _currentPrincipal = null;
             FormsAuthenticationTicket ticket = GetFormsAuthenticationTicket();
             if (null == ticket)
                 return;
@@ -196,7 +197,8 @@ namespace Ralbedor.Kernel.Security
             foreach (var role in u.Roles)
             {
                 var module = modulecontrol.Load(new StoreConnectionType((string)null), role.ModuleId);
-                permissions.AddRange(module.Actions.Where(item => item.Roles.Any(actionRole => actionRole.Id == role.Id))
+                if (module != null)
+                    permissions.AddRange(module.Actions.Where(item => item.Roles.Any(actionRole => actionRole.Id == role.Id))
                     .Select(action => new { action, securityItem = module.SecurityItems.Find(item => item.Id == action.SecurityItemId) })
                     .Select(i => i.securityItem.Code + ":" + i.action.Code));
             }

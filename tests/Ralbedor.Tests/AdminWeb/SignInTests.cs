@@ -25,6 +25,8 @@ namespace Ralbedor.Tests.AdminWeb
             Assert.Equal("/", Assert.IsType<RedirectResult>(Web.Controller(new AccountController()).Logout()).Url);
             var cookie = HttpContext.Current.Response.Cookies.Get(FormsAuthentication.FormsCookieName);
             Assert.True(string.IsNullOrEmpty(cookie.Value));
+            Web.NewRequest(cookie);
+            Assert.Null(RalbedorAuthenticationModule.CurrentPrincipal);
         }
     }
 }
