@@ -18,7 +18,7 @@ namespace Ralbedor.Manager.WebApp
                 configMap.ExeConfigFilename = Path.Combine(AppDomain.CurrentDomain.RelativeSearchPath, appName + ".config");
 
                 var curConfig = ConfigurationManager.OpenMappedExeConfiguration(configMap, ConfigurationUserLevel.None);
-                setting = curConfig.AppSettings.Settings[settingName].Value;
+                setting = curConfig.AppSettings.Settings[settingName]?.Value;
             }
 
             return setting;

@@ -51,7 +51,7 @@ namespace Ralbedor.Tests.AdminWeb
         public static ActionResult SignIn(string login, string password)
         {
             NewRequest(null);
-            var result = new AccountController().Login(new User { Login = login, Password = password }, "/");
+            var result = Controller(new AccountController()).Login(new User { Login = login, Password = password }, "/");
             NewRequest(HttpContext.Current.Response.Cookies.Get(FormsAuthentication.FormsCookieName));
             return result;
         }

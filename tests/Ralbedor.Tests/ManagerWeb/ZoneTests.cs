@@ -54,6 +54,9 @@ namespace Ralbedor.Tests.ManagerWeb
         [Fact]
         public void ManagerSignsInToTheZonesAndOut()
         {
+            Web.NewRequest(null);
+            var signIn = Web.Controller(new AccountController()).Login(new Ralbedor.Kernel.Security.Model.User { Login = "manager", Password = "manager" }, "http://example.org/zones");
+            Assert.Equal("/", Assert.IsType<RedirectResult>(signIn).Url);
             Web.SignIn("manager", "manager");
             Assert.Null(Authorize(Zone(), "Index"));
 

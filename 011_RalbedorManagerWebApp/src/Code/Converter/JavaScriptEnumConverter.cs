@@ -20,10 +20,10 @@ namespace Ralbedor.Manager.WebApp.Code
                 Enum.TryParse<PlaceWindowAction>(dictionary["Value"].ToString(), out windowAction))
                 return windowAction;
 
-            WindowState windowState;
-            if (type == typeof(WindowState) &&
+            PlaceWindowIdleStatus windowState;
+            if (type == typeof(PlaceWindowIdleStatus) &&
                 dictionary.ContainsKey("Value") &&
-                Enum.TryParse<WindowState>(dictionary["Value"].ToString(), out windowState))
+                Enum.TryParse<PlaceWindowIdleStatus>(dictionary["Value"].ToString(), out windowState))
                 return windowState;
 
             return null;

@@ -41,7 +41,7 @@ namespace Ralbedor.Manager.WebApp.Controllers
                 return View();
             }
             FormsAuthentication.SetAuthCookie(user.Login, false);
-            return Redirect(string.IsNullOrEmpty(returnUrl) ? Url.Content("~/") : returnUrl);
+            return Redirect(Url.IsLocalUrl(returnUrl) ? returnUrl : Url.Content("~/"));
         }
 
         /// <summary>
