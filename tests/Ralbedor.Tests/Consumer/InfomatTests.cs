@@ -1,3 +1,4 @@
+using System;
 using System.Web.Mvc;
 using Ralbedor.Consumer.WebApp.Controllers;
 using Ralbedor.ExternalSystems.Model;
@@ -29,6 +30,21 @@ namespace Ralbedor.Tests.Consumer
             Assert.Contains("Регистрация", (string)info["InfomatLocationMessage"]);
             Assert.StartsWith("Пройдите в ", (string)info["NextAction"]);
             Assert.Contains("не найден", (string)((ViewResult)App.Controller<InfomatController>().Infomat(-1)).ViewBag.Message);
+        }
+
+        [Fact]
+        public void InfomatSendsPaidTestAndMedicineThroughTurnstileAndCabinetTicketToItsSector()
+        {
+            Func<Place, int> infomatAt = place => Ext.Insert("INSERT INTO adm.Infomat (Name, InfomatGroupID) VALUES (@p0, @p1)", Setup.Unique("Инфомат "),
+                Ext.Insert("INSERT INTO adm.InfomatGroup (Name, PlaceID) VALUES (@p0, @p1)", Setup.Unique("Инфоматы "), (int)place));
+
+            var hall = App.Json(App.Controller<InfomatController>().GetTicketInfo(infomatAt(Place.CommonBuffer),
+                Ext.Ticket(Place.CommonBuffer, "Dactylography_pass = 2, Test_pmnt = 4, Medicine_pmnt = 4")));
+            var cabinet = App.Json(App.Controller<InfomatController>().GetTicketInfo(infomatAt(Place.MedicalBiomaterial),
+                Ext.Ticket(Place.MedicalBiomaterial, "Medicine_pmnt = 4", windowGroupID: 33)));
+
+            Assert.Equal("Пройдите через турникет и следите за вызовом на табло.", hall["NextAction"]);
+            Assert.StartsWith("Пройдите в ", (string)cabinet["NextAction"]);
         }
     }
 }

@@ -71,8 +71,8 @@ namespace Ralbedor.Tests.Consumer
             long elsewhere = Ticket(Place.CommonBuffer, "Daltelix_pmnt = 4").Routes(Done, Done, Done, Done);
             var turnstiles = App.Controller<TurnstilesController>();
 
-            Assert.Equal("", turnstiles.StartPass(turnstileID, (int)elsewhere).Data);
-            Assert.Equal("0", turnstiles.StartPass(turnstileID, (int)ticketID).Data);
+            Assert.Equal("", turnstiles.StartPass(turnstileID, elsewhere).Data);
+            Assert.Equal("0", turnstiles.StartPass(turnstileID, ticketID).Data);
             Assert.Equal(9, PlaceOf(ticketID));
             Assert.Equal("", turnstiles.CompletePass(turnstileID, ticketID).Data);
             Assert.Equal(2, PlaceOf(ticketID));

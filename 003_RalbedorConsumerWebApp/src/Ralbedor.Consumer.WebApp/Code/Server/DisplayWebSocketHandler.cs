@@ -47,7 +47,7 @@ namespace Ralbedor.Consumer.WebApp.Controllers
             }
             catch (Exception ex)
             {
-               
+                System.Diagnostics.Trace.TraceError(ex.ToString());
             }
         }
 

@@ -41,6 +41,7 @@ namespace Ralbedor.Consumer.WebApp.Model.Infomat
             gotoMrzMessage.Add(InfomatMessageType.GotoBank, RS.INFOMAT_GOTO_ZONA_B);
             gotoMrzMessage.Add(InfomatMessageType.GotoTest, RS.INFOMAT_GOTO_ZONA_T);
             gotoMrzMessage.Add(InfomatMessageType.GotoMed, RS.INFOMAT_GOTO_ZONA_M);
+            gotoMrzMessage.Add(InfomatMessageType.GotoTurnstile, gotoNextZoneMessages[InfomatMessageType.GotoTurnstile]);
             gotoMrzMessage.Add(InfomatMessageType.GotoExit, gotoNextZoneMessages[InfomatMessageType.GotoExit]);
 
             _gotoNextZoneMessages.Add(Place.MedicalBiomaterial, new Dictionary<InfomatMessageType, string>());
@@ -49,6 +50,7 @@ namespace Ralbedor.Consumer.WebApp.Model.Infomat
             gotoBioMessage.Add(InfomatMessageType.GotoTest, RS.INFOMAT_GOTO_TURNSTILE_TO_ATRIUM_ZONA_T);
             gotoBioMessage.Add(InfomatMessageType.GotoWindowAndWait, RS.INFOMAT_GOTO_CABINET_AND_WAIT);
             gotoBioMessage.Add(InfomatMessageType.GotoWindow, RS.INFOMAT_GOTO_CABINET);
+            gotoBioMessage.Add(InfomatMessageType.GotoSector, gotoNextZoneMessages[InfomatMessageType.GotoSector]);
             gotoBioMessage.Add(InfomatMessageType.GotoExit, gotoNextZoneMessages[InfomatMessageType.GotoExit]);
             _gotoNextZoneMessages.Add(Place.MedicalDermatovenerology, gotoBioMessage);
             _gotoNextZoneMessages.Add(Place.MedicalFluorography, gotoBioMessage);
@@ -71,7 +73,9 @@ namespace Ralbedor.Consumer.WebApp.Model.Infomat
             gotoTestCabinetMessage.Add(InfomatMessageType.GotoBank, RS.INFOMAT_GOTO_TURNSTILE_TO_ATRIUM_ZONA_B); 
             gotoTestCabinetMessage.Add(InfomatMessageType.GotoMed, RS.INFOMAT_GOTO_TURNSTILE_TO_ATRIUM_ZONA_M);
             gotoTestCabinetMessage.Add(InfomatMessageType.GotoTest, RS.INFOMAT_TEST_REPEAT);
+            gotoTestCabinetMessage.Add(InfomatMessageType.GotoWindowAndWait, RS.INFOMAT_GOTO_CABINET_AND_WAIT);
             gotoTestCabinetMessage.Add(InfomatMessageType.GotoWindow, RS.INFOMAT_GOTO_CABINET);
+            gotoTestCabinetMessage.Add(InfomatMessageType.GotoSector, gotoNextZoneMessages[InfomatMessageType.GotoSector]);
             gotoTestCabinetMessage.Add(InfomatMessageType.GotoExit, gotoNextZoneMessages[InfomatMessageType.GotoExit]);
         }
 

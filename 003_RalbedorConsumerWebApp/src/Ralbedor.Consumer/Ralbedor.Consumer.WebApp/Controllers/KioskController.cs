@@ -128,7 +128,7 @@ namespace Ralbedor.Consumer.WebApp.Controllers
 
                     return Json(new
                                     {
-                                        formatSteps = ticketInfo.Message.Substring(ticketInfo.Message.Length - 2, 2).Trim(),
+                                        formatSteps = ticketInfo.Message.Length > 2 ? ticketInfo.Message.Substring(ticketInfo.Message.Length - 2, 2).Trim() : "",
                                         newTicket = true,
                                         needPrintTicket = result.NeedPrintTicket,
                                         steps = p1 + RS.KIOSK_br + p2,

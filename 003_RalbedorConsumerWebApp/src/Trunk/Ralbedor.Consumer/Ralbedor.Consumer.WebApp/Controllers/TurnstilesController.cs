@@ -179,7 +179,7 @@ namespace Ralbedor.Consumer.WebApp.Controllers
         /// <param name="ticketId">ticketId аттрибут из POST-запроса</param>
         /// <returns></returns>
         [HttpPost]
-        public JsonResult StartPass(string deviceId, int ticketId)
+        public JsonResult StartPass(string deviceId, long ticketId)
         {
             try
             {
@@ -215,6 +215,8 @@ namespace Ralbedor.Consumer.WebApp.Controllers
             }
             catch (Exception ex)
             {
+                Trace.TraceError(ex.Message);
+                return Json(ex.Message);
             }
             return Json("");
         }
