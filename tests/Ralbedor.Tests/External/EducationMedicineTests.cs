@@ -33,6 +33,14 @@ namespace Ralbedor.Tests.External
         }
 
         [Fact]
+        public void TicketIsSentToEducationServiceAsynchronouslyByNewController()
+        {
+            var registerAsync = typeof(EducationController).GetMethod("RegistrationTicketAsync", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+
+            registerAsync.Invoke(new EducationController(), new object[] { Ticket(Place.TestBuffer) });
+        }
+
+        [Fact]
         public void ClassIsNotAssignedForWrongInputOrTicketOutsideTesting()
         {
             int windowID;

@@ -39,6 +39,7 @@ namespace Ralbedor.ExternalSystems.Controller
         {
             _data = new EducationData();
             _qmsData = new QMSData();
+            _educationService = new EducationService();
         }
 
         /// <summary>

@@ -673,7 +673,6 @@ namespace Ralbedor.ExternalSystems.Controller
 
             }
             _data.UpdateDaltelixAttributes(connection, ticketInfo);
-            connection.CommitTransaction();
         }
 
         internal void MoveTrackTicket(IStoreConnection connection, long ticketID, int placeID)

@@ -844,7 +844,7 @@ namespace Ralbedor.ExternalSystems.Controller
             if (medLoad.MaxPeople != null)
             {
                 if (medLoad.PeopleCount > 0)
-                    medLoad_RateOfLoad = medLoad.MaxPeople.Value / medLoad.PeopleCount;
+                    medLoad_RateOfLoad = (double)medLoad.MaxPeople.Value / medLoad.PeopleCount;
                 else
                     medLoad_RateOfLoad = medLoad.MaxPeople.Value;
             }
@@ -853,7 +853,7 @@ namespace Ralbedor.ExternalSystems.Controller
             if (testBufferLoad.MaxPeople != null)
             {
                 if (testBufferLoad.PeopleCount > 0)
-                    testLoad_RateOfLoad = testBufferLoad.MaxPeople.Value / testBufferLoad.PeopleCount;
+                    testLoad_RateOfLoad = (double)testBufferLoad.MaxPeople.Value / testBufferLoad.PeopleCount;
                 else
                     testLoad_RateOfLoad = testBufferLoad.MaxPeople.Value;
             }
