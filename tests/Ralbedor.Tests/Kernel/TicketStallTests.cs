@@ -26,5 +26,20 @@ namespace Ralbedor.Tests.Kernel
             Assert.Equal("1|" + place.SectorID + "|11", place.Scalar(
                 "SELECT CONCAT(t.StateID, '|', t.SectorID, '|', h.ActionID) FROM tic.Ticket t JOIN tic.TicketHistory h ON h.TicketID = t.ID WHERE t.ID = " + first.TicketID));
         }
+
+        [Fact]
+        public void StageServedAtWindowSendsVisitorToTheWindowsSector()
+        {
+            var place = new KernelPlace(action: "25f96199-7eb6-4fd9-bdc3-65a2d267cc35");
+            var stage = place.Insert("INSERT INTO adm.ServiceStage (ServiceID, Name, \"Order\", CompletationTypeID, DestinationTypeID) VALUES (" + place.ServiceID + ", 'a{0}', 1, 3, 2)");
+            place.Exec("INSERT INTO adm.ServiceStageSector (ServiceStageID, SectorID) VALUES (" + stage + ", " + place.SectorID + ")");
+            place.Login(place.Window1);
+
+            var ticket = place.Issue();
+
+            Assert.True(ticket.IsSuccess, ticket.ResultMessage);
+            Assert.Equal("пройдите в s" + place.Tag, ticket.ResultMessage);
+            Assert.Equal("s" + place.Tag, ticket.Routes[0].SectorFullName);
+        }
     }
 }

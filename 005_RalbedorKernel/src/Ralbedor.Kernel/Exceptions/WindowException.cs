@@ -241,6 +241,18 @@ namespace Ralbedor.Kernel.Exceptions
       {
         switch(Code)
         {
+          case WINDOW_NEXT_ACTION_HAVE_WAITING_TICKET:
+            return WINDOW_NEXT_ACTION_HAVE_WAITING_TICKET_MESSAGE;
+          case WINDOW_NEXT_ACTION_HAVE_PROCESSING_TICKET:
+            return WINDOW_NEXT_ACTION_HAVE_PROCESSING_TICKET_MESSAGE;
+          case NO_TICKETID:
+            return NO_TICKETID_MESSAGE;
+          case WINDOW_HAVE_ANATHER_ACTIVE_TICKET:
+            return string.Format(WINDOW_HAVE_ANATHER_ACTIVE_TICKET_MESSAGE, _parameters);
+          case DIFFERENT_WINDOW:
+            return string.Format(DIFFERENT_WINDOW_MESSAGE, _parameters);
+          case TICKET_HAVE_TO_WINDOWS_WAITING_OR_WINDOW_PROCESSING_STATUS:
+            return string.Format(TICKET_HAVE_TO_WINDOWS_WAITING_OR_WINDOW_PROCESSING_STATUS_MESSAGE, _parameters);
           case HAS_NOT_ACTIVE_TICKET:
             return HAS_NOT_ACTIVE_TICKET_MESSAGE;
           case YOU_WORKING_WITH_ANATHER_TICKET:

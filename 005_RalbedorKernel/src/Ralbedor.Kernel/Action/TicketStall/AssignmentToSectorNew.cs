@@ -63,6 +63,7 @@ namespace Ralbedor.Kernel.Action.TicketStall {
                 windowID = window.ID;
                 windowGroupID = window.SectorID;
                 placeID = window.PlaceID;
+                windowGroupName = window.SectorFullName;
             }
 
             var ticketNumber = ext.GenerateNextNumber(connection);

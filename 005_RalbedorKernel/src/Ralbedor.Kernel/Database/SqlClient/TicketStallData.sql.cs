@@ -62,7 +62,7 @@ namespace Ralbedor.Kernel.Data
     {
       using (IDbCommand cmd = connection.NextCommand("tic.TicketStallData_WriteRoute"))
       {
-        cmd.AddParameter("@TicketID", SqlDbType.Int, ticketID);
+        cmd.AddParameter("@TicketID", SqlDbType.BigInt, ticketID);
         cmd.AddParameter("@FromWindowGroupID", SqlDbType.Int, fromWindowGroupID);
         cmd.AddParameter("@ToWindowGroupID", SqlDbType.Int, toWindowGroupID);
         cmd.AddParameter("@ToSectorID", SqlDbType.Int, toSectorID);

@@ -32,7 +32,7 @@ namespace Ralbedor.Kernel.Controller
 			{
 				var msg = string.Format("Пользователь с NT логином {0} не зарегистрирован в системе.", ntLogin);
 				Trace.TraceError(msg + " - " + e.Message);
-				throw new Exception(msg);
+				throw new Exception(msg, e);
 			}
 		}
 

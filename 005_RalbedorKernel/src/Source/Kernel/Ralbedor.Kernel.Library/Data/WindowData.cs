@@ -128,7 +128,7 @@ namespace Ralbedor.Kernel.Data
         {
             using (var command = connection.NextCommand("tic.WindowData_Start"))
             {
-                command.AddParameter("@TicketID", SqlDbType.Int, ticketID);
+                command.AddParameter("@TicketID", SqlDbType.BigInt, ticketID);
 
                 command.ExecuteNonQuery();
             }
@@ -169,7 +169,7 @@ namespace Ralbedor.Kernel.Data
         {
             using (var command = connection.NextCommand("tic.WindowData_Refuse"))
             {
-                command.AddParameter("@TicketID", SqlDbType.Int, ticketID);
+                command.AddParameter("@TicketID", SqlDbType.BigInt, ticketID);
 
                 command.ExecuteNonQuery();
             }

@@ -117,7 +117,11 @@ namespace Ralbedor.Kernel.Controller
                     if (executionContext.IsSuccess)
                     {
                         if (executionContext.ExtServiceSystemID != null)
+                        {
+                            if (!_ticketStallActions.ContainsKey(executionContext.ExtServiceSystemID.Value))
+                                throw new Exception("Экземпляр класса действия в систему не загружен");
                             _ticketStallActions[executionContext.ExtServiceSystemID.Value].Execute(connection, executionContext);
+                        }
                     }
 
                     if (executionContext.IsSuccess)
