@@ -25,6 +25,15 @@ namespace Ralbedor.Tests.Admin
             Assert.Equal(ActionType.Update, entry.ActionType);
             Assert.Equal(Setup.Login, entry.Login);
             Assert.Contains("\"Value\":\"10\"", entry.EntityState);
+
+            using (var connection = new StoreConnectionType().CreateConnection())
+            {
+                connection.BeginTransaction();
+                controller.SaveSetting(connection, key, "30", Setup.Login);
+                controller.SaveSetting(connection, key, "40", Setup.Login);
+                connection.CommitTransaction();
+            }
+            Assert.Contains(Setup.History("Setting", key), item => item.EntityState.Contains("\"Value\":\"30\""));
         }
 
         [Fact]

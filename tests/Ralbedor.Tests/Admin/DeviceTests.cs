@@ -44,6 +44,10 @@ namespace Ralbedor.Tests.Admin
             Assert.Equal(new[] { MonitorTypeAttributeType.String, MonitorTypeAttributeType.Color }, saved.Select(item => item.Type).ToArray());
             Assert.Empty(controller.GetAttributes(new StoreConnectionType(), typeID, Setup.Place()).Where(item => item.Value != null));
             Assert.Single(Setup.History("MonitorTypeAttributes", typeID + "," + placeID));
+
+            controller.SaveAttributes(new StoreConnectionType(), typeID, placeID, saved.Take(1).ToList(), Setup.Login);
+            Assert.Null(controller.GetAttributes(new StoreConnectionType(), typeID, placeID)[1].Value);
+            Assert.Equal(2, Setup.History("MonitorTypeAttributes", typeID + "," + placeID).Length);
         }
 
         [Fact]
@@ -97,6 +101,8 @@ namespace Ralbedor.Tests.Admin
             var type = KioskType();
             var kiosk = new TicketStall { TicketStallTypeID = type.ID, Description = Setup.Unique("Киоск ") };
             var controller = new TicketStallController();
+            var untyped = new TicketStall { TicketStallTypeID = 0, Description = kiosk.Description };
+            Assert.Equal("Вы должны указать тип киосков", Assert.Throws<Exception>(() => controller.Save(new StoreConnectionType(), untyped, Setup.Login)).Message);
 
             controller.Save(new StoreConnectionType(), kiosk, Setup.Login);
             Assert.Equal(TicketStallStatus.Inactive, Assert.Single(controller.GetList(new StoreConnectionType(), type.ID)).Status);

@@ -87,7 +87,7 @@ namespace Ralbedor.Kernel.Admin.Controller
                 Boolean hasChanges = false;
                 foreach (MonitorTypeAttribute attribute in old)
                 {
-                    if (attribute.Value != attributes.Find(item => item.Name == attribute.Name).Value)
+                    if (attribute.Value != attributes.Find(item => item.Name == attribute.Name)?.Value)
                     {
                         hasChanges = true;
                         break;

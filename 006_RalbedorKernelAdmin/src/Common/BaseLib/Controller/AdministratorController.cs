@@ -47,13 +47,13 @@ namespace Ralbedor.Kernel.Admin.Controller
 
         public void SaveSetting(IStoreConnectionType connectionType, string settingName, string settingValue, string login)
         {
-            Setting oldSetting = GetSettings(new StoreConnectionType(null)).Find(item => item.Name == settingName);
-
-            var serializer = new System.Web.Script.Serialization.JavaScriptSerializer();
-            string settingState = serializer.Serialize(oldSetting);
-
             using (IStoreConnection connection = connectionType.CreateConnection())
             {
+                Setting oldSetting = GetSettings(connection).Find(item => item.Name == settingName);
+
+                var serializer = new System.Web.Script.Serialization.JavaScriptSerializer();
+                string settingState = serializer.Serialize(oldSetting);
+
                 connection.BeginTransaction();
                 _commonData.WriteLog(connection, "Setting", ActionType.Update, settingName, login, null, settingState);
                 _data.SaveSetting(connection, settingName, settingValue);

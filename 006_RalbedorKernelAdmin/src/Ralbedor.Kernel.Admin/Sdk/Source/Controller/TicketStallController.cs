@@ -142,7 +142,7 @@ namespace Ralbedor.Kernel.Admin.Controller
 		{
 			var context= new ValidationContext(ticketStall);
 			var results= new List<ValidationResult>();
-			var valid= Validator.TryValidateObject(ticketStall, context, results);
+			var valid= Validator.TryValidateObject(ticketStall, context, results, true);
 			if(valid)
 			{
 				using(var connection= connectionType.CreateConnection())
