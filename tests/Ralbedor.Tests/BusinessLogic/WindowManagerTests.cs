@@ -78,6 +78,19 @@ namespace Ralbedor.Tests.BusinessLogic
         }
 
         [Fact]
+        public void WindowBoundToUnknownDisplayTypeCallsAndShowsItsTicket()
+        {
+            var place = new KernelPlace();
+            place.Exec("UPDATE adm.Window w SET w.IP = '127.0.0.1', w.Port = 5000, w.WindowMonitorSystemID = '" + System.Guid.NewGuid() + "' WHERE w.ID = " + place.Window1);
+            var ticket = place.Issue();
+            var manager = new WindowManager();
+            manager.Login(place.Window1, "u" + place.Tag, null);
+
+            Ok(manager.Execute(null, place.Window1, TicketAction.Next, "u" + place.Tag));
+            Assert.Equal(ticket.TicketID, manager.GetCurrentActiveTicket(place.Window1).TicketID);
+        }
+
+        [Fact]
         public void CalledTicketIsAnnouncedAndShownOnWindowDisplay()
         {
             var place = new KernelPlace();

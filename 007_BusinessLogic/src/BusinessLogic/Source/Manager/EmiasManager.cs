@@ -55,7 +55,7 @@ namespace Ralbedor.Kernel.BusinessLogic
         /// <param name="e">аргументы, содержат результат работы сервиса</param>
         private void emiasServiceService_setVisitInfoCompleted(object sender, Services.setVisitInfoCompletedEventArgs e)
         {
-            if (e.Result != null && e.Result.result.code != "OK")
+            if (e.Error == null && e.Result != null && e.Result.result.code != "OK")
                 Trace.TraceError("Сервис медицины отработал с ошибкой - {0}", e.Result.result.errorDescr);
 
             if (e.Error != null)

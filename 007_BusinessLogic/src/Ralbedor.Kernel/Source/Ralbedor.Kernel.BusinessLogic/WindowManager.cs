@@ -64,7 +64,7 @@ namespace Ralbedor.Kernel.BusinessLogic
 
             if (ticket != null && monitorSystemID.HasValue && ip != null && port.HasValue)
             {
-                var monitor = _windowMonitors[monitorSystemID.Value];
+                var monitor = _windowMonitors.ContainsKey(monitorSystemID.Value) ? _windowMonitors[monitorSystemID.Value] : null;
                 if (monitor != null)
                 {
                     if (ticket.Status == TicketStatus.WindowWaiting)
@@ -341,7 +341,7 @@ namespace Ralbedor.Kernel.BusinessLogic
 
                     if (result.WindowMonitorSystemID.HasValue)
                     {
-                        var monitor = _windowMonitors[result.WindowMonitorSystemID.Value];
+                        var monitor = _windowMonitors.ContainsKey(result.WindowMonitorSystemID.Value) ? _windowMonitors[result.WindowMonitorSystemID.Value] : null;
                         if (monitor != null)
                         {
                             switch (action)
