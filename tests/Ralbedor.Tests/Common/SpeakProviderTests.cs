@@ -30,6 +30,11 @@ namespace Ralbedor.Tests.Common
                 var text = Encoding.UTF8.GetBytes("Талон А001, окно 2");
                 Assert.Equal(new byte[] { 0xAF, 1, (byte)text.Length }, new[] { packet[0], packet[1], packet[2] });
                 Assert.Equal("Талон А001, окно 2", Encoding.UTF8.GetString(packet, 3, packet.Length - 3));
+
+                new AndroidForMinix().Speak(monitors, new string('я', 200));
+                packet = box.Receive(ref from);
+                Assert.Equal(254, packet[2]);
+                Assert.Equal(new string('я', 127), Encoding.UTF8.GetString(packet, 3, packet.Length - 3));
             }
         }
 

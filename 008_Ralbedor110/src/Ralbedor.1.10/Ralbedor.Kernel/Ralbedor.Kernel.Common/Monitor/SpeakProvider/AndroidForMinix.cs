@@ -35,8 +35,12 @@ namespace Ralbedor.Kernel.Common.Monitor.SpeakProvider
             result.Add(0xAF);
             result.Add(byte.Parse(type));
             var buffer = Encoding.UTF8.GetBytes(message);
-            result.Add(Convert.ToByte(buffer.Length));
-            result.AddRange(buffer);
+            // длина сообщения в пакете — один байт: длинное сообщение обрезается по границе символа
+            int length = Math.Min(buffer.Length, byte.MaxValue);
+            while (length < buffer.Length && (buffer[length] & 0xC0) == 0x80)
+                length--;
+            result.Add(Convert.ToByte(length));
+            result.AddRange(new ArraySegment<byte>(buffer, 0, length));
             return result.ToArray();
         }
 
