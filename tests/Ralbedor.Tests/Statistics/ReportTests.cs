@@ -43,6 +43,9 @@ namespace Ralbedor.Tests.Statistics
                 Assert.Equal(TimeSpan.FromSeconds(60), group.AvgProcessing);
                 Assert.Equal(TimeSpan.FromMinutes(2), group.AvgWaiting);
             }
+            ServiceWindowGroup fullDay = report.Summary.Single(g => g.ID == scene.GroupID);
+            Assert.Equal(new object[] { 4L, 4L, TimeSpan.FromSeconds(60), TimeSpan.FromMinutes(2) },
+                         new object[] { fullDay.Created, fullDay.Completed, fullDay.AvgProcessing, fullDay.AvgWaiting });
         }
 
         [Fact]

@@ -52,22 +52,26 @@ namespace Ralbedor.Kernel.Statistics.Controller
             }
 
             //Подвести итоги по двум сессиям
+            List<ServiceWindowGroup> summary = new List<ServiceWindowGroup>();
             for (int j = 0; j < report.Sessions[0].ServiceWindowGroups.Count; j ++)
             {
                 ServiceWindowGroup summaryGroup = new ServiceWindowGroup();
+                summaryGroup.ID = report.Sessions[0].ServiceWindowGroups[j].ID;
                 summaryGroup.Name = "За полную смену(сутки)";
                 for (int i = 0; i < report.Sessions.Count; i++)
                 {
                     summaryGroup.Completed += report.Sessions[i].ServiceWindowGroups[j].Completed;
                     summaryGroup.Created += report.Sessions[i].ServiceWindowGroups[j].Created;
-                    summaryGroup.AvgProcessing += summaryGroup.AvgProcessing.Add(report.Sessions[i].ServiceWindowGroups[j].AvgProcessing);
-                    summaryGroup.AvgWaiting += summaryGroup.AvgWaiting.Add(report.Sessions[i].ServiceWindowGroups[j].AvgWaiting);
+                    summaryGroup.AvgProcessing = summaryGroup.AvgProcessing.Add(report.Sessions[i].ServiceWindowGroups[j].AvgProcessing);
+                    summaryGroup.AvgWaiting = summaryGroup.AvgWaiting.Add(report.Sessions[i].ServiceWindowGroups[j].AvgWaiting);
                 }
                 summaryGroup.AvgProcessing = new TimeSpan(0, 0, (int)summaryGroup.AvgProcessing.TotalSeconds / report.Sessions.Count);
                 summaryGroup.AvgWaiting = new TimeSpan(0, 0, (int)summaryGroup.AvgWaiting.TotalSeconds / report.Sessions.Count);
+                summary.Add(summaryGroup);
             }
             //Очистить от пустых значений
             this._clearReport(report);
+            report.Summary = summary;
 
             return report;
         }

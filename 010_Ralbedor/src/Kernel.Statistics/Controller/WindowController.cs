@@ -166,7 +166,7 @@ namespace Ralbedor.Kernel.Statistics.Controller
             List<WindowGroupWindow> windowGroupWindows = windowGroups.Values.ToList();
             foreach (WindowGroupWindow windowGroupItem in windowGroupWindows)
             {
-                int countWindowWorked = 0;
+                int countWindowWorked = 0, countSectorWaited = 0;
                 foreach (WindowSector sector in windowGroupItem.Sectors)
                 {
                     windowGroupItem.WindowCount += sector.Windows.Count;
@@ -198,6 +198,7 @@ namespace Ralbedor.Kernel.Statistics.Controller
                     }
                     if (countWindowAvgWait > 0)
                     {
+                        countSectorWaited++;
                         sector.WaitingTime = new TimeSpan(0,0, (int)(sector.WaitingTime.TotalSeconds / countWindowAvgWait));
                         windowGroupItem.WaitingTime = windowGroupItem.WaitingTime.Add(sector.WaitingTime);
                     }
@@ -209,10 +210,9 @@ namespace Ralbedor.Kernel.Statistics.Controller
                     windowGroupItem.WorkedWindows += sector.WorkedWindows;
                 }
                 if (countWindowWorked > 0)
-                {
                     windowGroupItem.ProcessingTime = new TimeSpan(0, 0, (int)(windowGroupItem.ProcessingTime.TotalSeconds / countWindowWorked));
-                    windowGroupItem.WaitingTime = new TimeSpan(0, 0, (int)(windowGroupItem.WaitingTime.TotalSeconds / countWindowWorked));
-                }
+                if (countSectorWaited > 0)
+                    windowGroupItem.WaitingTime = new TimeSpan(0, 0, (int)(windowGroupItem.WaitingTime.TotalSeconds / countSectorWaited));
             }
             return windowGroupWindows;
         }
