@@ -471,7 +471,7 @@ namespace Ralbedor.Operator.WebApp.Controllers
             }
             catch (Exception ex)
             {
-                Trace.TraceError("OperatorController.InvokeTicket (windowId=" + _currentWindow.WindowId + ")", ex);
+                Trace.TraceError("OperatorController.InvokeTicket (windowId=" + _currentWindow.WindowId + ")" + ex.Message);
                 return new JsonResult { Data = new Ticket { ErrorMessage = ex.Message, IsException = true } };
             }
         }
