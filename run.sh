@@ -7,7 +7,7 @@ top=$(pwd)
 run=$top/.run
 # каталог приложения | сборка | порт nginx | порт fastcgi
 apps="Ralbedor.Administrator.WebApp|Ralbedor.Administrator.WebApp|8081|9081
-003_RalbedorConsumerWebApp|Ralbedor.Consumer.WebApp|8082|9082
+Ralbedor.Consumer.WebApp|Ralbedor.Consumer.WebApp|8082|9082
 011_RalbedorManagerWebApp|Ralbedor.Manager.WebApp|8083|9083
 012_Controllers|Ralbedor.Operator.WebApp|8084|9084"
 
