@@ -8,7 +8,7 @@ run=$top/.run
 # каталог приложения | сборка | порт nginx | порт fastcgi
 apps="Ralbedor.Administrator.WebApp|Ralbedor.Administrator.WebApp|8081|9081
 Ralbedor.Consumer.WebApp|Ralbedor.Consumer.WebApp|8082|9082
-011_RalbedorManagerWebApp|Ralbedor.Manager.WebApp|8083|9083
+Ralbedor.Manager.WebApp|Ralbedor.Manager.WebApp|8083|9083
 012_Controllers|Ralbedor.Operator.WebApp|8084|9084"
 
 stop() {
