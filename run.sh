@@ -9,7 +9,7 @@ run=$top/.run
 apps="Ralbedor.Administrator.WebApp|Ralbedor.Administrator.WebApp|8081|9081
 Ralbedor.Consumer.WebApp|Ralbedor.Consumer.WebApp|8082|9082
 Ralbedor.Manager.WebApp|Ralbedor.Manager.WebApp|8083|9083
-012_Controllers|Ralbedor.Operator.WebApp|8084|9084"
+Ralbedor.Operator.WebApp|Ralbedor.Operator.WebApp|8084|9084"
 
 stop() {
   for f in "$run"/*.pid; do
