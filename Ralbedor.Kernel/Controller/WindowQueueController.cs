@@ -115,7 +115,7 @@ namespace Ralbedor.Kernel.Controller
         public int? GetLessBusyWindow(IStoreConnectionType connectionType, int windowGroupID)
         {
             var windowLoad = new Dictionary<int, int>();
-            int val = Int32.MaxValue, windowId = 0;
+            int minLoad = Int32.MaxValue, windowId = 0;
             using (var connection = connectionType.CreateConnection())
             {
                 // Алгоритм определения свободного окна с учетом времени, затраченного на обработку талонов
@@ -131,8 +131,8 @@ namespace Ralbedor.Kernel.Controller
                     reader.NextResult();
                     while (reader.Read())
                     {
-                        var windowId2 = Sql.GetValue<int>(reader, "WindowID");
-                        if (windowLoad.ContainsKey(windowId2)) windowLoad[windowId2] += Sql.GetValue<int>(reader, "PeopleCount");
+                        var ticketWindowId = Sql.GetValue<int>(reader, "WindowID");
+                        if (windowLoad.ContainsKey(ticketWindowId)) windowLoad[ticketWindowId] += Sql.GetValue<int>(reader, "PeopleCount");
                     }
                 }
             }
@@ -142,9 +142,9 @@ namespace Ralbedor.Kernel.Controller
             {
                 foreach (var item in windowLoad)
                 {
-                    if (val > item.Value)
+                    if (minLoad > item.Value)
                     {
-                        val = item.Value;
+                        minLoad = item.Value;
                         windowId = item.Key;
                     }
                 }
@@ -157,7 +157,7 @@ namespace Ralbedor.Kernel.Controller
 
         public int GetLessBusyWindowGroupSector(IStoreConnectionType connectionType, int windowGroupID)
         {
-            var sectorWindowCound = new Dictionary<int, int>();
+            var sectorWindowCount = new Dictionary<int, int>();
             var sectorWindowLoad = new Dictionary<int, double>();
             var loadAvg = -1.0;
             var sectorId = 0;
@@ -175,7 +175,7 @@ namespace Ralbedor.Kernel.Controller
                     {
                         var sectorID = Sql.GetValue<int>(reader, "SectorID");
                         var windowCount = Sql.GetValue<int>(reader, "WindowCount");
-                        sectorWindowCound.Add(sectorID, windowCount);
+                        sectorWindowCount.Add(sectorID, windowCount);
                         // debug
                         debugString.Append("SectorID=");
                         debugString.Append(sectorID);
@@ -227,7 +227,7 @@ namespace Ralbedor.Kernel.Controller
                     }
 
                     foreach (var item in sectorWindowLoad.Keys.ToList())
-                    { if (sectorWindowLoad[item] > 0) sectorWindowLoad[item] = sectorWindowCound[item] / sectorWindowLoad[item]; } // окон на чел.
+                    { if (sectorWindowLoad[item] > 0) sectorWindowLoad[item] = sectorWindowCount[item] / sectorWindowLoad[item]; } // окон на чел.
                 }
 
                 foreach (var item in sectorWindowLoad)

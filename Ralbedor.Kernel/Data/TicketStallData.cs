@@ -26,12 +26,12 @@ namespace Ralbedor.Kernel.Data
       }
     }
 
-    internal IDataReader CreateTicket(IStoreConnection connection, string number, int serviceID, int workGroupID, int? windowID, int placeID, int sectorID)
+    internal IDataReader CreateTicket(IStoreConnection connection, string number, int serviceID, int windowGroupID, int? windowID, int placeID, int sectorID)
     {
       using (IDbCommand cmd = connection.NextCommand("tic.TicketStallData_CreateTicket"))
       {
         cmd.AddParameter("@Number", SqlDbType.VarChar, number);
-        cmd.AddParameter("@WindowGroupID", SqlDbType.Int, workGroupID);
+        cmd.AddParameter("@WindowGroupID", SqlDbType.Int, windowGroupID);
         cmd.AddParameter("@WindowID", SqlDbType.Int, windowID);
         cmd.AddParameter("@PlaceID", SqlDbType.Int, placeID);
         cmd.AddParameter("@SectorID", SqlDbType.Int, sectorID);

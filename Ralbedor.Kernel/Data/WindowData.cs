@@ -198,14 +198,14 @@ namespace Ralbedor.Kernel.Data
             }
         }
 
-        internal void HoldOver(IStoreConnection storeConnection, long ticketID, TicketStatus ticketStatus, int? windowID, int holdOVerCount, int addMinutes, int processingTime)
+        internal void HoldOver(IStoreConnection storeConnection, long ticketID, TicketStatus ticketStatus, int? windowID, int holdOverCount, int addMinutes, int processingTime)
         {
             using (var command = storeConnection.NextCommand("tic.WindowData_HoldOver"))
             {
                 command.AddParameter("@TicketID", SqlDbType.BigInt, ticketID);
                 command.AddParameter("@StateID", SqlDbType.Int, (int)ticketStatus);
                 command.AddParameter("@WindowID", SqlDbType.Int, windowID);
-                command.AddParameter("@HoldOverCount", SqlDbType.BigInt, holdOVerCount);
+                command.AddParameter("@HoldOverCount", SqlDbType.BigInt, holdOverCount);
                 command.AddParameter("@Minutes", SqlDbType.BigInt, addMinutes);
                 command.AddParameter("@TimeProcessing", SqlDbType.Int, processingTime);
 

@@ -36,7 +36,7 @@ namespace Ralbedor.Kernel.Model
       }
 
       //Обработка очереди на основе SEQUENCE (других вариантов не будет)
-      int val = 0;
+      int sequenceValue = 0;
 
       using(IDbCommand cmd = connection.NextCommand( $"SELECT NEXT VALUE FOR tic.{_quoteName(_queueName)} AS Value "))
       {
@@ -44,11 +44,11 @@ namespace Ralbedor.Kernel.Model
         using(IDataReader rdr = cmd.ExecuteReader())
         {
           rdr.Read();
-          val = (int)rdr.GetValue<long>("Value");
+          sequenceValue = (int)rdr.GetValue<long>("Value");
         }
       }
 
-      string value = val.ToString();
+      string value = sequenceValue.ToString();
 
       if(_queuePrefix != null)
       {

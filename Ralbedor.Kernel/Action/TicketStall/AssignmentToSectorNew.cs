@@ -38,21 +38,21 @@ namespace Ralbedor.Kernel.Action.TicketStall {
             ext.Load(connection, context.ServiceID);
             context.ServiceStageID = ext.ServiceStageID;
 
-            var windowGroupID = 0;
+            var sectorID = 0;
             var placeID = 0;
 
             int? windowID = null;
-            var windowGroupName = string.Empty;
+            var sectorFullName = string.Empty;
 
             if (ext.ServiceStageDestinationType == ServiceDestinationType.Sector) {
-                var window = _lessBusyController.GetLessBusySectorOrDefault(connection, ext.ServiceID, ext.ServiceStageID.Value);
-                if (window.OpenWindowCount == 0) {
+                var sector = _lessBusyController.GetLessBusySectorOrDefault(connection, ext.ServiceID, ext.ServiceStageID.Value);
+                if (sector.OpenWindowCount == 0) {
                     throw new NoOpenWindowsException();
                 }
 
-                windowGroupID = window.ID;
-                placeID = window.PlaceID;
-                windowGroupName = window.FullName;
+                sectorID = sector.ID;
+                placeID = sector.PlaceID;
+                sectorFullName = sector.FullName;
             }
             else {
                 var window = _lessBusyController.GetLessBusyWindowOrDefault(connection, ext.ServiceID, ext.ServiceStageID.Value);
@@ -61,13 +61,13 @@ namespace Ralbedor.Kernel.Action.TicketStall {
                 }
 
                 windowID = window.ID;
-                windowGroupID = window.SectorID;
+                sectorID = window.SectorID;
                 placeID = window.PlaceID;
-                windowGroupName = window.SectorFullName;
+                sectorFullName = window.SectorFullName;
             }
 
             var ticketNumber = ext.GenerateNextNumber(connection);
-            using (var ticketReader = _data.CreateTicket(connection, ticketNumber, ext.ServiceID, ext.ServiceStageID.Value, placeID, windowGroupID, windowID)) {
+            using (var ticketReader = _data.CreateTicket(connection, ticketNumber, ext.ServiceID, ext.ServiceStageID.Value, placeID, sectorID, windowID)) {
                 ticketReader.Read();
 
                 context.TicketID = ticketReader.GetValue<long>("ID");
@@ -75,12 +75,12 @@ namespace Ralbedor.Kernel.Action.TicketStall {
             }
 
             context.Routes = new List<TicketStallRoute>();
-            context.Routes.Add(new TicketStallRoute { SectorFullName = windowGroupName });
+            context.Routes.Add(new TicketStallRoute { SectorFullName = sectorFullName });
             context.Routes.Add(new TicketStallRoute { SectorFullName = "Сектор П" });
 
             context.TicketNumber = ticketNumber;
             context.IsSuccess = true;
-            context.ResultMessage = string.Format("пройдите в {0}", windowGroupName);
+            context.ResultMessage = string.Format("пройдите в {0}", sectorFullName);
         }
 
         #endregion // Методы

@@ -44,7 +44,7 @@ namespace Ralbedor.Kernel.Action.Window {
 
             var resultTicketStatus = TicketStatus.Walking;
             int? sectorID = null;
-            int? windowNumber = null;
+            int? windowID = null;
             int placeID = 0;
             int? serviceStageID = null;
 
@@ -52,7 +52,7 @@ namespace Ralbedor.Kernel.Action.Window {
             if (!executionContext.IsNewAlg) {
                 if (executionContext.ToWindowGroupID != null) {
                     if (executionContext.QueueType == WindowQueueType.SingleServiceByQueue) {
-                        windowNumber = _windowQueueController.GetLessBusyWindow(storeConnection, executionContext.ToWindowGroupID.Value);
+                        windowID = _windowQueueController.GetLessBusyWindow(storeConnection, executionContext.ToWindowGroupID.Value);
                     }
                     else {
                         if (executionContext.ToSectorID != null) {
@@ -77,11 +77,11 @@ namespace Ralbedor.Kernel.Action.Window {
                 }
 
                 _data.Complete(storeConnection, executionContext.TicketID.Value,
-                    (int)resultTicketStatus, executionContext.ToWindowGroupID, windowNumber, sectorID);
+                    (int)resultTicketStatus, executionContext.ToWindowGroupID, windowID, sectorID);
             }
             else { //new alg
                 executionContext.ToWindowGroupID = null;
-                windowNumber = null;
+                windowID = null;
                 sectorID = null;
                 placeID = executionContext.PlaceID;
 
@@ -108,7 +108,7 @@ namespace Ralbedor.Kernel.Action.Window {
                             var window = _serviceStageController.GetLessBusyWindowOrDefault(storeConnection,
                                 executionContext.TicketServiceID, nextServiceStage.ID);
                             sectorID = window.SectorID;
-                            windowNumber = window.ID;
+                            windowID = window.ID;
                             placeID = window.PlaceID;
                         }
                         break;
@@ -119,7 +119,7 @@ namespace Ralbedor.Kernel.Action.Window {
                 }
 
                 _data.Complete(storeConnection,
-                    executionContext.TicketID.Value, (int)resultTicketStatus, executionContext.ToWindowGroupID, windowNumber, sectorID, placeID, serviceStageID);
+                    executionContext.TicketID.Value, (int)resultTicketStatus, executionContext.ToWindowGroupID, windowID, sectorID, placeID, serviceStageID);
             }
 
             executionContext.TicketStatus = resultTicketStatus;

@@ -22,7 +22,7 @@ namespace Ralbedor.Kernel.Action.Window {
         #region Методы
 
         public override void Execute(IStoreConnection storeConnection, IWindowExecutionContext executionContext) {
-            int? queueNumber = null;
+            int? windowID = null;
             var resultStatus = TicketStatus.WindowHoldOver;
 
             if (executionContext.WindowCurrentTicketID == null) { throw new WindowException(100); }
@@ -34,7 +34,7 @@ namespace Ralbedor.Kernel.Action.Window {
             }
 
             if (executionContext.QueueType == WindowQueueType.SingleServiceByQueue) {
-                queueNumber = executionContext.CallingWindowID;
+                windowID = executionContext.CallingWindowID;
             }
 
             var holdOverCount = 0;
@@ -52,7 +52,7 @@ namespace Ralbedor.Kernel.Action.Window {
             if (holdOverCount > maxHoldOverCount) { resultStatus = TicketStatus.Refused; }
 
             _data.HoldOver(storeConnection, executionContext.TicketID.Value, 
-                resultStatus, queueNumber, holdOverCount, holdOverMinutes, 0);
+                resultStatus, windowID, holdOverCount, holdOverMinutes, 0);
             executionContext.TicketStatus = resultStatus;
             executionContext.IsSuccess = true;
             if (resultStatus == TicketStatus.WindowHoldOver) {
