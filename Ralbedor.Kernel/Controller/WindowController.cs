@@ -498,12 +498,12 @@ namespace Ralbedor.Kernel.Controller
                 if (!ticketWindowGroup.HasValue || !windowWindowGroup.HasValue ||
 					ticketWindowGroup.Value != windowWindowGroup.Value)
                 {
-			        throw new WindowException(10000, settings.TicketNumber);
+			        throw new WindowException(WindowException.SPEAKING_TICKET_COMPLETED, settings.TicketNumber);
                 }
 
                 if (ticketStatus != TicketStatus.WindowWaiting && ticketStatus != TicketStatus.WindowHoldOver)
                 {
-			        throw new WindowException(10001, settings.TicketNumber);
+			        throw new WindowException(WindowException.SPEAKING_TICKET_NOT_ACTIVE, settings.TicketNumber);
                 }
 	        }
 

@@ -141,11 +141,11 @@ namespace Ralbedor.Kernel.Model
                     int? userID = reader.GetValue<int?>("UserID");
                     if (userID == null)
                     {
-                        throw new WindowException(900);
+                        throw new WindowException(WindowException.WINDOW_NOT_LOGIN);
                     }
                     if (userID != CallingUserID)
                     {
-                        throw new WindowException(2, userID, CallingUserID);
+                        throw new WindowException(WindowException.WINDOW_AND_ACTION_HAVE_DIFFERENT_LOGIN, userID, CallingUserID);
                     }
 
                     WindowSubActionID = reader.GetValue<Guid?>("WindowSubActionID");

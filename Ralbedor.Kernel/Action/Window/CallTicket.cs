@@ -25,30 +25,30 @@ namespace Ralbedor.Kernel.Action.Window {
 
             if (executionContext.WindowCurrentTicketID != null) {
                 throw new WindowException(
-                    200, executionContext.WindowCurrentTicketID.Value
+                    WindowException.YOU_WORKING_WITH_ANATHER_TICKET, executionContext.WindowCurrentTicketID.Value
                 );
             }
 
             if (executionContext.TicketStatus == TicketStatus.Refused) {
-                throw new WindowException(1000, executionContext.TicketNumber);
+                throw new WindowException(WindowException.TICKET_REFUSED, executionContext.TicketNumber);
             }
 
             if (executionContext.TicketStatus == TicketStatus.Archive
                 || (executionContext.TicketWindowGroupID == null && !executionContext.IsNewAlg)) {
-                throw new WindowWarningException(100, executionContext.TicketNumber);
+                throw new WindowWarningException(WindowWarningException.TICKET_COMPLETED, executionContext.TicketNumber);
             }
 
             if (executionContext.TicketStatus != TicketStatus.Walking && executionContext.TicketStatus != TicketStatus.WindowHoldOver) {
-                throw new WindowWarningException(200, executionContext.TicketNumber);
+                throw new WindowWarningException(WindowWarningException.TICKET_PROCESSING_ANOTHER_OPERATOR, executionContext.TicketNumber);
             }
 
             if (executionContext.TicketWindowGroupID != executionContext.CallingWindowGroupID && !executionContext.IsNewAlg) {
-                throw new WindowException(400, executionContext.TicketWindowGroupID.Value, executionContext.CallingWindowGroupID);
+                throw new WindowException(WindowException.DIFFERENT_WORKGROUP, executionContext.TicketWindowGroupID.Value, executionContext.CallingWindowGroupID);
             }
 
             if (executionContext.CallingWindowSectorID != executionContext.TicketSectorID) {
                 throw new WindowException(
-                    500, executionContext.TicketSectorID, executionContext.CallingWindowSectorID
+                    WindowException.DIFFERENT_SECTOR, executionContext.TicketSectorID, executionContext.CallingWindowSectorID
                 );
             }
             #endregion // Анализ данных

@@ -36,9 +36,9 @@ namespace Ralbedor.Kernel.Action.Window {
         public override void Execute(IStoreConnection storeConnection, IWindowExecutionContext executionContext) {
             #region Анализ данных
 
-            if (executionContext.WindowCurrentTicketID == null) { throw new WindowException(100); }
-            if (executionContext.WindowCurrentTicketID.Value != executionContext.TicketID.Value) { throw new WindowException(200, executionContext.WindowCurrentTicketID.Value); }
-            if (executionContext.TicketStatus != TicketStatus.WindowProcessing) { throw new WindowException(700, executionContext.TicketID); }
+            if (executionContext.WindowCurrentTicketID == null) { throw new WindowException(WindowException.HAS_NOT_ACTIVE_TICKET); }
+            if (executionContext.WindowCurrentTicketID.Value != executionContext.TicketID.Value) { throw new WindowException(WindowException.YOU_WORKING_WITH_ANATHER_TICKET, executionContext.WindowCurrentTicketID.Value); }
+            if (executionContext.TicketStatus != TicketStatus.WindowProcessing) { throw new WindowException(WindowException.TICKET_HAVE_TO_WINDOW_PROCESSING_STATUS, executionContext.TicketID); }
 
             #endregion // Анализ данных
 

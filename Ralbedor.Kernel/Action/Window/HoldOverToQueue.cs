@@ -25,12 +25,12 @@ namespace Ralbedor.Kernel.Action.Window {
             int? windowID = null;
             var resultStatus = TicketStatus.WindowHoldOver;
 
-            if (executionContext.WindowCurrentTicketID == null) { throw new WindowException(100); }
+            if (executionContext.WindowCurrentTicketID == null) { throw new WindowException(WindowException.HAS_NOT_ACTIVE_TICKET); }
             if (executionContext.WindowCurrentTicketID.Value != executionContext.TicketID.Value) {
-                throw new WindowException(200, executionContext.WindowCurrentTicketID.Value);
+                throw new WindowException(WindowException.YOU_WORKING_WITH_ANATHER_TICKET, executionContext.WindowCurrentTicketID.Value);
             }
             if (executionContext.TicketStatus != TicketStatus.WindowWaiting) {
-                throw new WindowException(800, executionContext.TicketID); 
+                throw new WindowException(WindowException.TICKET_HAVE_TO_WINDOW_WAITING_STATUS, executionContext.TicketID); 
             }
 
             if (executionContext.QueueType == WindowQueueType.SingleServiceByQueue) {

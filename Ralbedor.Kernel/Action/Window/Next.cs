@@ -25,7 +25,7 @@ namespace Ralbedor.Kernel.Action.Window {
 
         public override void Execute(IStoreConnection storeConnection, IWindowExecutionContext executionContext) {
             if (executionContext.WindowCurrentTicketID != null) {
-                throw new WindowException(200, executionContext.WindowCurrentTicketID.Value);
+                throw new WindowException(WindowException.YOU_WORKING_WITH_ANATHER_TICKET, executionContext.WindowCurrentTicketID.Value);
             }
 
             using (var reader = _data.Next(storeConnection, executionContext.CallingWindowID, executionContext.QueueType,

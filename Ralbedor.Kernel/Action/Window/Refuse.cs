@@ -23,9 +23,9 @@ namespace Ralbedor.Kernel.Action.Window {
         #region Методы
 
         public override void Execute(IStoreConnection storeConnection, IWindowExecutionContext executionContext) {
-            if (executionContext.WindowCurrentTicketID == null) { throw new WindowException(100); }
+            if (executionContext.WindowCurrentTicketID == null) { throw new WindowException(WindowException.HAS_NOT_ACTIVE_TICKET); }
             if (executionContext.WindowCurrentTicketID.Value != executionContext.TicketID.Value) {
-                throw new WindowException(200, executionContext.WindowCurrentTicketID.Value);
+                throw new WindowException(WindowException.YOU_WORKING_WITH_ANATHER_TICKET, executionContext.WindowCurrentTicketID.Value);
             }
             if (executionContext.ActionParameter != null && !(executionContext.ActionParameter is RefuseParameter)) {
                 throw new InvalidActionParameterException(typeof(RefuseParameter).Name);

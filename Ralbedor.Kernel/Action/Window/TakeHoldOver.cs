@@ -24,10 +24,10 @@ namespace Ralbedor.Kernel.Action.Window {
 
         public override void Execute(IStoreConnection storeConnection, IWindowExecutionContext executionContext) {
             if (executionContext.WindowCurrentTicketID != null) {
-                throw new WindowException(200, executionContext.WindowCurrentTicketID.Value);
+                throw new WindowException(WindowException.YOU_WORKING_WITH_ANATHER_TICKET, executionContext.WindowCurrentTicketID.Value);
             }
             if (executionContext.TicketStatus != TicketStatus.WindowHoldOver) {
-                throw new WindowWarningException(200, executionContext.TicketNumber);
+                throw new WindowWarningException(WindowWarningException.TICKET_PROCESSING_ANOTHER_OPERATOR, executionContext.TicketNumber);
             }
 
             _data.TakeHoldOver(storeConnection, executionContext.CallingWindowID, executionContext.TicketID.Value);
