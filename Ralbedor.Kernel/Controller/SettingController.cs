@@ -12,7 +12,7 @@ namespace Ralbedor.Kernel.Controller
         /// <summary>
         /// Возвращает целое значение настройки (0, если настройка не задана)
         /// </summary>
-        public static int GetIntValyeByKey(string key)
+        public static int GetIntValueByKey(string key)
         {
             return Convert.ToInt32(GetStringValueByKey(key));
         }

@@ -310,7 +310,7 @@ namespace Ralbedor.Kernel.Controller
                 }
                 else
                 {
-                    if (!context.IsQueueEmty)
+                    if (!context.IsQueueEmpty)
                     {
                         Trace.TraceError(context.Message);
                     }
@@ -318,7 +318,7 @@ namespace Ralbedor.Kernel.Controller
 
                 result.IsSuccess = context.IsSuccess;
                 result.Message = context.Message;
-                result.IsQueueEmpty = context.IsQueueEmty;
+                result.IsQueueEmpty = context.IsQueueEmpty;
 
                 if (result.IsSuccess)
                 {

@@ -119,7 +119,7 @@ namespace Ralbedor.Kernel.Controller
             using (var connection = connectionType.CreateConnection())
             {
                 // Алгоритм определения свободного окна с учетом времени, затраченного на обработку талонов
-                var busyAlghoritm = SettingController.GetIntValyeByKey("BusyAlghoritm") == 1;
+                var busyAlghoritm = SettingController.GetIntValueByKey("BusyAlghoritm") == 1;
                 using (var reader = _data.GetWindowsInfo(connection, windowGroupID, busyAlghoritm))
                 {
                     // список окон
@@ -166,7 +166,7 @@ namespace Ralbedor.Kernel.Controller
             using (var connection = connectionType.CreateConnection())
             {
                 // Алгоритм определения свободного окна с учетом времени, затраченного на обработку талонов
-                var busyAlghoritm = SettingController.GetIntValyeByKey("BusyAlghoritm") == 1;
+                var busyAlghoritm = SettingController.GetIntValueByKey("BusyAlghoritm") == 1;
                 using (var reader = _data.GetSectorInfo(connection, windowGroupID, busyAlghoritm))
                 {
                     // список секторов

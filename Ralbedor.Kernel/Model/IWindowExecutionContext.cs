@@ -25,7 +25,7 @@ namespace Ralbedor.Kernel.Model
         /// <summary>
         /// Идентификатор окна на котором обслуживается талон
         /// </summary>
-        int? TicketWidnowID { get; set; }
+        int? TicketWindowID { get; set; }
         /// <summary>
         /// Идентификатор группы окон в которой обслуживается талон
         /// </summary>
@@ -73,7 +73,7 @@ namespace Ralbedor.Kernel.Model
         /// <summary>
         /// Признак пустой очереди
         /// </summary>
-        bool IsQueueEmty { get; set; }
+        bool IsQueueEmpty { get; set; }
         /// <summary>
         /// Тип очереди
         /// </summary>

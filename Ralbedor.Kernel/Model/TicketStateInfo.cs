@@ -31,7 +31,7 @@ namespace Ralbedor.Kernel.Model
         /// <summary>
         /// Идентификатор подразделения, в очереди которого находится данный талон (в случае если талон находится на маршруте)
         /// </summary>
-        public int? SetcorID { get; internal set; }
+        public int? SectorID { get; internal set; }
         /// <summary>
         /// Имя подразделения, в очереди которого находится данный талон (в случае если талон находится на маршруте)
         /// </summary>

@@ -28,7 +28,7 @@ namespace Ralbedor.Kernel.Model
         /// <summary>
         /// Идентификатор окна на котором обслуживается текущий талон (только для точек обслуживания)
         /// </summary>
-        public int? TicketWidnowID { get; set; }
+        public int? TicketWindowID { get; set; }
         /// <summary>
         /// Идентификатор группы окон в которой обслуживается текущий талон
         /// </summary>
@@ -72,7 +72,7 @@ namespace Ralbedor.Kernel.Model
         /// <summary>
         /// Признак пустой очереди
         /// </summary>
-        public bool IsQueueEmty { get; set; }
+        public bool IsQueueEmpty { get; set; }
         /// <summary>
         /// Тип очереди
         /// </summary>
@@ -184,7 +184,7 @@ namespace Ralbedor.Kernel.Model
                             throw new Exception("Талон с указанным идентификатором не найден");
                         }
                         TicketNumber = reader.GetValue<string>("Number");
-                        TicketWidnowID = reader.GetValue<int?>("WindowID");
+                        TicketWindowID = reader.GetValue<int?>("WindowID");
                         TicketWindowGroupID = reader.GetValue<int?>("WindowGroupID");
                         TicketStatus = (TicketStatus)reader.GetValue<int>("StateID");
                         ServiceName = reader.GetValue<string>("ServiceName");

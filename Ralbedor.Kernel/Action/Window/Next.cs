@@ -31,7 +31,7 @@ namespace Ralbedor.Kernel.Action.Window {
             using (var reader = _data.Next(storeConnection, executionContext.CallingWindowID, executionContext.QueueType,
                 executionContext.ServiceGroupID, executionContext.IsNewAlg)) {
                 if (!reader.Read()) {
-                    executionContext.IsQueueEmty = true;
+                    executionContext.IsQueueEmpty = true;
                     executionContext.Message = "Очередь пуста";
                     return;
                 }

@@ -101,9 +101,9 @@ namespace Ralbedor.Tests.Kernel
 
             new FailedTicketController().RegisterTicket(new StoreLogConnectionType(), -1, "f" + place.Tag);
 
-            Assert.Equal(3, SettingController.GetIntValyeByKey("n" + place.Tag));
+            Assert.Equal(3, SettingController.GetIntValueByKey("n" + place.Tag));
             Assert.Equal("http://127.0.0.1/" + place.Tag, SettingController.GetStringValueByKey("s" + place.Tag));
-            Assert.Equal(0, SettingController.GetIntValyeByKey("none" + place.Tag));
+            Assert.Equal(0, SettingController.GetIntValueByKey("none" + place.Tag));
             Assert.Equal("1", place.Scalar("SELECT COUNT(*) FROM log.FailedTicket f WHERE f.FailedType = 'f{0}'").ToString());
         }
     }

@@ -52,7 +52,7 @@ namespace Ralbedor.ExternalSystems.Action.TicketStall
             Int32 sectorID = -1;
             Int32 minCount = Int32.MaxValue;
 
-            Boolean isNewAlghoritm = SettingController.GetIntValyeByKey("BusyAlghoritm") == 1;
+            Boolean isNewAlghoritm = SettingController.GetIntValueByKey("BusyAlghoritm") == 1;
 
             // Если это не продление услуги, то назначить сектор с наименьшим количеством пользователей
             if (!executionContext.IsServiceExtended)
