@@ -35,8 +35,7 @@ namespace Ralbedor.Kernel.Data
                 SqlCommandHelper.AddParameter(cmd, "@IdleTime", SqlDbType.Int, idleTime);
                 SqlCommandHelper.AddParameter(cmd, "@UserID", SqlDbType.Int, userID);
 
-                var result = cmd.ExecuteScalar();
-                return Convert.ToInt32(result);
+                return Convert.ToInt32(cmd.ExecuteScalar());
             }
         }
 
@@ -50,8 +49,7 @@ namespace Ralbedor.Kernel.Data
                 SqlCommandHelper.AddParameter(cmd, "@TicketStatusID", SqlDbType.Int, (int)status);
                 SqlCommandHelper.AddParameter(cmd, "@IsClearTicketAttr", SqlDbType.Bit, isClearTicketAttribute);
 
-                var result = cmd.ExecuteScalar();
-                return Convert.ToBoolean(result);
+                return Convert.ToBoolean(cmd.ExecuteScalar());
             }
 
         }

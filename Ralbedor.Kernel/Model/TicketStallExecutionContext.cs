@@ -188,7 +188,7 @@ namespace Ralbedor.Kernel.Model
             }
             if (_nextResetTime <= DBTime && _updateDate(connection))
             {
-                using (IDbCommand command = connection.NextCommand(string.Format(String.Format("ALTER SEQUENCE tic.{0} RESTART WITH {1}", _queueName, _startValue))))
+                using (IDbCommand command = connection.NextCommand(String.Format("ALTER SEQUENCE tic.{0} RESTART WITH {1}", _queueName, _startValue)))
                 {
                     command.CommandType = CommandType.Text;
                     command.ExecuteNonQuery();

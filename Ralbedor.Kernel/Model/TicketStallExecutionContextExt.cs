@@ -100,7 +100,7 @@ namespace Ralbedor.Kernel.Model
         //Выполняем перезапуск таймера, но только в том случае если удастся дату обновить.
         if( _updateDate( connection ) )
         {
-          using(IDbCommand commandReload = connection.NextCommand( string.Format( string.Format("ALTER SEQUENCE tic.{0} RESTART WITH {1}", _quoteName(_queueName), _startValue) ) ) )
+          using(IDbCommand commandReload = connection.NextCommand( string.Format("ALTER SEQUENCE tic.{0} RESTART WITH {1}", _quoteName(_queueName), _startValue) ) )
           {
             commandReload.CommandType = CommandType.Text;
             commandReload.ExecuteNonQuery();
