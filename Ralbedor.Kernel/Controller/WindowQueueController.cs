@@ -159,7 +159,7 @@ namespace Ralbedor.Kernel.Controller
         {
             var sectorWindowCount = new Dictionary<int, int>();
             var sectorWindowLoad = new Dictionary<int, double>();
-            var loadAvg = -1.0;
+            var maxWindowsPerTicket = -1.0;
             var sectorId = 0;
             var debugString = new StringBuilder();
 
@@ -237,9 +237,9 @@ namespace Ralbedor.Kernel.Controller
                         Trace.TraceInformation(debugString.ToString());
                         return item.Key;
                     }
-                    if (item.Value > loadAvg)
+                    if (item.Value > maxWindowsPerTicket)
                     {
-                        loadAvg = item.Value;
+                        maxWindowsPerTicket = item.Value;
                         sectorId = item.Key;
                     }
                 }
@@ -281,11 +281,11 @@ namespace Ralbedor.Kernel.Controller
         /// <summary>
         /// ЗАполняет список талонов для сектора, сортировка - по времени создания талона.
         /// </summary>
-        private List<QueueTicket> _sectorGetList(IStoreConnection connection, int sector)
+        private List<QueueTicket> _sectorGetList(IStoreConnection connection, int sectorID)
         {
             List<QueueTicket> resultList = new List<QueueTicket>();
 
-            using (var reader = _data.SectorGetList(connection, sector))
+            using (var reader = _data.SectorGetList(connection, sectorID))
             {
                 reader.Read();
                 DateTime serverDate = Sql.GetValue<DateTime>(reader, "ServerDate");
