@@ -50,37 +50,37 @@ namespace Ralbedor.Consumer.WebApp.Controllers
 
         protected void ApplyStyle(List<QueueAttribute> Attributes)
         {
-            var cl = Attributes.Where(vx => vx.Name == ATTRIBUTE_SectorColor).Select(vx => vx.Value).SingleOrDefault() ?? DEFAULT_SectorColor;
+            var color = Attributes.Where(vx => vx.Name == ATTRIBUTE_SectorColor).Select(vx => vx.Value).SingleOrDefault() ?? DEFAULT_SectorColor;
 
-            cl = cl.TrimStart(new char[] { '#' });
+            color = color.TrimStart(new char[] { '#' });
 
-            if (cl.Length != 3 && cl.Length != 6)
+            if (color.Length != 3 && color.Length != 6)
             {
                 throw new ArgumentException("Цвет неправильный, должен быть цвет", "Attributes");
             }
-            ViewBag.StyleScript = RS.queuetablestyles.Replace(REPLACE_MARK_SectorColor, cl).Replace(REPLACE_MARK_ContentPath, Url.Content("~/Content")).Replace(REPLACE_MARK_ClockImagePath, Url.Action("clock", "QueueTable"));
+            ViewBag.StyleScript = RS.queuetablestyles.Replace(REPLACE_MARK_SectorColor, color).Replace(REPLACE_MARK_ContentPath, Url.Content("~/Content")).Replace(REPLACE_MARK_ClockImagePath, Url.Action("clock", "QueueTable"));
         }
 
         public ActionResult Index(string id)
         {
             System.Threading.Thread.CurrentThread.CurrentCulture = System.Globalization.CultureInfo.CreateSpecificCulture(CULTURE_Russian);
 
-            var m = _queueManager.GetMonitorSettings(id);
+            var monitor = _queueManager.GetMonitorSettings(id);
 
             ViewBag.DeviceId = id;
-            ViewBag.Title = m.SectorFullName;
-            ViewBag.Zone = m.PlaceName;
-            ViewBag.Window = (m.WindowNumber ?? 0).ToString("00");
-            var maxZoneTime = m.Attributes.Find(item => item.Name == ATTRIBUTE_MaxZoneTime);
-            int mzt;
-            if (maxZoneTime == null || string.IsNullOrEmpty(maxZoneTime.Value) || !int.TryParse(maxZoneTime.Value, out mzt))
+            ViewBag.Title = monitor.SectorFullName;
+            ViewBag.Zone = monitor.PlaceName;
+            ViewBag.Window = (monitor.WindowNumber ?? 0).ToString("00");
+            var maxZoneTime = monitor.Attributes.Find(item => item.Name == ATTRIBUTE_MaxZoneTime);
+            int maxZoneTimeValue;
+            if (maxZoneTime == null || string.IsNullOrEmpty(maxZoneTime.Value) || !int.TryParse(maxZoneTime.Value, out maxZoneTimeValue))
             {
-                mzt = -1;
+                maxZoneTimeValue = -1;
             }
-            ViewBag.MaxZoneTime = mzt;
-            var sCh = m.SectorFullName.First();
-            string sectorName = sCh.ToString().ToUpper() + String.Join("", m.SectorFullName.Skip(1));
-            switch (m.Code)
+            ViewBag.MaxZoneTime = maxZoneTimeValue;
+            var firstLetter = monitor.SectorFullName.First();
+            string sectorName = firstLetter.ToString().ToUpper() + String.Join("", monitor.SectorFullName.Skip(1));
+            switch (monitor.Code)
             {
                 case VIEW_IndexNew:
                 case VIEW_DoctorIndexNew:
@@ -88,19 +88,19 @@ namespace Ralbedor.Consumer.WebApp.Controllers
                 case VIEW_DoctorNew:
                 case VIEW_Advert:
                 case VIEW_ClassNew:
-                    sectorName = m.SectorLastName.ToUpper();
+                    sectorName = monitor.SectorLastName.ToUpper();
                     break;
                 default:
                     break;
             }
 
             ViewBag.Sector = sectorName;
-            ViewBag.QueryUrl = Url.Action("QueueDisplayInfo", new { deviceId = ViewBag.DeviceId, code = m.Code });
-            ViewBag.Attributes = m.Attributes;
+            ViewBag.QueryUrl = Url.Action("QueueDisplayInfo", new { deviceId = ViewBag.DeviceId, code = monitor.Code });
+            ViewBag.Attributes = monitor.Attributes;
 
-            ApplyStyle(m.Attributes);
+            ApplyStyle(monitor.Attributes);
 
-            return View(m.Code);
+            return View(monitor.Code);
         }
 
         public FileResult clock(string Color)
@@ -111,8 +111,8 @@ namespace Ralbedor.Consumer.WebApp.Controllers
             }
 
             // здесь будем менять цвет также и по параметру
-            var s = System.IO.File.ReadAllText(Server.MapPath("~/Content/clock.svg")).Replace(REPLACE_MARK_ClockFillColor, "style=\"fill:#"+Color+";\"");
-            return File(Encoding.UTF8.GetBytes(s), MIME_SVG);
+            var svg = System.IO.File.ReadAllText(Server.MapPath("~/Content/clock.svg")).Replace(REPLACE_MARK_ClockFillColor, "style=\"fill:#"+Color+";\"");
+            return File(Encoding.UTF8.GetBytes(svg), MIME_SVG);
         }
 
         [HttpPost]
@@ -120,7 +120,7 @@ namespace Ralbedor.Consumer.WebApp.Controllers
         {
             System.Threading.Thread.CurrentThread.CurrentCulture = System.Globalization.CultureInfo.CreateSpecificCulture(CULTURE_Russian);
 
-            var l = _queueManager.GetList(deviceId);
+            var tickets = _queueManager.GetList(deviceId);
 
             switch (code)
             {
@@ -133,7 +133,7 @@ namespace Ralbedor.Consumer.WebApp.Controllers
                 case VIEW_DoctorIndexNew:
                     return Json(new
                     {
-                        data = l.Where(v => v.Status != TicketStatus.WindowProcessing).Select(v => new { number = v.Number, windowNumber = v.WindowNumber, inProcess = v.Status == TicketStatus.WindowWaiting }).ToArray(),
+                        data = tickets.Where(v => v.Status != TicketStatus.WindowProcessing).Select(v => new { number = v.Number, windowNumber = v.WindowNumber, inProcess = v.Status == TicketStatus.WindowWaiting }).ToArray(),
                         column1 = DateTime.Now.ToShortTimeString(),
                         column2 = DateTime.Now.ToShortDateString()
                     });
@@ -141,24 +141,24 @@ namespace Ralbedor.Consumer.WebApp.Controllers
                 case VIEW_OldDoctorIndex:
                     return Json(new
                     {
-                        data = l.Select(v => new { number = v.Number, windowNumber = v.WindowNumber ?? "", elapsedTime = v.ElapsedTime }).ToArray(),
+                        data = tickets.Select(v => new { number = v.Number, windowNumber = v.WindowNumber ?? "", elapsedTime = v.ElapsedTime }).ToArray(),
                         column1 = DateTime.Now.ToShortTimeString(),
                         column2 = DateTime.Now.ToShortDateString()
                     });
                 case VIEW_ClassNew:
                     return Json(new
                     {
-                        data = l.Select(v => new { number = v.Number, ws = v.ExtNumber ?? "" }).ToArray(),
+                        data = tickets.Select(v => new { number = v.Number, ws = v.ExtNumber ?? "" }).ToArray(),
                         column1 = DateTime.Now.ToShortTimeString(),
                         column2 = DateTime.Now.ToShortDateString()
                     });
                 case VIEW_OldClassIndex:
-                    var l1 = new List<object>();
-                    foreach (var item in l)
+                    var rows = new List<object>();
+                    foreach (var item in tickets)
                     {
                         if (!string.IsNullOrEmpty(item.WindowNumber))
                         {
-                            l1.Add(new
+                            rows.Add(new
                             {
                                 number = item.Number,
                                 inProcess = new
@@ -168,66 +168,62 @@ namespace Ralbedor.Consumer.WebApp.Controllers
                                 }
                             });
                         } else {
-                            l1.Add(new { number = item.Number });
+                            rows.Add(new { number = item.Number });
                         }
                     }
                     return Json(new
                     {
-                        data = l1.ToArray(),
+                        data = rows.ToArray(),
                         column1 = DateTime.Now.ToShortTimeString(),
                         column2 = DateTime.Now.ToShortDateString()
                     });
                 case VIEW_Index:
-                    var z = new
+                    return Json(new
                     {
-                        numbers = l.Where(vx => vx.Status == TicketStatus.WindowWaiting || vx.Status == TicketStatus.WindowProcessing)
+                        numbers = tickets.Where(vx => vx.Status == TicketStatus.WindowWaiting || vx.Status == TicketStatus.WindowProcessing)
                             .Select(v => new { number = v.Number, windowNumber = v.WindowNumber ?? "", inProcess = v.Status == TicketStatus.WindowWaiting }).ToArray(),
-                        others = l.Where(vx => vx.Status == TicketStatus.Walking || vx.Status == TicketStatus.NotSet).Select(v => new { number = v.Number }).ToArray(),
+                        others = tickets.Where(vx => vx.Status == TicketStatus.Walking || vx.Status == TicketStatus.NotSet).Select(v => new { number = v.Number }).ToArray(),
                         column1 = DateTime.Now.ToShortTimeString(),
                         column2 = DateTime.Now.ToShortDateString()
-                    };
-                    return Json(z);
+                    });
                 case VIEW_IndexNew:
-                    var c = new
+                    return Json(new
                     {
-                        numbers = l.Where(vx => vx.Status == TicketStatus.WindowWaiting).Select(v => new { number = v.Number, windowNumber = v.WindowNumber ?? "", inProcess = true }).ToArray(),
-                        others = l.Where(vx => vx.Status == TicketStatus.Walking || vx.Status == TicketStatus.NotSet).Select(v => new { number = v.Number }).ToArray(),
+                        numbers = tickets.Where(vx => vx.Status == TicketStatus.WindowWaiting).Select(v => new { number = v.Number, windowNumber = v.WindowNumber ?? "", inProcess = true }).ToArray(),
+                        others = tickets.Where(vx => vx.Status == TicketStatus.Walking || vx.Status == TicketStatus.NotSet).Select(v => new { number = v.Number }).ToArray(),
                         column1 = DateTime.Now.ToShortTimeString(),
                         column2 = DateTime.Now.ToShortDateString()
 
-                    };
-                    return Json(c);
+                    });
                 case VIEW_DoctorNew:
-                    var current = l.Where(xx => xx.Status == TicketStatus.WindowWaiting || xx.Status == TicketStatus.WindowProcessing)
+                    var current = tickets.Where(xx => xx.Status == TicketStatus.WindowWaiting || xx.Status == TicketStatus.WindowProcessing)
                             .Select(v => new { ticket = v.Number, blink = v.Status == TicketStatus.WindowWaiting, inProcess = v.Status == TicketStatus.WindowWaiting || v.Status == TicketStatus.WindowProcessing }).SingleOrDefault()
                             ?? new { ticket = "", blink = false, inProcess = true };
-                    var j = new
+                    return Json(new
                     {
-                        others = String.Join(", ", l.Where(xx => xx.Status == TicketStatus.Walking || xx.Status == TicketStatus.NotSet).Select(v => v.Number).Take(5)),
+                        others = String.Join(", ", tickets.Where(xx => xx.Status == TicketStatus.Walking || xx.Status == TicketStatus.NotSet).Select(v => v.Number).Take(5)),
                         ticket = current.ticket,
                         blink = current.blink,
                         blankTicket = String.IsNullOrWhiteSpace(current.ticket),
                         column1 = DateTime.Now.ToShortTimeString(),
                         column2 = DateTime.Now.ToShortDateString()
-                    };
-                    return Json(j);
+                    });
                 case VIEW_OldDoctor:
-                    var currentOld = l.Where(xx => xx.Status == TicketStatus.WindowWaiting || xx.Status == TicketStatus.WindowProcessing)
+                    var currentOld = tickets.Where(xx => xx.Status == TicketStatus.WindowWaiting || xx.Status == TicketStatus.WindowProcessing)
                             .Select(v => new { ticket = v.Number, blink = v.Status == TicketStatus.WindowWaiting, inProcess = v.Status == TicketStatus.WindowWaiting || v.Status == TicketStatus.WindowProcessing }).SingleOrDefault()
                             ?? new { ticket = "", blink = false, inProcess = true };
-                    var d = new
+                    return Json(new
                     {
-                        others = l.Where(xx => xx.Status == TicketStatus.Walking || xx.Status == TicketStatus.NotSet).Select(v => v.Number).Take(20).ToArray(),
+                        others = tickets.Where(xx => xx.Status == TicketStatus.Walking || xx.Status == TicketStatus.NotSet).Select(v => v.Number).Take(20).ToArray(),
                         ticket = currentOld.ticket,
                         blink = currentOld.blink,
                         column1 = DateTime.Now.ToShortTimeString(),
                         column2 = DateTime.Now.ToShortDateString()
-                    };
-                    return Json(d);
+                    });
                 case VIEW_OldClass:
                     return Json(new
                     {
-                        data = l.Select(v => (object)new { number = v.Number, ws = v.ExtNumber, inProcess = (v.Status == TicketStatus.Walking) }).ToArray(),
+                        data = tickets.Select(v => (object)new { number = v.Number, ws = v.ExtNumber, inProcess = (v.Status == TicketStatus.Walking) }).ToArray(),
                         column1 = DateTime.Now.ToShortTimeString(),
                         column2 = DateTime.Now.ToShortDateString()
                     });
