@@ -20,8 +20,8 @@ namespace Ralbedor.Consumer.WebApp.Controllers
             var registration = new RegisterDeviceManager();
             try
             {
-                var t = registration.Register(deviceId, ip, port);
-                if (t.RedirectUrl != null){ return new RedirectResult(t.RedirectUrl); }
+                var result = registration.Register(deviceId, ip, port);
+                if (result.RedirectUrl != null){ return new RedirectResult(result.RedirectUrl); }
                 ViewBag.Message = "Устройство "+deviceId+" не привязано ни к какому оборудованию. IP - " + ip + " , Port - " + port.ToString() + ". Параметры устройства сохранены в логе регистрации устройств";
             }
             catch (Exception ex)

@@ -15,9 +15,9 @@ namespace Ralbedor.Consumer.WebApp.Model.Infomat
 
         // Можно/нужно активировать талон
         /// <summary>
-        /// isTciketNeedToWindow.
+        /// isTicketNeedToWindow.
         /// </summary>
-        protected bool isTciketNeedToWindow;
+        protected bool isTicketNeedToWindow;
 
         /// <summary>
         /// isTicketActive.
@@ -134,7 +134,7 @@ namespace Ralbedor.Consumer.WebApp.Model.Infomat
         {
             this.context = context;
             this.isManagerView = isManagerView;
-            isTciketNeedToWindow = context.TicketStatus == TicketStatus.WindowWaiting ||
+            isTicketNeedToWindow = context.TicketStatus == TicketStatus.WindowWaiting ||
                                     context.TicketStatus == TicketStatus.WindowProcessing ||
                                     (context.TicketStatus == TicketStatus.WindowHoldOver && context.TicketWindowNumber != null);
 

@@ -24,25 +24,25 @@ namespace Ralbedor.Consumer.WebApp.Model.Infomat
             gotoNextZoneMessages.Add(InfomatMessageType.GotoExit, RS.INFOMAT_FINISHED);
             
             _gotoNextZoneMessages.Add(Place.Bank, new Dictionary<InfomatMessageType, string>());
-            var gotoHealthCenterMessage = _gotoNextZoneMessages[Place.Bank];
-            gotoHealthCenterMessage.Add(InfomatMessageType.GotoDact, RS.INFOMAT_GOTO_TRUNSTILE_TO_ATRIUM_ZONA_D);
-            gotoHealthCenterMessage.Add(InfomatMessageType.GotoBank, RS.INFOMAT_BANK_NEED_PAID_SERVICES);
-            gotoHealthCenterMessage.Add(InfomatMessageType.GotoTest, RS.INFOMAT_GOTO_TURNSTILE_TO_ATRIUM_ZONA_T);
-            gotoHealthCenterMessage.Add(InfomatMessageType.GotoMed, RS.INFOMAT_GOTO_TURNSTILE_TO_ATRIUM_ZONA_M);
-            gotoHealthCenterMessage.Add(InfomatMessageType.GotoTurnstile, RS.INFOMAT_GOTOTURNSTIE_TO_ATRIUM_AND_WATCH_TV);
-            gotoHealthCenterMessage.Add(InfomatMessageType.GotoWindowAndWait, gotoNextZoneMessages[InfomatMessageType.GotoWindowAndWait]);
-            gotoHealthCenterMessage.Add(InfomatMessageType.GotoWindow, gotoNextZoneMessages[InfomatMessageType.GotoWindow]);
-            gotoHealthCenterMessage.Add(InfomatMessageType.GotoSector, gotoNextZoneMessages[InfomatMessageType.GotoSector]);
-            gotoHealthCenterMessage.Add(InfomatMessageType.GotoExit, gotoNextZoneMessages[InfomatMessageType.GotoExit]);
+            var gotoBankMessage = _gotoNextZoneMessages[Place.Bank];
+            gotoBankMessage.Add(InfomatMessageType.GotoDact, RS.INFOMAT_GOTO_TRUNSTILE_TO_ATRIUM_ZONA_D);
+            gotoBankMessage.Add(InfomatMessageType.GotoBank, RS.INFOMAT_BANK_NEED_PAID_SERVICES);
+            gotoBankMessage.Add(InfomatMessageType.GotoTest, RS.INFOMAT_GOTO_TURNSTILE_TO_ATRIUM_ZONA_T);
+            gotoBankMessage.Add(InfomatMessageType.GotoMed, RS.INFOMAT_GOTO_TURNSTILE_TO_ATRIUM_ZONA_M);
+            gotoBankMessage.Add(InfomatMessageType.GotoTurnstile, RS.INFOMAT_GOTOTURNSTIE_TO_ATRIUM_AND_WATCH_TV);
+            gotoBankMessage.Add(InfomatMessageType.GotoWindowAndWait, gotoNextZoneMessages[InfomatMessageType.GotoWindowAndWait]);
+            gotoBankMessage.Add(InfomatMessageType.GotoWindow, gotoNextZoneMessages[InfomatMessageType.GotoWindow]);
+            gotoBankMessage.Add(InfomatMessageType.GotoSector, gotoNextZoneMessages[InfomatMessageType.GotoSector]);
+            gotoBankMessage.Add(InfomatMessageType.GotoExit, gotoNextZoneMessages[InfomatMessageType.GotoExit]);
 
             _gotoNextZoneMessages.Add(Place.CommonBuffer, new Dictionary<InfomatMessageType, string>());
-            var gotoMrzMessage = _gotoNextZoneMessages[Place.CommonBuffer];
-            gotoMrzMessage.Add(InfomatMessageType.GotoDact, RS.INFOMAT_GOTO_ZONA_D);
-            gotoMrzMessage.Add(InfomatMessageType.GotoBank, RS.INFOMAT_GOTO_ZONA_B);
-            gotoMrzMessage.Add(InfomatMessageType.GotoTest, RS.INFOMAT_GOTO_ZONA_T);
-            gotoMrzMessage.Add(InfomatMessageType.GotoMed, RS.INFOMAT_GOTO_ZONA_M);
-            gotoMrzMessage.Add(InfomatMessageType.GotoTurnstile, gotoNextZoneMessages[InfomatMessageType.GotoTurnstile]);
-            gotoMrzMessage.Add(InfomatMessageType.GotoExit, gotoNextZoneMessages[InfomatMessageType.GotoExit]);
+            var gotoAtriumMessage = _gotoNextZoneMessages[Place.CommonBuffer];
+            gotoAtriumMessage.Add(InfomatMessageType.GotoDact, RS.INFOMAT_GOTO_ZONA_D);
+            gotoAtriumMessage.Add(InfomatMessageType.GotoBank, RS.INFOMAT_GOTO_ZONA_B);
+            gotoAtriumMessage.Add(InfomatMessageType.GotoTest, RS.INFOMAT_GOTO_ZONA_T);
+            gotoAtriumMessage.Add(InfomatMessageType.GotoMed, RS.INFOMAT_GOTO_ZONA_M);
+            gotoAtriumMessage.Add(InfomatMessageType.GotoTurnstile, gotoNextZoneMessages[InfomatMessageType.GotoTurnstile]);
+            gotoAtriumMessage.Add(InfomatMessageType.GotoExit, gotoNextZoneMessages[InfomatMessageType.GotoExit]);
 
             _gotoNextZoneMessages.Add(Place.MedicalBiomaterial, new Dictionary<InfomatMessageType, string>());
             var gotoBioMessage = _gotoNextZoneMessages[Place.MedicalBiomaterial];
@@ -110,7 +110,7 @@ namespace Ralbedor.Consumer.WebApp.Model.Infomat
         {
             get
             {
-                return (context.HasDaltelixEvents && context.DaltelixPmnt != DaltelixPmnt.Waiting && context.NzppPmnt != DaltelixPmnt.Waiting && context.DmsPmnt != DaltelixPmnt.Waiting && context.MedicinePmnt != DaltelixPmnt.Waiting && context.TestPmnt != DaltelixPmnt.Waiting) || (!isTicketActive && context.TicketPlace == Place.SingleWindow) || (!isTicketActive && context.TicketStatus != (TicketStatus)200);
+                return (context.HasDaltelixEvents && context.DaltelixPmnt != DaltelixPmnt.Waiting && context.NzppPmnt != DaltelixPmnt.Waiting && context.DmsPmnt != DaltelixPmnt.Waiting && context.MedicinePmnt != DaltelixPmnt.Waiting && context.TestPmnt != DaltelixPmnt.Waiting) || (!isTicketActive && context.TicketPlace == Place.SingleWindow) || (!isTicketActive && context.TicketStatus != TicketStatus.Archive);
             }
         }
         public bool AnalysisOfUrine
