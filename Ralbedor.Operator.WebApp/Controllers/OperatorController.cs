@@ -46,7 +46,7 @@ namespace Ralbedor.Operator.WebApp.Controllers
             }
         }
 
-        static SpeakingMonitorManager _speakingMenager = new SpeakingMonitorManager();
+        static SpeakingMonitorManager _speakingManager = new SpeakingMonitorManager();
 
         public OperatorController()
         {
@@ -331,7 +331,7 @@ namespace Ralbedor.Operator.WebApp.Controllers
         {
             List<WindowTicket> tickets = _windowManager.GetSectorList(_currentWindow.WindowId);
 
-            List<Ticket> list = (tickets).Select(item => new Ticket
+            List<Ticket> list = tickets.Select(item => new Ticket
             {
                 Id = item.TicketID,
                 TicketNumber = item.Number,
@@ -370,13 +370,13 @@ namespace Ralbedor.Operator.WebApp.Controllers
         {
             try
             {
-                WindowActionResult t = _windowManager.Execute(null, _currentWindow.WindowId, TicketAction.Next, _userLogin);
-                if (!t.IsSuccess)
+                WindowActionResult result = _windowManager.Execute(null, _currentWindow.WindowId, TicketAction.Next, _userLogin);
+                if (!result.IsSuccess)
                 {
-                    string errorMsg = t.Message;
+                    string errorMsg = result.Message;
 
                     //Попытка вызова из пустой очереди - проверятем есть ли в загашнике непройдленные
-                    if (t.IsQueueEmpty)
+                    if (result.IsQueueEmpty)
                     {
                         List<WindowTicket> hold = _windowManager.GetWindowHoldOverList(_currentWindow.WindowId);
                         if (hold.Count > 0)
@@ -392,9 +392,9 @@ namespace Ralbedor.Operator.WebApp.Controllers
                 {
                     Data = new Ticket
                     {
-                        Id = t.TicketID,
-                        TicketNumber = t.Number,
-                        ServiceName = t.ServiceName,
+                        Id = result.TicketID,
+                        TicketNumber = result.Number,
+                        ServiceName = result.ServiceName,
                         Status = TicketStatus.WindowWaiting,
                         WindowId = _currentWindow.WindowId
                     }
@@ -418,22 +418,22 @@ namespace Ralbedor.Operator.WebApp.Controllers
             Trace.Write("InvokeSuspendedTicket (windowId=" + _currentWindow.WindowId + ")", "Operator");
             try
             {
-                WindowActionResult t = _windowManager.Execute(ticketId, _currentWindow.WindowId, TicketAction.TakeHoldOver, _userLogin);
-                if (!t.IsSuccess)
+                WindowActionResult result = _windowManager.Execute(ticketId, _currentWindow.WindowId, TicketAction.TakeHoldOver, _userLogin);
+                if (!result.IsSuccess)
                 {
-                    return new JsonResult { Data = new Ticket { ErrorMessage = t.Message } };
+                    return new JsonResult { Data = new Ticket { ErrorMessage = result.Message } };
                 }
                 return new JsonResult
                 {
                     Data = new Ticket
                     {
-                        Id = t.TicketID,
-                        TicketNumber = t.Number,
-                        ServiceName = t.ServiceName,
+                        Id = result.TicketID,
+                        TicketNumber = result.Number,
+                        ServiceName = result.ServiceName,
                         Status = TicketStatus.WindowWaiting,
                         WindowId = _currentWindow.WindowId
                     }
-                }; ;
+                };
             }
             catch (Exception ex)
             {
@@ -452,22 +452,22 @@ namespace Ralbedor.Operator.WebApp.Controllers
         {
             try
             {
-                WindowActionResult t = _windowManager.Execute(ticketId, _currentWindow.WindowId, TicketAction.CallTicket, _userLogin);
-                if (!t.IsSuccess)
+                WindowActionResult result = _windowManager.Execute(ticketId, _currentWindow.WindowId, TicketAction.CallTicket, _userLogin);
+                if (!result.IsSuccess)
                 {
-                    return new JsonResult { Data = new Ticket { ErrorMessage = t.Message } };
+                    return new JsonResult { Data = new Ticket { ErrorMessage = result.Message } };
                 }
                 return new JsonResult
                 {
                     Data = new Ticket
                     {
-                        Id = t.TicketID,
-                        TicketNumber = t.Number,
-                        ServiceName = t.ServiceName,
+                        Id = result.TicketID,
+                        TicketNumber = result.Number,
+                        ServiceName = result.ServiceName,
                         Status = TicketStatus.WindowWaiting,
                         WindowId = _currentWindow.WindowId
                     }
-                }; ;
+                };
             }
             catch (Exception ex)
             {
@@ -486,12 +486,12 @@ namespace Ralbedor.Operator.WebApp.Controllers
         {
             try
             {
-                WindowActionResult t = _windowManager.Execute(ticketId, _currentWindow.WindowId, TicketAction.Start, _userLogin);
-                if (!t.IsSuccess)
+                WindowActionResult result = _windowManager.Execute(ticketId, _currentWindow.WindowId, TicketAction.Start, _userLogin);
+                if (!result.IsSuccess)
                 {
-                    return new JsonResult { Data = new Ticket { ErrorMessage = t.Message } };
+                    return new JsonResult { Data = new Ticket { ErrorMessage = result.Message } };
                 }
-                return new JsonResult { Data = new Ticket { Id = t.TicketID, TicketNumber = t.Number, ServiceName = t.ServiceName, Status = TicketStatus.WindowProcessing, WindowId = _currentWindow.WindowId } };
+                return new JsonResult { Data = new Ticket { Id = result.TicketID, TicketNumber = result.Number, ServiceName = result.ServiceName, Status = TicketStatus.WindowProcessing, WindowId = _currentWindow.WindowId } };
             }
             catch (Exception ex)
             {
@@ -510,10 +510,10 @@ namespace Ralbedor.Operator.WebApp.Controllers
         {
             try
             {
-                WindowActionResult t = _windowManager.Execute(ticketId, _currentWindow.WindowId, TicketAction.Complete, _userLogin);
-                if (!t.IsSuccess)
+                WindowActionResult result = _windowManager.Execute(ticketId, _currentWindow.WindowId, TicketAction.Complete, _userLogin);
+                if (!result.IsSuccess)
                 {
-                    return new JsonResult { Data = new Ticket { ErrorMessage = t.Message } };
+                    return new JsonResult { Data = new Ticket { ErrorMessage = result.Message } };
                 }
                 return new JsonResult { Data = false };
             }
@@ -534,10 +534,10 @@ namespace Ralbedor.Operator.WebApp.Controllers
         {
             try
             {
-                WindowActionResult t = _windowManager.Execute(ticketId, _currentWindow.WindowId, TicketAction.HoldOver, _userLogin);
-                if (!t.IsSuccess)
+                WindowActionResult result = _windowManager.Execute(ticketId, _currentWindow.WindowId, TicketAction.HoldOver, _userLogin);
+                if (!result.IsSuccess)
                 {
-                    return new JsonResult { Data = new Ticket { ErrorMessage = t.Message } };
+                    return new JsonResult { Data = new Ticket { ErrorMessage = result.Message } };
                 }
                 return new JsonResult { Data = false };
             }
@@ -558,11 +558,11 @@ namespace Ralbedor.Operator.WebApp.Controllers
         {
             try
             {
-                WindowActionResult t =
+                WindowActionResult result =
                     _windowManager.Execute(ticketId, _currentWindow.WindowId, TicketAction.HoldOverToQueue, _userLogin);
-                if (!t.IsSuccess)
+                if (!result.IsSuccess)
                 {
-                    return new JsonResult { Data = new Ticket { ErrorMessage = t.Message } };
+                    return new JsonResult { Data = new Ticket { ErrorMessage = result.Message } };
                 }
                 return new JsonResult { Data = false };
             }
@@ -591,10 +591,10 @@ namespace Ralbedor.Operator.WebApp.Controllers
                     ? (IActionParameter)
                     (new RefuseParameter() { TicketRefuseReasonID = refusalCauseId.Value, Comment = refusalComment })
                     : null;
-                WindowActionResult t = _windowManager.Execute(ticketId, _currentWindow.WindowId, TicketAction.Refuse, _userLogin, parameter);
-                if (!t.IsSuccess)
+                WindowActionResult result = _windowManager.Execute(ticketId, _currentWindow.WindowId, TicketAction.Refuse, _userLogin, parameter);
+                if (!result.IsSuccess)
                 {
-                    return new JsonResult { Data = new Ticket { ErrorMessage = t.Message } };
+                    return new JsonResult { Data = new Ticket { ErrorMessage = result.Message } };
                 }
                 return new JsonResult { Data = false };
             }
@@ -647,7 +647,7 @@ namespace Ralbedor.Operator.WebApp.Controllers
         {
             try
             {
-                _speakingMenager.Speak(ticketId, model.Window.ID);
+                _speakingManager.Speak(ticketId, model.Window.ID);
                 return new JsonResult { Data = true };
             }
             catch (WindowException ex)
