@@ -43,14 +43,14 @@ namespace Ralbedor.Consumer.WebApp.Controllers
         /// <summary>
         /// TurnstilesController.
         /// </summary>
-        private TurnstileController _turnstilesController;
+        private TurnstileController _turnstileController;
 
         /// <summary>
         /// старт
         /// </summary>
         public TurnstilesController()
         {
-            _turnstilesController = new TurnstileController();
+            _turnstileController = new TurnstileController();
         }
 
         /// <summary>
@@ -61,7 +61,7 @@ namespace Ralbedor.Consumer.WebApp.Controllers
         /// <returns></returns>
         public ActionResult Device(string id ,long? ticketID)
         {
-            var settings = _turnstilesController.GetSettingsByTurnstileID(new StoreConnectionType(), id);
+            var settings = _turnstileController.GetSettingsByTurnstileID(new StoreConnectionType(), id);
             ViewBag.TicketID = ticketID;
             return View(new TurnstileModel { TicketGroupGroupName = settings.Name, TurnstileId = id});
         }
@@ -73,7 +73,7 @@ namespace Ralbedor.Consumer.WebApp.Controllers
         /// <returns></returns>
         public ActionResult Display(string id)
         {
-            var settings = _turnstilesController.GetSettingsByMonitorID(new StoreConnectionType(), id);
+            var settings = _turnstileController.GetSettingsByMonitorID(new StoreConnectionType(), id);
             ViewBag.Title = settings.Name;
             ViewBag.TicketGroupGroupName = settings.Name;
             return View("Index", new TurnstileModel { TicketGroupGroupName = settings.Name, TurnstileId = settings.MonitorID });
@@ -90,7 +90,7 @@ namespace Ralbedor.Consumer.WebApp.Controllers
             using (TurnstileDisplayClient client = new TurnstileDisplayClient())
             {
                 var info = client.GetDisplayInfo(deviceId);
-                _turnstilesController.RefreshTurnstileMonitorActivity(new StoreConnectionType(), deviceId);
+                _turnstileController.RefreshTurnstileMonitorActivity(new StoreConnectionType(), deviceId);
                 return Json(new
                 {
                     message = info.Message,
@@ -117,11 +117,11 @@ namespace Ralbedor.Consumer.WebApp.Controllers
 
             if (type == "timeout")
             {
-                _turnstilesController.TurnstileLifeless(new StoreConnectionType(), id);
+                _turnstileController.TurnstileLifeless(new StoreConnectionType(), id);
             }
             else if (type == "online")
             {
-                _turnstilesController.TunrstileWorking(new StoreConnectionType(), id);
+                _turnstileController.TunrstileWorking(new StoreConnectionType(), id);
             }
             else
             {

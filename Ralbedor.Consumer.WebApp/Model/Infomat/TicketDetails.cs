@@ -89,7 +89,7 @@ namespace Ralbedor.Consumer.WebApp.Model.Infomat
         {
             get
             {
-                return !context.TicketWindowGroupID.HasValue || context.TicketWindowGroupID != 1;
+                return !context.TicketWindowGroupID.HasValue || context.TicketWindowGroupID != (int)WindowGroupType.Single;
             }
         }
         public bool DactylographyCompleted
