@@ -166,11 +166,11 @@ namespace Ralbedor.Kernel.Statistics.Controller
             }
         }
 
-        private List<ServiceWindowGroup> _getData(IStoreConnection connection, DateTime startDate, DateTime endDate, int? sessiionRangeID)
+        private List<ServiceWindowGroup> _getData(IStoreConnection connection, DateTime startDate, DateTime endDate, int? sessionRangeID)
         {
             Dictionary<int, ServiceWindowGroup> windowGroups = new Dictionary<int, ServiceWindowGroup>();
             Dictionary<int, int> ticketWindowGroup = new Dictionary<int, int>();
-            using (IDataReader reader = _data.GetSessionReport(connection, startDate, endDate, sessiionRangeID))
+            using (IDataReader reader = _data.GetSessionReport(connection, startDate, endDate, sessionRangeID))
             {
                 while (reader.Read())
                 {

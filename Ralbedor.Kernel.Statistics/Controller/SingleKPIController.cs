@@ -146,14 +146,14 @@ namespace Ralbedor.Kernel.Statistics.Controller
 
         public List<SessionPresentTickets> GetPresentTickets(IStoreConnectionType connectionType, DateTime startDate, DateTime endDate)
         {
-            List<SessionPresentTickets> printedTickets = new List<SessionPresentTickets>();
+            List<SessionPresentTickets> presentTickets = new List<SessionPresentTickets>();
             using (IStoreConnection connection = connectionType.CreateConnection())
             {
                 using (IDataReader reader = _data.GetPresentTickets(connection, startDate, endDate))
                 {
                     while (reader.Read())
                     {
-                        printedTickets.Add(new SessionPresentTickets()
+                        presentTickets.Add(new SessionPresentTickets()
                         {
                             WindowGroupID = reader.GetValue<int>("WindowGroupID"),
                             Count = reader.GetValue<int>("PresentTickets")
@@ -161,7 +161,7 @@ namespace Ralbedor.Kernel.Statistics.Controller
                     }
                 }
             }
-            return printedTickets;
+            return presentTickets;
         }
 
         public List<SessionAvgQueueTime> GetSessionAvgQueueTime(IStoreConnectionType connectionType, DateTime startDate, DateTime endDate)

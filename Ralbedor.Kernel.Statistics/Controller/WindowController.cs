@@ -99,35 +99,35 @@ namespace Ralbedor.Kernel.Statistics.Controller
                     reader.NextResult();
                     while (reader.Read())
                     {
-                        KeyValuePair<int, Window> windowGroup = windowData[reader.GetValue<int>("WindowID")];
-                        windowGroup.Value.IdleTime = new TimeSpan(0, 0, reader.GetValue<int>("SummaryIdleTime"));
+                        KeyValuePair<int, Window> windowEntry = windowData[reader.GetValue<int>("WindowID")];
+                        windowEntry.Value.IdleTime = new TimeSpan(0, 0, reader.GetValue<int>("SummaryIdleTime"));
                     }
 
                     //Время простоя от клиента к окну
                     reader.NextResult();
                     while (reader.Read())
                     {
-                        KeyValuePair<int, Window> windowGroup = windowData[reader.GetValue<int>("WindowID")];
-                        windowGroup.Value.WaitingTime = new TimeSpan(0, 0, reader.GetValue<int>("AvgWaitingTime"));
-                        windowGroup.Value.IdleWaitingTime = new TimeSpan(0, 0, reader.GetValue<int>("SummaryIdleTime"));
+                        KeyValuePair<int, Window> windowEntry = windowData[reader.GetValue<int>("WindowID")];
+                        windowEntry.Value.WaitingTime = new TimeSpan(0, 0, reader.GetValue<int>("AvgWaitingTime"));
+                        windowEntry.Value.IdleWaitingTime = new TimeSpan(0, 0, reader.GetValue<int>("SummaryIdleTime"));
                     }
 
                     //Время простоя окна от обработки к обработке
                     reader.NextResult();
                     while (reader.Read())
                     {
-                        KeyValuePair<int, Window> windowGroup = windowData[reader.GetValue<int>("WindowID")];
-                        windowGroup.Value.ProcessingTime = new TimeSpan(0, 0, reader.GetValue<int>("AvgProcessingTime"));
-                        windowGroup.Value.IdleProcessingTime = new TimeSpan(0, 0, reader.GetValue<int>("SummaryIdleTime"));
-                        windowGroup.Value.TicketCompleted = reader.GetValue<int>("Completed");
+                        KeyValuePair<int, Window> windowEntry = windowData[reader.GetValue<int>("WindowID")];
+                        windowEntry.Value.ProcessingTime = new TimeSpan(0, 0, reader.GetValue<int>("AvgProcessingTime"));
+                        windowEntry.Value.IdleProcessingTime = new TimeSpan(0, 0, reader.GetValue<int>("SummaryIdleTime"));
+                        windowEntry.Value.TicketCompleted = reader.GetValue<int>("Completed");
                     }
 
                     //Фактическое время простоя
                     reader.NextResult();
                     while (reader.Read())
                     {
-                        KeyValuePair<int, Window> windowGroup = windowData[reader.GetValue<int>("WindowID")];
-                        windowGroup.Value.FactIdlTime = reader.GetValue<int>("FactIdleTime");
+                        KeyValuePair<int, Window> windowEntry = windowData[reader.GetValue<int>("WindowID")];
+                        windowEntry.Value.FactIdlTime = reader.GetValue<int>("FactIdleTime");
                     }
                 }
 
@@ -136,11 +136,11 @@ namespace Ralbedor.Kernel.Statistics.Controller
                 {
                     while (reader.Read())
                     {
-                        int bufReportSession = reader.GetValue<int>("SessionRangeID");
-                        if (bufReportSession == (int)reportSession)
+                        int sessionRangeID = reader.GetValue<int>("SessionRangeID");
+                        if (sessionRangeID == (int)reportSession)
                         {
-                            KeyValuePair<int, Window> windowGroup = windowData[reader.GetValue<int>("WindowID")];
-                            windowGroup.Value.WorkedTime = new TimeSpan(0, 0, 0, reader.GetValue<int>("WorkTime"));
+                            KeyValuePair<int, Window> windowEntry = windowData[reader.GetValue<int>("WindowID")];
+                            windowEntry.Value.WorkedTime = new TimeSpan(0, 0, 0, reader.GetValue<int>("WorkTime"));
                         }
                     }
                 }

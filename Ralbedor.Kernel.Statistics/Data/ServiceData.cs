@@ -5,12 +5,12 @@ namespace Ralbedor.Kernel.Statistics.Data
 
     internal class ServiceData
     {
-        internal IDataReader GetSessionReport(IStoreConnection connection, System.DateTime startDate, System.DateTime endData, int? sessionRangeID)
+        internal IDataReader GetSessionReport(IStoreConnection connection, System.DateTime startDate, System.DateTime endDate, int? sessionRangeID)
         {
             using (var cmd = connection.NextCommand("stat.ServiceData_GetSessionReport"))
             {
                 cmd.AddParameter("@StartDate", SqlDbType.DateTime, startDate);
-                cmd.AddParameter("@EndDate", SqlDbType.DateTime, endData);
+                cmd.AddParameter("@EndDate", SqlDbType.DateTime, endDate);
                 cmd.AddParameter("@SessionRangeID", SqlDbType.Int, sessionRangeID);
 
                 return cmd.ExecuteReader();

@@ -5,12 +5,12 @@ namespace Ralbedor.Kernel.Statistics.Data
 
     internal class TicketStallData
     {
-        internal IDataReader GetSummaryReport(IStoreConnection connection, System.DateTime startDate, System.DateTime endData)
+        internal IDataReader GetSummaryReport(IStoreConnection connection, System.DateTime startDate, System.DateTime endDate)
         {
             using (var cmd = connection.NextCommand("stat.TicketStallData_GetSummaryReport"))
             {
                 cmd.AddParameter("@StartDate", SqlDbType.DateTime, startDate);
-                cmd.AddParameter("@EndDate", SqlDbType.DateTime, endData);
+                cmd.AddParameter("@EndDate", SqlDbType.DateTime, endDate);
 
                 return cmd.ExecuteReader();
             }
