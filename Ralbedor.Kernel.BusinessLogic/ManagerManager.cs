@@ -58,10 +58,10 @@ namespace Ralbedor.Kernel.BusinessLogic
             {
                 connection.BeginTransaction();
                 int userID = userController.GetUserID(connection, login);
-                Guid? groupID;
-                string groupCode;
-                int? neighboringWindowID;
-                var ticket = wndController.GetCurrentActiveTicket(connection, windowID, out groupID, out groupCode, out neighboringWindowID);
+                Guid? monitorSystemID;
+                string ip;
+                int? port;
+                var ticket = wndController.GetCurrentActiveTicket(connection, windowID, out monitorSystemID, out ip, out port);
                 if (ticket != null)
                     _controller.ExecuteAction(connection, userID, ticket.TicketID, Model.TicketAction.SessionRefuse);
                 connection.CommitTransaction();

@@ -31,13 +31,13 @@ namespace Ralbedor.Kernel.BusinessLogic
             var catalog = new DirectoryCatalog(AppDomain.CurrentDomain.RelativeSearchPath ?? AppDomain.CurrentDomain.BaseDirectory, "Ralbedor.*");
             var container = new CompositionContainer(catalog);
 
-            var ss = container.GetExportedValues<IWindowMonitorController>();
+            var monitors = container.GetExportedValues<IWindowMonitorController>();
 
             _windowMonitors = new Dictionary<Guid, IWindowMonitorController>();
             _speakingManager = new SpeakingMonitorManager();
-            foreach (IWindowMonitorController s in ss)
+            foreach (IWindowMonitorController monitor in monitors)
             {
-                _windowMonitors.Add(s.SystemID, s);
+                _windowMonitors.Add(monitor.SystemID, monitor);
             }
         }
 
