@@ -130,7 +130,7 @@ namespace Ralbedor.Kernel.BusinessLogic.Controller
             0b_0000_0000,
             0b_0000_0000
             };
-            _emptyPacket = new byte[128];
+            _emptyPacket = new byte[DATA_SIZE];
         }
         #region Реализация interface IWindowMonitorController
 
@@ -243,7 +243,7 @@ namespace Ralbedor.Kernel.BusinessLogic.Controller
             int crc = 0;
             for (int i = 0; i < DATA_SIZE; i++)
             {
-                crc += (int)data[i];
+                crc += data[i];
             }
             return (byte)(crc % 256);
         }
