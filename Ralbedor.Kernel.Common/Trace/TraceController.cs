@@ -11,7 +11,7 @@ namespace Ralbedor.Kernel.Common.Trace
     {
         public const string OPERATOR_CATEGORY = "Operator";
 
-        private object _sunc = new object();
+        private object _sync = new object();
         private ConcurrentDictionary<string, int> _categories;
         private ConcurrentDictionary<string, int> _methods;
         private int _sourceID;
@@ -37,11 +37,11 @@ namespace Ralbedor.Kernel.Common.Trace
             _categories = new ConcurrentDictionary<string, int>();
             _methods = new ConcurrentDictionary<string, int>();
 
-            string[] dataString = data.Split(new char[] { ';' });
+            string[] pairs = data.Split(new char[] { ';' });
 
-            foreach (var d in dataString)
+            foreach (var pair in pairs)
             {
-                var nameValuePair = d.Split(new char[] { '=' });
+                var nameValuePair = pair.Split(new char[] { '=' });
 
                 if (nameValuePair[0] == "connectionString")
                 {
@@ -164,7 +164,7 @@ namespace Ralbedor.Kernel.Common.Trace
             int id = 0;
             if (!_methods.TryGetValue(methodName, out id))
             {
-                lock (_sunc)
+                lock (_sync)
                 {
                     if (!_methods.TryGetValue(methodName, out id))
                     {
@@ -205,7 +205,7 @@ namespace Ralbedor.Kernel.Common.Trace
             int id = 0;
             if (!_categories.TryGetValue(category, out id))
             {
-                lock (_sunc)
+                lock (_sync)
                 {
                     if (!_categories.TryGetValue(category, out id))
                     {
