@@ -24,33 +24,33 @@ namespace Ralbedor.Kernel.Security
 
         public static void OnAuthenticateRequest()
         {
-            var Context = HttpContext.Current;
+            var context = HttpContext.Current;
             _currentPrincipal = null;
             FormsAuthenticationTicket ticket = GetFormsAuthenticationTicket();
             if (null == ticket)
                 return;
 
-            User u = new UserController().LoadByLogin(new StoreConnectionType((string)null), ticket.Name);
-            if (!u.IsActive)
+            User user = new UserController().LoadByLogin(new StoreConnectionType(null), ticket.Name);
+            if (!user.IsActive)
             {
                 ClearAuthCookie();
-                Context.User = new GenericPrincipal(new GenericIdentity(string.Empty), new string[0]);
+                context.User = new GenericPrincipal(new GenericIdentity(string.Empty), new string[0]);
                 return;
             }
 
             var permissions = new List<string>();
-            var modulecontrol = new ModuleController();
-            foreach (var role in u.Roles)
+            var moduleController = new ModuleController();
+            foreach (var role in user.Roles)
             {
-                var module = modulecontrol.Load(new StoreConnectionType((string)null), role.ModuleId);
+                var module = moduleController.Load(new StoreConnectionType(null), role.ModuleId);
                 if (module != null)
                     permissions.AddRange(module.Actions.Where(item => item.Roles.Any(actionRole => actionRole.Id == role.Id))
                         .Select(action => new {action, securityItem = module.SecurityItems.Find(item => item.Id == action.SecurityItemId)})
                         .Select(i => i.securityItem.Code + ":" + i.action.Code));
             }
-            var principal = new RalbedorPrincipal(u.Login, u.FirstName, u.LastName, u.MiddleName, u.Roles.Select(item => item.Code).ToList(), permissions);
+            var principal = new RalbedorPrincipal(user.Login, user.FirstName, user.LastName, user.MiddleName, user.Roles.Select(item => item.Code).ToList(), permissions);
 
-            Context.User = principal;
+            context.User = principal;
             Thread.CurrentPrincipal = principal;
             _currentPrincipal = principal;
 
@@ -149,8 +149,8 @@ namespace Ralbedor.Kernel.Security
             if(index<0) index = builder.Query.IndexOf("&returnurl=", StringComparison.InvariantCultureIgnoreCase);
             if (index >= 0)
             {
-                int index2 = builder.Query.IndexOf("&", index + 1,StringComparison.InvariantCultureIgnoreCase);
-                builder.Query = builder.Query.Substring(1, index + 10) + HttpUtility.UrlEncode(requestUrl) + (index2 >= 0 ? builder.Query.Substring(index2) : string.Empty);
+                int nextParameterIndex = builder.Query.IndexOf("&", index + 1,StringComparison.InvariantCultureIgnoreCase);
+                builder.Query = builder.Query.Substring(1, index + 10) + HttpUtility.UrlEncode(requestUrl) + (nextParameterIndex >= 0 ? builder.Query.Substring(nextParameterIndex) : string.Empty);
             }
             else builder.Query = (string.IsNullOrEmpty(builder.Query)? string.Empty: builder.Query.Substring(1)+"&") + "ReturnUrl=" + HttpUtility.UrlEncode(requestUrl);
             builder.Query = builder.Query.Substring(1) + "&codeName=" + FormsAuthentication.FormsCookieName;
@@ -190,21 +190,20 @@ namespace Ralbedor.Kernel.Security
 
         public static bool CheckPermissions(HttpContextBase httpContext, IEnumerable<string> expectedPermissions)
         {
-            User u = new UserController().LoadByLogin(new StoreConnectionType((string)null), httpContext.User.Identity.Name);
+            User user = new UserController().LoadByLogin(new StoreConnectionType(null), httpContext.User.Identity.Name);
             var permissions = new List<string>();
 
-            var modulecontrol = new ModuleController();
-            foreach (var role in u.Roles)
+            var moduleController = new ModuleController();
+            foreach (var role in user.Roles)
             {
-                var module = modulecontrol.Load(new StoreConnectionType((string)null), role.ModuleId);
+                var module = moduleController.Load(new StoreConnectionType(null), role.ModuleId);
                 if (module != null)
                     permissions.AddRange(module.Actions.Where(item => item.Roles.Any(actionRole => actionRole.Id == role.Id))
                     .Select(action => new { action, securityItem = module.SecurityItems.Find(item => item.Id == action.SecurityItemId) })
                     .Select(i => i.securityItem.Code + ":" + i.action.Code));
             }
         
-            var result = expectedPermissions.Any(permission => permissions.Any(item => item == permission));
-            return result;
+            return expectedPermissions.Any(permission => permissions.Any(item => item == permission));
         }
     }
 }

@@ -162,12 +162,12 @@ namespace Ralbedor.Kernel.Security.Controller
                     //Роли
                     //удаление
                     RoleData roleData = new RoleData();
-                    Module oldModule1 = Load(connection, module.Id);
-                    for (int i = oldModule1.Roles.Count - 1; i >= 0; --i)
+                    Module storedModule = Load(connection, module.Id);
+                    for (int i = storedModule.Roles.Count - 1; i >= 0; --i)
                     {
-                        if (!module.Roles.Exists(item => item.Id == oldModule1.Roles[i].Id))
+                        if (!module.Roles.Exists(item => item.Id == storedModule.Roles[i].Id))
                         {
-                            roleData.Delete(connection,oldModule1.Roles[i].Id);
+                            roleData.Delete(connection,storedModule.Roles[i].Id);
                         }
                     }
                     //добавление
@@ -180,11 +180,11 @@ namespace Ralbedor.Kernel.Security.Controller
                     //категории безопасности
                     //удаление
                     SecurityItemData securityItemData = new SecurityItemData();
-                    for (int i = oldModule1.SecurityItems.Count - 1; i >= 0; --i)
+                    for (int i = storedModule.SecurityItems.Count - 1; i >= 0; --i)
                     {
-                        if (!module.SecurityItems.Exists(item => item.Id == oldModule1.SecurityItems[i].Id))
+                        if (!module.SecurityItems.Exists(item => item.Id == storedModule.SecurityItems[i].Id))
                         {
-                            securityItemData.Delete(connection,oldModule1.SecurityItems[i].Id);
+                            securityItemData.Delete(connection,storedModule.SecurityItems[i].Id);
                         }
                     }
                     //добавление
@@ -197,11 +197,11 @@ namespace Ralbedor.Kernel.Security.Controller
                     //Действия
                     //удаление
                     ActionData actionData = new ActionData();
-                    for (int i = oldModule1.Actions.Count - 1; i >= 0; --i)
+                    for (int i = storedModule.Actions.Count - 1; i >= 0; --i)
                     {
-                        if (!module.Actions.Exists(item => item.Id == oldModule1.Actions[i].Id))
+                        if (!module.Actions.Exists(item => item.Id == storedModule.Actions[i].Id))
                         {
-                            actionData.Delete(connection,oldModule1.Actions[i].Id);
+                            actionData.Delete(connection,storedModule.Actions[i].Id);
                         }
                     }
                     //добавление
