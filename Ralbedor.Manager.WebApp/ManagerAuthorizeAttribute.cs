@@ -13,8 +13,8 @@ namespace Ralbedor.Manager.WebApp
                 return false;
             httpContext.User = new StubPrincipal();
 
-            var user = new UserController();
-            user.UpdateRegistration(new StoreConnectionType((string)null), "manager", R.StubEmployeeName);
+            var userController = new UserController();
+            userController.UpdateRegistration(new StoreConnectionType(null), "manager", R.StubEmployeeName);
             return true;
         }
     }

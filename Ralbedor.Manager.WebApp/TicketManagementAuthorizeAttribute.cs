@@ -17,7 +17,7 @@ namespace Ralbedor.Manager.WebApp
             {
                 ICasPrincipal principal = (authProvider == AuthenticationProvider.Stub) ? new StubPrincipal() : DotNetCasClient.CasAuthentication.CurrentPrincipal;
                 if (base.AuthorizeCore(httpContext))
-                    return principal.Assertion.Attributes[R.CLAIM_Permissions].Any(v => v == R.PERMISSION_TicketManagement);
+                    return principal.Assertion.Attributes[R.CLAIM_Permissions].Any(permission => permission == R.PERMISSION_TicketManagement);
                 else
                     return false;
             }

@@ -60,17 +60,17 @@ namespace Ralbedor.Manager.WebApp.Code
             int hours = 0, minutes = 0, seconds = 0;
             if (timespanString != null)
             {
-                var strArray = timespanString.Split(':');
-                if (strArray.Length == 2)
+                var parts = timespanString.Split(':');
+                if (parts.Length == 2)
                 {
-                    int.TryParse(strArray[0], out minutes);
-                    int.TryParse(strArray[1], out seconds);
+                    int.TryParse(parts[0], out minutes);
+                    int.TryParse(parts[1], out seconds);
                 }
-                else if (strArray.Length == 3)
+                else if (parts.Length == 3)
                 {
-                    int.TryParse(strArray[0], out hours);
-                    int.TryParse(strArray[1], out minutes);
-                    int.TryParse(strArray[2], out seconds);
+                    int.TryParse(parts[0], out hours);
+                    int.TryParse(parts[1], out minutes);
+                    int.TryParse(parts[2], out seconds);
                 }
             }
 

@@ -33,7 +33,7 @@ namespace Ralbedor.Manager.WebApp.Controllers
         [HttpPost]
         public ActionResult Login(User user, string returnUrl)
         {
-            CheckUserResult result = new UserController().CheckUser(new StoreConnectionType((string)null), user);
+            CheckUserResult result = new UserController().CheckUser(new StoreConnectionType(null), user);
             if (result == CheckUserResult.Fail || result == CheckUserResult.UserDeactivated)
             {
                 ViewBag.ReturnUrl = returnUrl;

@@ -49,18 +49,18 @@ namespace Ralbedor.Manager.WebApp.Controllers
             {
                 RalbedorPrincipal currentPrincipal = RalbedorAuthenticationModule.CurrentPrincipal;
                 ViewBag.Name = currentPrincipal.LastName + " " + currentPrincipal.FirstName + " " + currentPrincipal.MiddleName;
-                ViewBag.CanManageTickets = currentPrincipal.Permissions.Any(vx => vx == R.PERMISSION_TicketManagement);
-                ViewBag.CanManageReports = currentPrincipal.Permissions.Any(vx => vx == R.PERMISSION_ReportManagement);
-                ViewBag.CanManageWindows = currentPrincipal.Permissions.Any(vx => vx == R.PERMISSION_DeactivateWindow);
+                ViewBag.CanManageTickets = currentPrincipal.Permissions.Any(permission => permission == R.PERMISSION_TicketManagement);
+                ViewBag.CanManageReports = currentPrincipal.Permissions.Any(permission => permission == R.PERMISSION_ReportManagement);
+                ViewBag.CanManageWindows = currentPrincipal.Permissions.Any(permission => permission == R.PERMISSION_DeactivateWindow);
             }
             else
             {
-                ICasPrincipal currentPrincipal = authenticationProvider == AuthenticationProvider.Stub ? (ICasPrincipal)new StubPrincipal()
+                ICasPrincipal currentPrincipal = authenticationProvider == AuthenticationProvider.Stub ? new StubPrincipal()
                                                                                                        : CasAuthentication.CurrentPrincipal;
-                ViewBag.Name = (string) currentPrincipal.Assertion.Attributes[R.CLAIM_EmployeeDisplayName].FirstOrDefault();
-                ViewBag.CanManageTickets = currentPrincipal.Assertion.Attributes[R.CLAIM_Permissions].Any(vx => vx == R.PERMISSION_TicketManagement);
-                ViewBag.CanManageReports = currentPrincipal.Assertion.Attributes[R.CLAIM_Permissions].Any(vx => vx == R.PERMISSION_ReportManagement);
-                ViewBag.CanManageWindows = currentPrincipal.Assertion.Attributes[R.CLAIM_Permissions].Any(vx => vx == R.PERMISSION_DeactivateWindow);
+                ViewBag.Name = currentPrincipal.Assertion.Attributes[R.CLAIM_EmployeeDisplayName].FirstOrDefault();
+                ViewBag.CanManageTickets = currentPrincipal.Assertion.Attributes[R.CLAIM_Permissions].Any(permission => permission == R.PERMISSION_TicketManagement);
+                ViewBag.CanManageReports = currentPrincipal.Assertion.Attributes[R.CLAIM_Permissions].Any(permission => permission == R.PERMISSION_ReportManagement);
+                ViewBag.CanManageWindows = currentPrincipal.Assertion.Attributes[R.CLAIM_Permissions].Any(permission => permission == R.PERMISSION_DeactivateWindow);
             }
 
             base.OnActionExecuted(filterContext);
@@ -98,12 +98,12 @@ namespace Ralbedor.Manager.WebApp.Controllers
                 reportData.ReportItems = new Models.ServicesReport.Service[0];
             }
 
-            for (int a = 0; a < sessionReport.Sessions.Count; a++)
+            for (int sessionIndex = 0; sessionIndex < sessionReport.Sessions.Count; sessionIndex++)
             {
-                for (int b = 0; b < sessionReport.Sessions[a].ServiceWindowGroups.Count; b++)
+                for (int serviceIndex = 0; serviceIndex < sessionReport.Sessions[sessionIndex].ServiceWindowGroups.Count; serviceIndex++)
                 {
-                    ServiceWindowGroup sourceElement = sessionReport.Sessions[a].ServiceWindowGroups[b];
-                    Models.ServicesReport.Metrics targetElement = reportData.ReportItems[b].SessionMetrics[a];
+                    ServiceWindowGroup sourceElement = sessionReport.Sessions[sessionIndex].ServiceWindowGroups[serviceIndex];
+                    Models.ServicesReport.Metrics targetElement = reportData.ReportItems[serviceIndex].SessionMetrics[sessionIndex];
 
                     targetElement.CreatedCounter = sourceElement.Created;
                     targetElement.CompletedCounter = sourceElement.Completed;

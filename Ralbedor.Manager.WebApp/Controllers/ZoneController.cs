@@ -99,35 +99,35 @@ namespace Ralbedor.Manager.WebApp.Controllers
 					ViewBag.Name = principal.Identity.Name;
 				}
 
-				ViewBag.CanManageTickets = (from vx in principal.Permissions
-											where vx == R.PERMISSION_TicketManagement
-											select vx).Any();
+				ViewBag.CanManageTickets = (from permission in principal.Permissions
+											where permission == R.PERMISSION_TicketManagement
+											select permission).Any();
 
-				ViewBag.CanManageReports = (from vx in principal.Permissions
-											where vx == R.PERMISSION_ReportManagement
-											select vx).Any();
+				ViewBag.CanManageReports = (from permission in principal.Permissions
+											where permission == R.PERMISSION_ReportManagement
+											select permission).Any();
 
-				ViewBag.CanManageWindows = (from vx in principal.Permissions
-											where vx == R.PERMISSION_DeactivateWindow
-											select vx).Any();
+				ViewBag.CanManageWindows = (from permission in principal.Permissions
+											where permission == R.PERMISSION_DeactivateWindow
+											select permission).Any();
 			}
 			else
 			{
-				var m_principal = (authProvider == AuthenticationProvider.Stub ? new StubPrincipal() : CasAuthentication.CurrentPrincipal);
+				var casPrincipal = (authProvider == AuthenticationProvider.Stub ? new StubPrincipal() : CasAuthentication.CurrentPrincipal);
 
-				ViewBag.Name = m_principal.Assertion.Attributes[R.CLAIM_EmployeeDisplayName].FirstOrDefault();
+				ViewBag.Name = casPrincipal.Assertion.Attributes[R.CLAIM_EmployeeDisplayName].FirstOrDefault();
 
-				ViewBag.CanManageTickets = (from vx in m_principal.Assertion.Attributes[R.CLAIM_Permissions]
-											where vx == R.PERMISSION_TicketManagement
-											select vx).Any();
+				ViewBag.CanManageTickets = (from permission in casPrincipal.Assertion.Attributes[R.CLAIM_Permissions]
+											where permission == R.PERMISSION_TicketManagement
+											select permission).Any();
 
-				ViewBag.CanManageReports = (from vx in m_principal.Assertion.Attributes[R.CLAIM_Permissions]
-											where vx == R.PERMISSION_ReportManagement
-											select vx).Any();
+				ViewBag.CanManageReports = (from permission in casPrincipal.Assertion.Attributes[R.CLAIM_Permissions]
+											where permission == R.PERMISSION_ReportManagement
+											select permission).Any();
 
-				ViewBag.CanManageWindows = (from vx in m_principal.Assertion.Attributes[R.CLAIM_Permissions]
-											where vx == R.PERMISSION_DeactivateWindow
-											select vx).Any();
+				ViewBag.CanManageWindows = (from permission in casPrincipal.Assertion.Attributes[R.CLAIM_Permissions]
+											where permission == R.PERMISSION_DeactivateWindow
+											select permission).Any();
 			}
 		}
 
@@ -296,12 +296,12 @@ namespace Ralbedor.Manager.WebApp.Controllers
 		{
 			if (Settings.AuthenticationProvider() == AuthenticationProvider.Ralbedor)
 			{
-				string ForbiddenUrl = ConfigTools.GetAppSetting("RalbedorUnauthorizeUrl");
-				if (!string.IsNullOrEmpty(ForbiddenUrl))
+				string forbiddenUrl = ConfigTools.GetAppSetting("RalbedorUnauthorizeUrl");
+				if (!string.IsNullOrEmpty(forbiddenUrl))
 				{
-					var Context = HttpContext.Request;
-					string postURL = (Context.HttpMethod == "GET" ? Context.Url.AbsoluteUri : Context.Headers["Referer"]);
-					return Redirect(RalbedorAuthenticationModule.AddReturnUrlAndCookieName(ForbiddenUrl, postURL));
+					var request = HttpContext.Request;
+					string requestUrl = (request.HttpMethod == "GET" ? request.Url.AbsoluteUri : request.Headers["Referer"]);
+					return Redirect(RalbedorAuthenticationModule.AddReturnUrlAndCookieName(forbiddenUrl, requestUrl));
 				}
 				return new HttpUnauthorizedResult();
 			}
