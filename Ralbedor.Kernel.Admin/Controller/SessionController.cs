@@ -8,7 +8,7 @@ namespace Ralbedor.Kernel.Admin.Controller
     using System.Data;
     
     /// <summary>
-    /// Контроллер для работы с талонами
+    /// Контроллер для работы с группами рабочих смен
     /// </summary>
     public class SessionController
     {
@@ -23,10 +23,10 @@ namespace Ralbedor.Kernel.Admin.Controller
         }
 
         /// <summary>
-        /// Получает список талонов для периода
+        /// Получает список групп рабочих смен
         /// </summary>
         /// <param name="connectionType">Объект доступа к хранилищу данных БД</param>
-        /// <returns>Список талонов для периода</returns>
+        /// <returns>Список групп рабочих смен</returns>
         public List<Session> GetList(IStoreConnectionType connectionType)
         {
             List<Session> list = new List<Session>();
