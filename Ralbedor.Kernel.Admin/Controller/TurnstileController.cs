@@ -127,23 +127,23 @@ namespace Ralbedor.Kernel.Admin.Controller
 		/// Удаление турникета
 		/// </summary>
 		/// <param name="connectionType"></param>
-		/// <param name="turnstileID">Идентификатор турникета</param>
+		/// <param name="uid">Идентификатор турникета</param>
 		/// <param name="login">Логин</param>
-        public void Delete(IStoreConnectionType connectionType, int turnstileID, string login)
+        public void Delete(IStoreConnectionType connectionType, int uid, string login)
         {
             //Для аудита
             string oldState = null;
             using (var connection = connectionType.CreateConnection())
             {
-                using (var reader = _data.Load(connection, turnstileID))
+                using (var reader = _data.Load(connection, uid))
                     if (reader.Read())
                     {
-                        var ticketStall = CreateEntity(reader);
-                        oldState = GetState(ticketStall);
+                        var turnstile = CreateEntity(reader);
+                        oldState = GetState(turnstile);
                     }
-                _data.Delete(connection, turnstileID);
+                _data.Delete(connection, uid);
                 //Аудит
-                _commonData.WriteLog(connection, "Turnstile", ActionType.Delete, turnstileID.ToString(), login, null, oldState);
+                _commonData.WriteLog(connection, "Turnstile", ActionType.Delete, uid.ToString(), login, null, oldState);
             }
         }
 
@@ -151,15 +151,15 @@ namespace Ralbedor.Kernel.Admin.Controller
 		/// Получение свойств указанного турникета
 		/// </summary>
 		/// <param name="connectionType">Строка подключения</param>
-        /// <param name="turnstileID"></param>
+        /// <param name="uid"></param>
         /// <returns>Возвращает свойства указанного турникета</returns>
-        public Turnstile Load(IStoreConnectionType connectionType, int turnstileID)
+        public Turnstile Load(IStoreConnectionType connectionType, int uid)
         {
             using (var connection = connectionType.CreateConnection())
-            using (var reader = _data.Load(connection, turnstileID))
+            using (var reader = _data.Load(connection, uid))
             {
                 if (!reader.Read())
-                    throw new Exception("Турникет с таким идентификатором не найден - " + turnstileID);
+                    throw new Exception("Турникет с таким идентификатором не найден - " + uid);
 
                 var turnstile = CreateEntity(reader);
                 turnstile.ShowInFailureList = reader.GetValue<bool>("ShowInFailure");

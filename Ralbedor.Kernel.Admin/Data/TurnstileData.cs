@@ -25,22 +25,22 @@ namespace Ralbedor.Kernel.Admin.Data
             }
         }
 
-        internal void Delete(IStoreConnection connection, int turnstileID)
+        internal void Delete(IStoreConnection connection, int uid)
         {
             using (IDbCommand cmd = connection.NextCommand("adm.TurnstileData_Delete"))
             {
-                cmd.AddParameter("@UID", SqlDbType.Int, turnstileID);
+                cmd.AddParameter("@UID", SqlDbType.Int, uid);
 
                 cmd.ExecuteNonQuery();
             }
         }
 
 
-        internal IDataReader Load(IStoreConnection connection, int turnstileID)
+        internal IDataReader Load(IStoreConnection connection, int uid)
         {
             using (IDbCommand cmd = connection.NextCommand("adm.TurnstileData_Load"))
             {
-                cmd.AddParameter("@UID", SqlDbType.Int, turnstileID);
+                cmd.AddParameter("@UID", SqlDbType.Int, uid);
 
                 return cmd.ExecuteReader();
             }
@@ -63,11 +63,11 @@ namespace Ralbedor.Kernel.Admin.Data
             }
         }
 
-        internal bool CheckID(IStoreConnection connection, string turnistleID, int uid)
+        internal bool CheckID(IStoreConnection connection, string turnstileID, int uid)
         {
             using (IDbCommand cmd = connection.NextCommand("adm.TurnstileData_CheckID"))
             {
-                cmd.AddParameter("@ID", SqlDbType.VarChar, turnistleID);
+                cmd.AddParameter("@ID", SqlDbType.VarChar, turnstileID);
                 cmd.AddParameter("@UID", SqlDbType.Int, uid);
 
                 return Convert.ToBoolean(cmd.ExecuteScalar());
