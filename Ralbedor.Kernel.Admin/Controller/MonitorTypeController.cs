@@ -95,8 +95,8 @@ namespace Ralbedor.Kernel.Admin.Controller
                 }
                 if (hasChanges)
                 {
-                    System.Web.Script.Serialization.JavaScriptSerializer s = new System.Web.Script.Serialization.JavaScriptSerializer();
-                    String jsonAttrs = s.Serialize(new
+                    System.Web.Script.Serialization.JavaScriptSerializer serializer = new System.Web.Script.Serialization.JavaScriptSerializer();
+                    String jsonAttrs = serializer.Serialize(new
                     {
                         MonitorTypeId = monitorTypeID,
                         PlaceID = placeID,

@@ -60,8 +60,8 @@ namespace Ralbedor.Kernel.Admin.Controller
                     if (reader.Read())
                     {
                         Place place = CreateEntity(reader);
-                        System.Web.Script.Serialization.JavaScriptSerializer s = new System.Web.Script.Serialization.JavaScriptSerializer();
-                        json = s.Serialize(place);
+                        System.Web.Script.Serialization.JavaScriptSerializer serializer = new System.Web.Script.Serialization.JavaScriptSerializer();
+                        json = serializer.Serialize(place);
                     }
                 }
                 _data.Delete(connection, id);
@@ -113,8 +113,8 @@ namespace Ralbedor.Kernel.Admin.Controller
                             if (reader.Read())
                             {
                                 Place old = CreateEntity(reader);
-                                System.Web.Script.Serialization.JavaScriptSerializer s = new System.Web.Script.Serialization.JavaScriptSerializer();
-                                json = s.Serialize(old);
+                                System.Web.Script.Serialization.JavaScriptSerializer serializer = new System.Web.Script.Serialization.JavaScriptSerializer();
+                                json = serializer.Serialize(old);
                             }
                         }
                     }
@@ -147,8 +147,8 @@ namespace Ralbedor.Kernel.Admin.Controller
                         if (reader.Read())
                         {
                             Place old = CreateEntity(reader);
-                            System.Web.Script.Serialization.JavaScriptSerializer s = new System.Web.Script.Serialization.JavaScriptSerializer();
-                            json = s.Serialize(old);
+                            System.Web.Script.Serialization.JavaScriptSerializer serializer = new System.Web.Script.Serialization.JavaScriptSerializer();
+                            json = serializer.Serialize(old);
                         }
                     }
                     _data.SaveChangedOrder(connection, (int)place.ID, place.Order);

@@ -116,8 +116,8 @@ namespace Ralbedor.Kernel.Admin.Controller
                 if (queue.ID != null)
                 {
                     old = Load(connection, (int)queue.ID);
-                    System.Web.Script.Serialization.JavaScriptSerializer s = new System.Web.Script.Serialization.JavaScriptSerializer();
-                    json = s.Serialize(old);
+                    System.Web.Script.Serialization.JavaScriptSerializer serializer = new System.Web.Script.Serialization.JavaScriptSerializer();
+                    json = serializer.Serialize(old);
                 }
                 Model.ActionType action = (queue.ID != null ? Model.ActionType.Update : Model.ActionType.Create);
                 switch (action)
@@ -148,8 +148,8 @@ namespace Ralbedor.Kernel.Admin.Controller
             {
                 connection.BeginTransaction();
                 Queue queue = Load(connection, id);
-                System.Web.Script.Serialization.JavaScriptSerializer s = new System.Web.Script.Serialization.JavaScriptSerializer();
-                String json = s.Serialize(queue);
+                System.Web.Script.Serialization.JavaScriptSerializer serializer = new System.Web.Script.Serialization.JavaScriptSerializer();
+                String json = serializer.Serialize(queue);
                 _data.DropSequence(connection, queue.QueueName);
                 _data.Delete(connection, id);
                 _commonData.WriteLog(connection, "Queue", ActionType.Delete, id.ToString(), login, null, json);

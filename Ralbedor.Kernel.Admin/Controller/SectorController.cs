@@ -58,16 +58,16 @@ namespace Ralbedor.Kernel.Admin.Controller
         /// <returns>Список секторов по месту</returns>
         public List<Sector> GetPlaceSectors(IStoreConnectionType connectionType, int placeID)
         {
-            List<Sector> getPlaceSectors = new List<Sector>();
+            List<Sector> sectors = new List<Sector>();
             using (IStoreConnection connection = connectionType.CreateConnection())
             using (IDataReader reader = _data.GetPlaceSectors(connection, placeID))
             {
                 while (reader.Read())
                 {
-                    getPlaceSectors.Add(CreateSector(reader));
+                    sectors.Add(CreateSector(reader));
                 }
             }
-            return getPlaceSectors;
+            return sectors;
         }
 
         /// <summary>
@@ -112,15 +112,15 @@ namespace Ralbedor.Kernel.Admin.Controller
                     if (action == ActionType.Update)
                     {
                         Sector oldEntity = Load(connection, (int)sector.ID);
-                        System.Web.Script.Serialization.JavaScriptSerializer s = new System.Web.Script.Serialization.JavaScriptSerializer();
-                        old = s.Serialize(oldEntity);
+                        System.Web.Script.Serialization.JavaScriptSerializer serializer = new System.Web.Script.Serialization.JavaScriptSerializer();
+                        old = serializer.Serialize(oldEntity);
                     }
                     sector.ID = _data.Save(connection, sector);
                     Boolean hasChanges = true;
                     if (action == ActionType.Update)
                     {
-                        System.Web.Script.Serialization.JavaScriptSerializer s = new System.Web.Script.Serialization.JavaScriptSerializer();
-                        String newValue = s.Serialize(sector);
+                        System.Web.Script.Serialization.JavaScriptSerializer serializer = new System.Web.Script.Serialization.JavaScriptSerializer();
+                        String newValue = serializer.Serialize(sector);
                         if (newValue == old)
                         {
                             hasChanges = false;

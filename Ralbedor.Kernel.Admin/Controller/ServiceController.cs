@@ -33,16 +33,16 @@ namespace Ralbedor.Kernel.Admin.Controller
         /// <returns>Информация об услугах</returns>
         public List<Service> GetList(IStoreConnectionType connectionType)
         {
-            List<Service> getList = new List<Service>();
+            List<Service> services = new List<Service>();
             using (IStoreConnection connection = connectionType.CreateConnection())
             using (IDataReader reader = _data.GetList(connection))
             {
                 while (reader.Read())
                 {
-                    getList.Add(CreateService(reader));
+                    services.Add(CreateService(reader));
                 }
             }
-            return getList;
+            return services;
         }
 
         /// <summary>
@@ -101,8 +101,8 @@ namespace Ralbedor.Kernel.Admin.Controller
                     if (service.ID > 0)
                     {
                         Service oldEntity = Load(connection, service.ID);
-                        System.Web.Script.Serialization.JavaScriptSerializer s = new System.Web.Script.Serialization.JavaScriptSerializer();
-                        old = s.Serialize(oldEntity);
+                        System.Web.Script.Serialization.JavaScriptSerializer serializer = new System.Web.Script.Serialization.JavaScriptSerializer();
+                        old = serializer.Serialize(oldEntity);
                     }
                     service.ID = _data.Save(connection, service);
                     foreach (ServiceRouteItem item in service.Route ?? new List<ServiceRouteItem>())
@@ -130,18 +130,18 @@ namespace Ralbedor.Kernel.Admin.Controller
         {
             using (IStoreConnection connection = connectionType.CreateConnection())
             {
-                List<ServiceRouteType> getRouteTypes = new List<ServiceRouteType>();
+                List<ServiceRouteType> routeTypes = new List<ServiceRouteType>();
                 using (IDataReader reader = _data.GetRouteTypes(connection, id))
                 {
                     while (reader.Read())
                     {
-                        getRouteTypes.Add(new ServiceRouteType
+                        routeTypes.Add(new ServiceRouteType
                         {
                             Id = reader.GetValue<Int32>("ID"),
                             Name = reader.GetValue<String>("Name")
                         });
                     }
-                    return getRouteTypes;
+                    return routeTypes;
                 }
             }
         }

@@ -178,12 +178,12 @@ namespace Ralbedor.Kernel.Admin.Controller
                 {
                     while (reader.Read())
                     {
-                        var ticketStallType = new TicketStallView
+                        var ticketStallView = new TicketStallView
                         {
                             ID = reader.GetValue<int>("ID"),
                             Name = reader.GetValue<string>("Name")
                         };
-                        result.Add(ticketStallType);
+                        result.Add(ticketStallView);
                     }
                 }
             }
