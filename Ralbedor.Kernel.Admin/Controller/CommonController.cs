@@ -97,12 +97,11 @@ namespace Ralbedor.Kernel.Admin.Controller
                 using (IDataReader reader = _data.CheckEntitiesPresence(connection))
                 {
                     reader.Read();
-                    CheckEntitiesPresenceResult data = new CheckEntitiesPresenceResult()
+                    return new CheckEntitiesPresenceResult()
                     {
                         TurnstileExist = reader.GetValue<bool>("TurnstileExist"),
                         InfomatExist = reader.GetValue<bool>("InfomatExist")
                     };
-                    return data;
                 }
             }
         }

@@ -215,7 +215,7 @@ namespace Ralbedor.Kernel.Admin.Controller
 
         private static Monitor CreateMonitor(IDataReader reader)
         {
-            var monitor = new Monitor()
+            return new Monitor()
             {
                 ID = reader.GetValue<string>("ID"),
                 UID = reader.GetValue<int>("UID"),
@@ -232,8 +232,6 @@ namespace Ralbedor.Kernel.Admin.Controller
                 WindowNumber = reader.GetValue<int?>("WindowNumber"),
                 ShowInFailureList = reader.GetValue<bool>("ShowInFailure")
             };
-
-            return monitor;
         }
 
         public static string GetState(Monitor monitor)
