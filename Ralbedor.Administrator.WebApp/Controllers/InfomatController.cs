@@ -29,7 +29,7 @@ namespace Ralbedor.Administrator.WebApp.Controllers
                 {
                     return Kernel.Security.RalbedorAuthenticationModule.CurrentPrincipal.Identity.Name;
                 }
-                var user = Settings.AuthenticationProvider() == Kernel.Security.Implementation.AuthenticationProvider.Stub ? (DotNetCasClient.Security.ICasPrincipal)new StubPrincipal() : DotNetCasClient.CasAuthentication.CurrentPrincipal;
+                var user = Settings.AuthenticationProvider() == Kernel.Security.Implementation.AuthenticationProvider.Stub ? new StubPrincipal() : DotNetCasClient.CasAuthentication.CurrentPrincipal;
                 return user != null ? user.Assertion.PrincipalName : null;
             }
         }
@@ -92,9 +92,7 @@ namespace Ralbedor.Administrator.WebApp.Controllers
                 try
                 {
                     infomat = _controller.Load(new StoreConnectionType(), id.Value);
-                    var oldState = Kernel.Admin.Controller.InfomatController.GetState(infomat);
-
-                    infomat.OldState = oldState;
+                    infomat.OldState = Kernel.Admin.Controller.InfomatController.GetState(infomat);
                 }
                 catch (Exception ex)
                 {

@@ -30,7 +30,7 @@ namespace Ralbedor.Administrator.WebApp.Controllers
                 {
                     return Kernel.Security.RalbedorAuthenticationModule.CurrentPrincipal.Identity.Name;
                 }
-                var user = Settings.AuthenticationProvider() == Kernel.Security.Implementation.AuthenticationProvider.Stub ? (DotNetCasClient.Security.ICasPrincipal)new StubPrincipal() : DotNetCasClient.CasAuthentication.CurrentPrincipal;
+                var user = Settings.AuthenticationProvider() == Kernel.Security.Implementation.AuthenticationProvider.Stub ? new StubPrincipal() : DotNetCasClient.CasAuthentication.CurrentPrincipal;
                 return user != null ? user.Assertion.PrincipalName : null;
             }
         }
@@ -55,13 +55,13 @@ namespace Ralbedor.Administrator.WebApp.Controllers
         /// <param name="id">Идентификатор группы инфоматов</param>
         public ActionResult Edit(int? id)
         {
-            InfomatGroup infomat = null;
+            InfomatGroup infomatGroup = null;
             if (id.HasValue)
             {
                 try
                 {
-                    infomat = _controller.Load(new StoreConnectionType(), id.Value);
-                    infomat.OldState = new JavaScriptSerializer().Serialize(infomat);
+                    infomatGroup = _controller.Load(new StoreConnectionType(), id.Value);
+                    infomatGroup.OldState = new JavaScriptSerializer().Serialize(infomatGroup);
                 }
                 catch (Exception ex)
                 {
@@ -70,11 +70,11 @@ namespace Ralbedor.Administrator.WebApp.Controllers
             }
             else
             {
-                infomat = new InfomatGroup();
+                infomatGroup = new InfomatGroup();
             }
 
             ViewBag.Places = _placeController.GetList(new StoreConnectionType());
-            return View(infomat);
+            return View(infomatGroup);
         }
 
         /// <summary>

@@ -45,7 +45,7 @@ namespace Ralbedor.Administrator.WebApp.Controllers
             {
                 if (Settings.AuthenticationProvider() == AuthenticationProvider.Ralbedor) return RalbedorAuthenticationModule.CurrentPrincipal.Identity.Name;
 
-                var user = Settings.AuthenticationProvider() == AuthenticationProvider.Stub ? (ICasPrincipal)new StubPrincipal() : CasAuthentication.CurrentPrincipal;
+                var user = Settings.AuthenticationProvider() == AuthenticationProvider.Stub ? new StubPrincipal() : CasAuthentication.CurrentPrincipal;
                 return (user != null) ? user.Assertion.PrincipalName : null;
             }
         }
@@ -147,8 +147,8 @@ namespace Ralbedor.Administrator.WebApp.Controllers
             try
             {
                 var monitor = _controller.Load(new StoreConnectionType(),uid);
-                var xml = Kernel.Admin.Controller.MonitorController.GetState(monitor);
-                return new JsonResult { Data = xml, JsonRequestBehavior = JsonRequestBehavior.AllowGet };
+                var state = Kernel.Admin.Controller.MonitorController.GetState(monitor);
+                return new JsonResult { Data = state, JsonRequestBehavior = JsonRequestBehavior.AllowGet };
             }
             catch (Exception ex)
             {

@@ -72,16 +72,16 @@ namespace Ralbedor.Administrator.WebApp.Controllers
                 appServer += "/";
             ViewBag.TicketStallPath = appServer + "Kiosk/Kiosk/";
 
-            List<TicketStall> tslist = null;
+            List<TicketStall> ticketStalls = null;
             try
             {
-                tslist = _controller.GetList(new StoreConnectionType(), id);
+                ticketStalls = _controller.GetList(new StoreConnectionType(), id);
             }
             catch (Exception ex)
             {
                 ViewBag.ErrorMessage = ex.Message;
             }
-            return View(tslist);
+            return View(ticketStalls);
         }
 
         /// <summary>

@@ -81,14 +81,14 @@ namespace Ralbedor.Administrator.WebApp.Controllers
 
         public ActionResult Edit(int? uid, int groupId)
         {
-            Turnstile originalRoute = null;
+            Turnstile turnstile = null;
 
             if (uid != null)
             {
                 try
                 {
-                    originalRoute = _controller.Load(new StoreConnectionType(null), uid.Value);
-                    originalRoute.OldState = Ralbedor.Kernel.Admin.Controller.TurnstileController.GetState(originalRoute);
+                    turnstile = _controller.Load(new StoreConnectionType(null), uid.Value);
+                    turnstile.OldState = Ralbedor.Kernel.Admin.Controller.TurnstileController.GetState(turnstile);
                 }
                 catch (Exception ex)
                 {
@@ -97,11 +97,11 @@ namespace Ralbedor.Administrator.WebApp.Controllers
             }
             else
             {
-                originalRoute = new Turnstile { TurnstileGroupID = groupId };
+                turnstile = new Turnstile { TurnstileGroupID = groupId };
             }
             ViewBag.TurnstileGroups = _turnstileGroupController.GetList(new StoreConnectionType(null));
 
-            return View(originalRoute);
+            return View(turnstile);
         }
 
         [HttpPost]

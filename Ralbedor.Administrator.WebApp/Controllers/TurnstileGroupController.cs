@@ -40,9 +40,9 @@ namespace Ralbedor.Administrator.WebApp.Controllers
                 {
                     return RalbedorAuthenticationModule.CurrentPrincipal.Identity.Name;
                 }
-                ICasPrincipal _currentPrincipal = Settings.AuthenticationProvider() == Kernel.Security.Implementation.AuthenticationProvider.Stub ? (ICasPrincipal)new StubPrincipal()
+                ICasPrincipal principal = Settings.AuthenticationProvider() == Kernel.Security.Implementation.AuthenticationProvider.Stub ? new StubPrincipal()
                                                                                                                                                    : CasAuthentication.CurrentPrincipal;
-                return _currentPrincipal != null ? _currentPrincipal.Assertion.PrincipalName : null;
+                return principal != null ? principal.Assertion.PrincipalName : null;
             }
         } 
 
@@ -67,13 +67,13 @@ namespace Ralbedor.Administrator.WebApp.Controllers
 
         public ActionResult Edit(int? id)
         {
-            TurnstileGroup _turnstileGroup = null;
+            TurnstileGroup turnstileGroup = null;
             if (id.HasValue)
             {
                 try
                 {
-                    _turnstileGroup = _controller.Load(new StoreConnectionType(), id.Value);
-                    _turnstileGroup.OldState = new JavaScriptSerializer().Serialize(_turnstileGroup);
+                    turnstileGroup = _controller.Load(new StoreConnectionType(), id.Value);
+                    turnstileGroup.OldState = new JavaScriptSerializer().Serialize(turnstileGroup);
                 }
                 catch (Exception ex)
                 {
@@ -82,11 +82,11 @@ namespace Ralbedor.Administrator.WebApp.Controllers
             }    
            else
             {
-                _turnstileGroup = new TurnstileGroup();
+                turnstileGroup = new TurnstileGroup();
             }
             ViewBag.Places = _placeController.GetList(new StoreConnectionType());
             ViewBag.WindowGroups = _windowGroupController.GetList(new StoreConnectionType());
-            return View(_turnstileGroup);
+            return View(turnstileGroup);
         }
 
         [HttpPost]
@@ -118,8 +118,8 @@ namespace Ralbedor.Administrator.WebApp.Controllers
         {
             try
             {
-                TurnstileGroup _source = _controller.Load(new StoreConnectionType(), id);
-                return new JsonResult { Data = _source, JsonRequestBehavior = JsonRequestBehavior.AllowGet };
+                TurnstileGroup turnstileGroup = _controller.Load(new StoreConnectionType(), id);
+                return new JsonResult { Data = turnstileGroup, JsonRequestBehavior = JsonRequestBehavior.AllowGet };
             }
             catch (Exception ex)
             {
@@ -129,8 +129,8 @@ namespace Ralbedor.Administrator.WebApp.Controllers
 
         public JsonResult GetList()
         {
-            List<TurnstileGroup> _list = _controller.GetList(new StoreConnectionType());
-            return new JsonResult { Data = _list, JsonRequestBehavior = JsonRequestBehavior.AllowGet };
+            List<TurnstileGroup> list = _controller.GetList(new StoreConnectionType());
+            return new JsonResult { Data = list, JsonRequestBehavior = JsonRequestBehavior.AllowGet };
         }
     }
 }
