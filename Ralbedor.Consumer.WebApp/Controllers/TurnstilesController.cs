@@ -121,7 +121,7 @@ namespace Ralbedor.Consumer.WebApp.Controllers
             }
             else if (type == "online")
             {
-                _turnstileController.TunrstileWorking(new StoreConnectionType(), id);
+                _turnstileController.TurnstileWorking(new StoreConnectionType(), id);
             }
             else
             {

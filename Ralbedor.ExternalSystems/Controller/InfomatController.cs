@@ -143,7 +143,7 @@ namespace Ralbedor.ExternalSystems.Controller
                         switch (windowGroupType)
                         {
                             case WindowGroupType.Test:
-                                context.IsTestRouteReserver = true;
+                                context.IsTestRouteReserved = true;
                                 break;
                             case WindowGroupType.MedicalDermatovenerology:
                                 context.IsMedicineRouteReserved = true;

@@ -285,10 +285,10 @@ namespace Ralbedor.ExternalSystems.Controller
         /// </summary>
         /// <param name="connectionType"></param>
         /// <param name="turnstileID"></param>
-        public void TunrstileWorking(IStoreConnectionType connectionType, string turnstileID)
+        public void TurnstileWorking(IStoreConnectionType connectionType, string turnstileID)
         {
             using (IStoreConnection connection = connectionType.CreateConnection())
-                this.data.TunrstileWorking(connection, turnstileID);
+                this.data.TurnstileWorking(connection, turnstileID);
         }
 
         /// <summary>

@@ -235,7 +235,7 @@ namespace Ralbedor.ExternalSystems.Data
         /// </summary>
         /// <param name="connection">Соединение</param>
         /// <param name="turnstileID">ID турникета</param>
-        internal void TunrstileWorking(IStoreConnection connection, string turnstileID)
+        internal void TurnstileWorking(IStoreConnection connection, string turnstileID)
         {
             using (IDbCommand command = connection.NextCommand("ext.TurnstileData_TunrstileWorking"))
             {

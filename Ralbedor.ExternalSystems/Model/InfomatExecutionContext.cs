@@ -91,7 +91,7 @@ namespace Ralbedor.ExternalSystems.Model
         /// <summary>
         /// Получить или задать зарезервировать маршрут тестирования
         /// </summary>
-        public bool IsTestRouteReserver { get; internal set; }
+        public bool IsTestRouteReserved { get; internal set; }
 
         /// <summary>
         /// Получить или задать зарезервировать маршрут медицины

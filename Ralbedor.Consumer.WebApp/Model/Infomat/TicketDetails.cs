@@ -362,7 +362,7 @@ namespace Ralbedor.Consumer.WebApp.Model.Infomat
             }
 
             if (!TestCompeted && !MedicineCompleted 
-                && !context.IsTestRouteReserver 
+                && !context.IsTestRouteReserved 
                 && !context.IsMedicineRouteReserved
                 && context.TestPmnt == DaltelixPmnt.Paid
                 && context.MedicinePmnt == DaltelixPmnt.Paid)
@@ -372,9 +372,9 @@ namespace Ralbedor.Consumer.WebApp.Model.Infomat
 
             if (TestCompeted && !MedicineCompleted)
             {
-                if (context.IsMedicineRouteReserved || context.IsTestRouteReserver)
+                if (context.IsMedicineRouteReserved || context.IsTestRouteReserved)
                 {
-                    if (context.IsTestRouteReserver)
+                    if (context.IsTestRouteReserved)
                     {
                         BlinkZone = "Т";
                         return InfomatMessageType.GotoTest;

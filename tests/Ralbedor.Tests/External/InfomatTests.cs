@@ -32,7 +32,7 @@ namespace Ralbedor.Tests.External
             var context = controller.LoadContext(new StoreConnectionType(), ticketID, infomatID);
             Assert.Equal(new object[] { number, place, placeName, Setup.Exec("SELECT Name FROM tic.TicketState WHERE ID = 1"), true, DaltelixPmnt.Paid, 7, true, false, place },
                          new object[] { context.TicketNumber, context.TicketPlace, context.TicketPlaceName, context.TicketStatusName, context.HasDaltelixEvents,
-                                        context.TestPmnt, context.TicketPlaceOfClass, context.IsTestRouteReserver, context.IsMedicineRouteReserved, context.InfomatPlace });
+                                        context.TestPmnt, context.TicketPlaceOfClass, context.IsTestRouteReserved, context.IsMedicineRouteReserved, context.InfomatPlace });
 
             var info = controller.GetTicketHistory(new StoreConnectionType(), ticketID);
             Assert.Equal(new object[] { number, placeName, "#00aa00", true, true }, new object[] { info.Number, info.Place, info.PlaceColor, info.HasDALTELIXEvents, info.IsActive });

@@ -96,7 +96,7 @@ namespace Ralbedor.Tests.External
 
             controller.TurnstileLifeless(new StoreConnectionType(), turnstileID);
             Assert.Equal(4, status());
-            controller.TunrstileWorking(new StoreConnectionType(), turnstileID);
+            controller.TurnstileWorking(new StoreConnectionType(), turnstileID);
             Assert.Equal(3, status());
             controller.RefreshTurnstileMonitorActivity(new StoreConnectionType(), turnstileID + "m");
             Assert.NotNull(Setup.Exec("SELECT LastActivityMonitor FROM adm.Turnstile WHERE ID = @p0", turnstileID));
