@@ -55,25 +55,25 @@ namespace Ralbedor.ExternalSystems.Controller
                  String.Format("Назначение класса и места талону - ticketID={0} windowID={1} place={2}", ticketID, className, place),
                  EDUCATIONCATEGORY);
 
-            Int64 bTicketID;
+            Int64 parsedTicketID;
 
-            if (!Int64.TryParse(ticketID, out bTicketID))
+            if (!Int64.TryParse(ticketID, out parsedTicketID))
             {
                 Trace.TraceError(String.Format("Прислан не корректный идентификатор талона ticketID={0}", ticketID));
                 return EducationRegistrationStatus.WrongTicketNumber;
             }
 
-            Int32 bClassNum;
+            Int32 classNumber;
 
-            if (!Int32.TryParse(className, out bClassNum))
+            if (!Int32.TryParse(className, out classNumber))
             {
                 Trace.TraceError(String.Format("Прислан не корректный идентификатор окна className={0}", className));
                 return EducationRegistrationStatus.WrongClass;
             }
 
-            Int32 bPlace;
+            Int32 placeNumber;
 
-            if (!Int32.TryParse(place, out bPlace))
+            if (!Int32.TryParse(place, out placeNumber))
             {
                 Trace.TraceError(String.Format("Прислан не корректный идентификатор места place={0}", place));
                 return EducationRegistrationStatus.WrongClassPlace;
@@ -83,11 +83,11 @@ namespace Ralbedor.ExternalSystems.Controller
             {
                 Int32 classID = 0;
 
-                using (IDataReader reader = _data.GetInfo(connection, bTicketID, 4, bClassNum))
+                using (IDataReader reader = _data.GetInfo(connection, parsedTicketID, 4, classNumber))
                 {
                     if (!reader.Read())
                     {
-                        Trace.TraceError("Класс с таким номером в системе не зарегистрирован. Класс - " + bClassNum);
+                        Trace.TraceError("Класс с таким номером в системе не зарегистрирован. Класс - " + classNumber);
                         return EducationRegistrationStatus.WrongClass;
                     }
 
@@ -106,15 +106,15 @@ namespace Ralbedor.ExternalSystems.Controller
                     {
                         reader.Close();
 
-                        _qmsData.WriteDaltelixEvents(connection, bTicketID, "Нельзя назнчить класс и место, так как талон находиться вне зоны тестирования", DALTELIXEventType.Test);
+                        _qmsData.WriteDaltelixEvents(connection, parsedTicketID, "Нельзя назнчить класс и место, так как талон находиться вне зоны тестирования", DALTELIXEventType.Test);
 
                         return EducationRegistrationStatus.TicketWrongPlace;
                     }
                 }
 
-                _data.SetWindowAndPlace(connection, 4, bTicketID, classID, bPlace);
+                _data.SetWindowAndPlace(connection, 4, parsedTicketID, classID, placeNumber);
 
-                _qmsData.WriteDaltelixEvents(connection, bTicketID, String.Format("Назначен класс {0} и место {1}", bClassNum, bPlace), DALTELIXEventType.Test);
+                _qmsData.WriteDaltelixEvents(connection, parsedTicketID, String.Format("Назначен класс {0} и место {1}", classNumber, placeNumber), DALTELIXEventType.Test);
             }
 
             return EducationRegistrationStatus.Ok;

@@ -382,8 +382,8 @@ namespace Ralbedor.ExternalSystems.Controller
             var controller = new TicketRouteController();
             if (!ticketInfo.HasRoutes)
             {
-                var turnstilleController = new TurnstileController();
-                turnstilleController.CreateTicket(connection, ticketID);
+                var turnstileController = new TurnstileController();
+                turnstileController.CreateTicket(connection, ticketID);
 
                 // Создаем дактокарту, кабинет врача, тест
                 var routes = new List<TicketRoute>(4);
@@ -683,8 +683,8 @@ namespace Ralbedor.ExternalSystems.Controller
                 if(dr.Read())
                 {
                     number = dr.GetValue<string>("Number");
-                    var flasStr = dr.GetValue<string>("Flags");
-                    var _flags = flasStr.Split(new [] { ';' }, StringSplitOptions.RemoveEmptyEntries);
+                    var flagsString = dr.GetValue<string>("Flags");
+                    var flags = flagsString.Split(new [] { ';' }, StringSplitOptions.RemoveEmptyEntries);
                 }
             }
             if(number != null)

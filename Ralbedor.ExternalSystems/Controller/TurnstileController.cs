@@ -1029,9 +1029,9 @@ namespace Ralbedor.ExternalSystems.Controller
 
             if (context.TicketWindowGroupID != toRoute.ToWindowGroupID || toRoute.ToSectorID == null)
             {
-                int lessBusyWindow = this.windowQueueController.GetLessBusyWindowGroupSector(connection,
+                int lessBusySector = this.windowQueueController.GetLessBusyWindowGroupSector(connection,
                                                                                              toRoute.ToWindowGroupID);
-                if (lessBusyWindow == -1)
+                if (lessBusySector == -1)
                 {
                     Trace.TraceError("Не удалось войти в зону так как все окна закрыты. Зона - {0}",
                                      toRoute.ToWindowGroupID);
@@ -1046,7 +1046,7 @@ namespace Ralbedor.ExternalSystems.Controller
                     ticketID,
                     toRoute.FromWindowGroupID,
                     toRoute.ToWindowGroupID,
-                    lessBusyWindow);
+                    lessBusySector);
 
                 result.Message = sectorName.Split(' ').Last();
             }

@@ -269,11 +269,11 @@ namespace Ralbedor.ExternalSystems.Data
         /// <param name="caseKind">Тип</param>
         /// <param name="message">Сообщение</param>
         /// <param name="isSuccessful">Было ли успешно выполнено</param>
-        internal void WriteLog(IStoreConnection connection, string turnstileID, long ticketID, string caseKind, string message, bool isSuccessful, int type)
+        internal void WriteLog(IStoreConnection connection, string turnstileID, long ticketID, string caseKind, string message, bool isSuccessful, int activityType)
         {
             using (var command = connection.NextCommand("ext.TurnstileData_WriteLog"))
             {
-                command.AddParameter("@TurnstileActivityType", SqlDbType.TinyInt, type);
+                command.AddParameter("@TurnstileActivityType", SqlDbType.TinyInt, activityType);
                 command.AddParameter("@TurnstileID", SqlDbType.VarChar, turnstileID);
                 command.AddParameter("@TicketID", SqlDbType.BigInt, ticketID);
                 command.AddParameter("@CaseKind", SqlDbType.VarChar, caseKind);
@@ -404,13 +404,13 @@ namespace Ralbedor.ExternalSystems.Data
         /// <summary>
         /// вернуть количество человек в очереди
         /// </summary>
-        /// <param name="PlaceID">ID места</param>
+        /// <param name="placeID">ID места</param>
         /// <returns>количество человек</returns>
-        internal int GetPeopleCountInPlace(IStoreConnection connection, int PlaceID)
+        internal int GetPeopleCountInPlace(IStoreConnection connection, int placeID)
         {
             using (IDbCommand command = connection.NextCommand("ext.TurnstileData_GetPeopleCountInPlace"))
             {
-                command.AddParameter("@PlaceID", SqlDbType.Int, PlaceID);
+                command.AddParameter("@PlaceID", SqlDbType.Int, placeID);
 
                 return Convert.ToInt32(command.ExecuteScalar());
             }

@@ -52,7 +52,7 @@ namespace Ralbedor.ExternalSystems.Action.TicketStall
             Int32 sectorID = -1;
             Int32 minCount = Int32.MaxValue;
 
-            Boolean isNewAlghoritm = SettingController.GetIntValueByKey("BusyAlghoritm") == 1;
+            Boolean isNewAlgorithm = SettingController.GetIntValueByKey("BusyAlghoritm") == 1;
 
             // Если это не продление услуги, то назначить сектор с наименьшим количеством пользователей
             if (!executionContext.IsServiceExtended)
@@ -63,7 +63,7 @@ namespace Ralbedor.ExternalSystems.Action.TicketStall
             // В противном случае найти наменее занятый сектор с оказанием услуги
             else
             {
-                using (var reader = _data.GetBusyExtendedSector(storeConnection, executionContext.WindowGroupID, executionContext.ServiceID, isNewAlghoritm))
+                using (var reader = _data.GetBusyExtendedSector(storeConnection, executionContext.WindowGroupID, executionContext.ServiceID, isNewAlgorithm))
                 {
                     while (reader.Read())
                     {
