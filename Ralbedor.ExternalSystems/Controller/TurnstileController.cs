@@ -858,9 +858,7 @@ namespace Ralbedor.ExternalSystems.Controller
                     testLoad_RateOfLoad = testBufferLoad.MaxPeople.Value;
             }
 
-            bool result = medLoad_RateOfLoad > testLoad_RateOfLoad;
-
-            return result;
+            return medLoad_RateOfLoad > testLoad_RateOfLoad;
         }
 
         private TicketRoute canEnter(IStoreConnection connection, TurnstileExecutionContext context,

@@ -58,7 +58,7 @@ namespace Ralbedor.ExternalSystems.Action.TicketStall
             if (!executionContext.IsServiceExtended)
             {
                 var queueController = new WindowQueueController();
-                sectorID = queueController.GetLessBusyWindowGroupSector((IStoreConnectionType)storeConnection, executionContext.WindowGroupID);
+                sectorID = queueController.GetLessBusyWindowGroupSector(storeConnection, executionContext.WindowGroupID);
             }
             // В противном случае найти наменее занятый сектор с оказанием услуги
             else

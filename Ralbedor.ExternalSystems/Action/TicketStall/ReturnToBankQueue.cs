@@ -50,7 +50,7 @@ namespace Ralbedor.ExternalSystems.Action.TicketStall
 
             executionContext.TicketID = ticketID;
 
-            Int32 sectorID = _windowQueueController.GetLessBusyWindowGroupSector((IStoreConnectionType)storeConnection, executionContext.WindowGroupID);
+            Int32 sectorID = _windowQueueController.GetLessBusyWindowGroupSector(storeConnection, executionContext.WindowGroupID);
 
             if (sectorID == -1)
             {
