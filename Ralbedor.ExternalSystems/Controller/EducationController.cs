@@ -83,7 +83,7 @@ namespace Ralbedor.ExternalSystems.Controller
             {
                 Int32 classID = 0;
 
-                using (IDataReader reader = _data.GetInfo(connection, parsedTicketID, 4, classNumber))
+                using (IDataReader reader = _data.GetInfo(connection, parsedTicketID, (int)WindowGroupType.Test, classNumber))
                 {
                     if (!reader.Read())
                     {
@@ -102,7 +102,7 @@ namespace Ralbedor.ExternalSystems.Controller
 
                     Int32 windowGroupID = Sql.GetValue<Int32>(reader, "WindowGroupID");
 
-                    if (windowGroupID != 4)
+                    if (windowGroupID != (int)WindowGroupType.Test)
                     {
                         reader.Close();
 
@@ -112,7 +112,7 @@ namespace Ralbedor.ExternalSystems.Controller
                     }
                 }
 
-                _data.SetWindowAndPlace(connection, 4, parsedTicketID, classID, placeNumber);
+                _data.SetWindowAndPlace(connection, (int)WindowGroupType.Test, parsedTicketID, classID, placeNumber);
 
                 _qmsData.WriteDaltelixEvents(connection, parsedTicketID, String.Format("Назначен класс {0} и место {1}", classNumber, placeNumber), DALTELIXEventType.Test);
             }

@@ -572,15 +572,15 @@ namespace Ralbedor.ExternalSystems.Controller
                         break;
                     case Place.Bank:
                         {
-                            currentRoute = context.TicketRoutes.Single(n => n.FromWindowGroupID == 1);
+                            currentRoute = context.TicketRoutes.Single(n => n.FromWindowGroupID == (int)WindowGroupType.Single);
 
                             //Регистрация таймера в чистилке
                             if (currentRoute.ToSectorID.HasValue)
                             {
-                                if (context.TicketWindowGroupID != 3)
+                                if (context.TicketWindowGroupID != (int)WindowGroupType.Bank)
                                 {
                                     this.setWindowGroup(currentRoute.ToSectorID.Value);
-                                    historyController.WriteSystemAction(connection, context.TicketServiceID, null, ticketID, TicketAction.GotoSector, 3);
+                                    historyController.WriteSystemAction(connection, context.TicketServiceID, null, ticketID, TicketAction.GotoSector, (int)WindowGroupType.Bank);
                                 }
                             }
                             else
@@ -604,10 +604,10 @@ namespace Ralbedor.ExternalSystems.Controller
                                         TicketRouteCompleteMode.Archive,
                                         false);
 
-                                    currentRoute = context.TicketRoutes.Single(n => n.ToWindowGroupID == 2);
+                                    currentRoute = context.TicketRoutes.Single(n => n.ToWindowGroupID == (int)WindowGroupType.Dact);
                                     break;
                                 case Place.MedicalBiomaterial:
-                                    currentRoute = context.TicketRoutes.Single(n => n.ToWindowGroupID == 32);
+                                    currentRoute = context.TicketRoutes.Single(n => n.ToWindowGroupID == (int)WindowGroupType.MedicalDermatovenerology);
 
                                     this.data.UpdateRouteCompleteMode(
                                         connection,
@@ -619,7 +619,7 @@ namespace Ralbedor.ExternalSystems.Controller
 
                                     break;
                                 case Place.Test:
-                                    currentRoute = context.TicketRoutes.Single(n => n.ToWindowGroupID == 4);
+                                    currentRoute = context.TicketRoutes.Single(n => n.ToWindowGroupID == (int)WindowGroupType.Test);
 
                                     if (currentRoute.CompleteMode == TicketRouteCompleteMode.Next &&
                                         !context.TestInterrupted)
@@ -638,7 +638,7 @@ namespace Ralbedor.ExternalSystems.Controller
                                     }
 
                                     // Чистим окно, т.к. возможно ребенок уже не выполняет тестирование, а пришел в буфер.
-                                    this.ticketRouteController.ClearWindowAndSector(connection, ticketID, 2, 4);
+                                    this.ticketRouteController.ClearWindowAndSector(connection, ticketID, (int)WindowGroupType.Dact, (int)WindowGroupType.Test);
                                     break;
                                 case Place.Bank:
                                     this.data.RemoveFromBankQueue(connection, ticketID);
@@ -659,10 +659,10 @@ namespace Ralbedor.ExternalSystems.Controller
                         }
                         break;
                     case Place.Dactyloscopy:
-                        currentRoute = context.TicketRoutes.Single(n => n.FromWindowGroupID == 3);
+                        currentRoute = context.TicketRoutes.Single(n => n.FromWindowGroupID == (int)WindowGroupType.Bank);
 
                         //Регистрация таймера в чистилке
-                        if (context.TicketWindowGroupID != 2)
+                        if (context.TicketWindowGroupID != (int)WindowGroupType.Dact)
                         {
                             this.setWindowGroup(currentRoute.ToSectorID.Value);
                             historyController.WriteSystemAction(
@@ -671,7 +671,7 @@ namespace Ralbedor.ExternalSystems.Controller
                                 null,
                                 ticketID,
                                 TicketAction.GotoSector,
-                                2);
+                                (int)WindowGroupType.Dact);
                         }
                         break;
                     case Place.TestBuffer:
@@ -682,7 +682,7 @@ namespace Ralbedor.ExternalSystems.Controller
                             null,
                             ticketID,
                             TicketAction.GotoSector,
-                            4);
+                            (int)WindowGroupType.Test);
 
                         var educationController = new EducationController();
                         if (!educationController.RegistrationTicket(ticketID))
@@ -695,49 +695,49 @@ namespace Ralbedor.ExternalSystems.Controller
                         break;
                     case Place.Test:
                         this.setPlaceAndSector(TEST_SECTORID);
-                        this.data.WriteToTicketHistoryStartingTesting(connection, ticketID, 4, context.TicketWindowID.Value);
+                        this.data.WriteToTicketHistoryStartingTesting(connection, ticketID, (int)WindowGroupType.Test, context.TicketWindowID.Value);
                         break;
                     case Place.MedicalNarcology:
                     case Place.MedicalFluorography:
                     case Place.MedicalPhthisiatry:
                     case Place.MedicalDermatovenerology:
                     case Place.MedicalBiomaterial:
-                        currentRoute = context.TicketRoutes.Single(n => n.ToWindowGroupID == 32);
+                        currentRoute = context.TicketRoutes.Single(n => n.ToWindowGroupID == (int)WindowGroupType.MedicalDermatovenerology);
                         switch (context.TurnstileToPlace)
                         {
                             case Place.MedicalPhthisiatry:
-                                if (context.TicketWindowGroupID != 31)
+                                if (context.TicketWindowGroupID != (int)WindowGroupType.MedicalPhthisiatry)
                                 {
                                     this.setWindow(currentRoute.ToWindowID.Value, MEDICAL_PHYSIOLOGY_SECTORID);
-                                    historyController.WriteSystemAction(connection, context.TicketServiceID, null, ticketID, TicketAction.GotoSector, 31);
+                                    historyController.WriteSystemAction(connection, context.TicketServiceID, null, ticketID, TicketAction.GotoSector, (int)WindowGroupType.MedicalPhthisiatry);
                                 }
                                 break;
                             case Place.MedicalFluorography:
-                                if (context.TicketWindowGroupID != 30)
+                                if (context.TicketWindowGroupID != (int)WindowGroupType.MedicalFluorography)
                                 {
                                     this.setWindow(currentRoute.ToWindowID.Value, MEDICAL_FLUOROGRAPHY_SECTORID);
-                                    historyController.WriteSystemAction(connection, context.TicketServiceID, null, ticketID, TicketAction.GotoSector, 30);
+                                    historyController.WriteSystemAction(connection, context.TicketServiceID, null, ticketID, TicketAction.GotoSector, (int)WindowGroupType.MedicalFluorography);
                                 }
                                 break;
                             case Place.MedicalNarcology:
-                                if (context.TicketWindowGroupID != 5)
+                                if (context.TicketWindowGroupID != (int)WindowGroupType.MedicalNarcology)
                                 {
                                     this.setWindow(currentRoute.ToWindowID.Value, MEDICAL_NARCOLOGY_SECTORID);
-                                    historyController.WriteSystemAction(connection, context.TicketServiceID, null, ticketID, TicketAction.GotoSector, 5);
+                                    historyController.WriteSystemAction(connection, context.TicketServiceID, null, ticketID, TicketAction.GotoSector, (int)WindowGroupType.MedicalNarcology);
                                 }
                                 break;
                             case Place.MedicalDermatovenerology:
-                                if (context.TicketWindowGroupID != 32)
+                                if (context.TicketWindowGroupID != (int)WindowGroupType.MedicalDermatovenerology)
                                 {
                                     this.setWindow(currentRoute.ToWindowID.Value, MEDICAL_DERMATOVENEROLOGY_SECTORID);
-                                    historyController.WriteSystemAction(connection, context.TicketServiceID, null, ticketID, TicketAction.GotoSector, 32);
+                                    historyController.WriteSystemAction(connection, context.TicketServiceID, null, ticketID, TicketAction.GotoSector, (int)WindowGroupType.MedicalDermatovenerology);
                                 }
                                 break;
                             case Place.MedicalBiomaterial:
-                                if (context.TicketWindowGroupID != 33)
+                                if (context.TicketWindowGroupID != (int)WindowGroupType.MedicalBiomaterial)
                                 {
                                     this.setWindow(currentRoute.ToWindowID.Value, MEDICAL_BIOMATERIAL_SECTORID);
-                                    historyController.WriteSystemAction(connection, context.TicketServiceID, null, ticketID, TicketAction.GotoSector, 33);
+                                    historyController.WriteSystemAction(connection, context.TicketServiceID, null, ticketID, TicketAction.GotoSector, (int)WindowGroupType.MedicalBiomaterial);
                                 }
                                 break;
                         }
@@ -789,13 +789,13 @@ namespace Ralbedor.ExternalSystems.Controller
                 if (isMedicinePreferable(connection))
                 {
                     this.ticketRouteController.SetRouteSector(connection, ticketID,
-                        2, 32, MEDICAL_DERMATOVENEROLOGY_SECTORID);
+                        (int)WindowGroupType.Dact, (int)WindowGroupType.MedicalDermatovenerology, MEDICAL_DERMATOVENEROLOGY_SECTORID);
                     return Place.MedicalDermatovenerology;
                 }
                 else
                 {
                     this.ticketRouteController.SetRouteSector(connection, ticketID,
-                        2, 4, TEST_BUFFER_SECTORID);
+                        (int)WindowGroupType.Dact, (int)WindowGroupType.Test, TEST_BUFFER_SECTORID);
                     return Place.Test;
                 }
             }
@@ -829,11 +829,11 @@ namespace Ralbedor.ExternalSystems.Controller
             var testBufferLoad = placeLoads.Single(n => n.Place == Place.TestBuffer);
             var medLoad = placeLoads.Single(n => n.Place == Place.MedicalDermatovenerology);
 
-            using (var reader = data.GetRouteLoaded(connection, 32, 4))
+            using (var reader = data.GetRouteLoaded(connection, (int)WindowGroupType.MedicalDermatovenerology, (int)WindowGroupType.Test))
             {
                 while (reader.Read())
                 {
-                    if (Sql.GetValue<int>(reader, "ToWindowGroupID") == 32)
+                    if (Sql.GetValue<int>(reader, "ToWindowGroupID") == (int)WindowGroupType.MedicalDermatovenerology)
                         medLoad.PeopleCount += Sql.GetValue<int>(reader, "Cnt");
                     else
                         testBufferLoad.PeopleCount += Sql.GetValue<int>(reader, "Cnt");
@@ -1016,7 +1016,7 @@ namespace Ralbedor.ExternalSystems.Controller
                 result.Message = context.TicketWindowNumber.Value.ToString().PadLeft(2, '0');
             }
 
-            result.CaseKind = toRoute.ToWindowGroupID == 4 ? "case17xxx" : "case16xxx";
+            result.CaseKind = toRoute.ToWindowGroupID == (int)WindowGroupType.Test ? "case17xxx" : "case16xxx";
             result.IsSuccess = true;
         }
 
@@ -1144,7 +1144,7 @@ namespace Ralbedor.ExternalSystems.Controller
         private bool isProcessing(TurnstileExecutionContext context, out TurnstileResult result)
         {
             if (!context.TicketWindowGroupID.HasValue ||
-                  context.TicketWindowGroupID.Value == 3 || context.TicketWindowGroupID.Value == 4 ||
+                  context.TicketWindowGroupID.Value == (int)WindowGroupType.Bank || context.TicketWindowGroupID.Value == (int)WindowGroupType.Test ||
                   context.TurnstileFromPlace == context.TicketOldPlace)
             {
                 result = null;
