@@ -18,18 +18,18 @@ namespace Ralbedor.ExternalSystems.Controller
             TicketId = ticketID;
         }
 
-        public TicketIsRefusedException(Int64 ticketID,string MonitorId)
+        public TicketIsRefusedException(Int64 ticketID,string monitorId)
             : base("Талон отказан: " + ticketID.ToString())
         {
             TicketId = ticketID;
-            this.MonitorId = MonitorId;
+            this.MonitorId = monitorId;
         }
 
-        public TicketIsRefusedException(Int64 ticketID,string MonitorId, Exception innerException)
+        public TicketIsRefusedException(Int64 ticketID,string monitorId, Exception innerException)
             : base("Талон отказан: " + ticketID.ToString(), innerException)
         {
             TicketId = ticketID;
-            this.MonitorId = MonitorId;
+            this.MonitorId = monitorId;
         }
 
         protected TicketIsRefusedException(SerializationInfo info, StreamingContext context)
@@ -62,17 +62,17 @@ namespace Ralbedor.ExternalSystems.Controller
         {
             TicketId = ticketID;
         }
-        public TicketInArchiveException(Int64 ticketID,string MonitorId)
+        public TicketInArchiveException(Int64 ticketID,string monitorId)
             :base("Талон в архиве: " + ticketID.ToString())
         {
             TicketId = ticketID;
-            this.MonitorId = MonitorId;
+            this.MonitorId = monitorId;
         }
-        public TicketInArchiveException(Int64 ticketID,string MonitorId, Exception innerException)
+        public TicketInArchiveException(Int64 ticketID,string monitorId, Exception innerException)
             : base("Талон в архиве: " + ticketID.ToString(), innerException)
         {
             TicketId = ticketID;
-            this.MonitorId = MonitorId;
+            this.MonitorId = monitorId;
         }
 
         protected TicketInArchiveException(SerializationInfo info, StreamingContext context)
@@ -106,18 +106,18 @@ namespace Ralbedor.ExternalSystems.Controller
 
         }
 
-        public TicketNotFoundException(Int64 ticketID,string MonitorId)
+        public TicketNotFoundException(Int64 ticketID,string monitorId)
             : base("Талон не найден: " + ticketID.ToString())
         {
             TicketId = ticketID;
-            this.MonitorId = MonitorId;
+            this.MonitorId = monitorId;
         }
 
-        public TicketNotFoundException(Int64 ticketID,string MonitorId, Exception innerException)
+        public TicketNotFoundException(Int64 ticketID,string monitorId, Exception innerException)
             : base("Талон не найден: " + ticketID.ToString(), innerException)
         {
             TicketId = ticketID;
-            this.MonitorId = MonitorId;
+            this.MonitorId = monitorId;
         }
 
         protected TicketNotFoundException(SerializationInfo info, StreamingContext context)
