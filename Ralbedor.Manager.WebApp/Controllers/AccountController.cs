@@ -41,7 +41,8 @@ namespace Ralbedor.Manager.WebApp.Controllers
                 return View();
             }
             FormsAuthentication.SetAuthCookie(user.Login, false);
-            return Redirect(Url.IsLocalUrl(returnUrl) ? returnUrl : Url.Content("~/"));
+            return Redirect(Url.IsLocalUrl(returnUrl) || Uri.TryCreate(returnUrl, UriKind.Absolute, out Uri address)
+                && Uri.Compare(address, Request.Url, UriComponents.SchemeAndServer, UriFormat.Unescaped, StringComparison.OrdinalIgnoreCase) == 0 ? returnUrl : Url.Content("~/"));
         }
 
         /// <summary>

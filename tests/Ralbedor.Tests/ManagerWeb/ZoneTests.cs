@@ -57,6 +57,9 @@ namespace Ralbedor.Tests.ManagerWeb
             Web.NewRequest(null);
             var signIn = Web.Controller(new AccountController()).Login(new Ralbedor.Kernel.Security.Model.User { Login = "manager", Password = "manager" }, "http://example.org/zones");
             Assert.Equal("/", Assert.IsType<RedirectResult>(signIn).Url);
+            Web.NewRequest(null);
+            signIn = Web.Controller(new AccountController()).Login(new Ralbedor.Kernel.Security.Model.User { Login = "manager", Password = "manager" }, "http://127.0.0.1/Zone/Index");
+            Assert.Equal("http://127.0.0.1/Zone/Index", Assert.IsType<RedirectResult>(signIn).Url);
             Web.SignIn("manager", "manager");
             Assert.Null(Authorize(Zone(), "Index"));
 
