@@ -30,6 +30,10 @@ namespace Ralbedor.Tests.AdminWeb
             configSystem.SetValue(null, own);
         }
 
+        /// <summary>Статический конструктор выполняется при загрузке сборки, до первого теста: клиент SOAP, созданный раньше, тоже подменил бы настройки домена веб-настройками</summary>
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void Initialize() { }
+
         public static void NewRequest(HttpCookie cookie)
         {
             var request = new HttpRequest("", "http://127.0.0.1/", "");
@@ -104,4 +108,11 @@ namespace Ralbedor.Tests.AdminWeb
             public override string ApplicationPath { get { return "/"; } }
         }
     }
+}
+
+namespace System.Runtime.CompilerServices
+{
+    /// <summary>Метод, который выполняется при загрузке сборки (в .NET Framework 4.8 этого атрибута нет)</summary>
+    [AttributeUsage(AttributeTargets.Method)]
+    sealed class ModuleInitializerAttribute : Attribute { }
 }
